@@ -1,0 +1,1 @@
+namespace DBShell { public static class Translator {} }
