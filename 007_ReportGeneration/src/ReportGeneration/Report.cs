@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DBShell;
 using System.Data;
 using System.Windows.Forms;
-using DBShell.Translator;
+using static DBShell.Translator;
 using SyvoLio;
 
 namespace ReportGeneration

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using DBShell.Translator;
+using static DBShell.Translator;
 
 namespace ReportGeneration
 {

@@ -4,7 +4,7 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Reflection;
 using DBShell;
-using DBShell.Translator;
+using static DBShell.Translator;
 
 namespace SyvoLio
 {

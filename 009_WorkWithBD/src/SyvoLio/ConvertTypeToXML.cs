@@ -6,7 +6,7 @@ using System.Xml.Serialization;
 using System.Windows.Forms;
 using System.Reflection;
 using DBShell;
-using DBShell.Translator;
+using static DBShell.Translator;
 
 namespace SyvoLio
 {

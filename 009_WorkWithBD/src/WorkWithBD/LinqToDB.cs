@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using DBShell.Translator;
+using static DBShell.Translator;
 
 namespace WorkWithBD
 {
