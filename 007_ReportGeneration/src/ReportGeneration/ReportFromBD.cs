@@ -5,7 +5,7 @@ using System.Reflection;
 using System.Data;
 using System.Xml;
 using DBShell;               // для работы с бд
-using MetaObjects;           // для взаимодействия с объектами метаданных
+using WorkWithBD;           // для взаимодействия с объектами метаданных
 using SyvoLio;          // для преобразования объекта в xml
 using Condition = DBShell.Translator.Condition;
 
@@ -75,7 +75,7 @@ namespace ReportGeneration
                 if (elem_mo != null)
                 {
                     string tablename = ((xmlRead.ChildNodes[0] as XmlElement).GetElementsByTagName("TableName"))[0].InnerText;
-                    MetaObjects.GuidToNameDictionary.GuidToName.Add(guidRead.ToString(), tablename);
+                    WorkWithBD.GuidToNameDictionary.GuidToName.Add(guidRead.ToString(), tablename);
                 }
             }
             //--------------/
@@ -322,7 +322,7 @@ namespace ReportGeneration
                     if (ищщин.DataType == "Ссылка")
                     {
                         string сст = "";
-                        MetaObjects.GuidToNameDictionary.GuidToName.TryGetValue(ищщин.ReferenceObjectGuid, out сст);
+                        WorkWithBD.GuidToNameDictionary.GuidToName.TryGetValue(ищщин.ReferenceObjectGuid, out сст);
                         string ПолучFTableName = "";
                         for (int j = 0; j < count; j++)
                         {
@@ -386,7 +386,7 @@ namespace ReportGeneration
                         if (ищщин.DataType == "Ссылка")
                         {
                             string сст = "";
-                            MetaObjects.GuidToNameDictionary.GuidToName.TryGetValue(ищщин.ReferenceObjectGuid, out сст);
+                            WorkWithBD.GuidToNameDictionary.GuidToName.TryGetValue(ищщин.ReferenceObjectGuid, out сст);
                             string ПолучFTableName = "";
                             for (int j = 0; j < count; j++)
                             {

@@ -10,6 +10,11 @@ namespace WorkWithBD
     public static class HelpClass
     {
         /// <summary>
+        /// Модель: все объекты метаданных (Book, Document), загруженные из MetaObjects.
+        /// </summary>
+        public static List<object> allMetaObjects = new List<object>();
+
+        /// <summary>
         /// Returns the first open form whose runtime type is exactly ftype, so derived forms don't
         /// match. Returns null when none is open.
         /// </summary>
