@@ -983,6 +983,7 @@ namespace ReportGeneration
                     row.IsShown = (bool)row_collection[i].Cells[2].Value;
                     row.Sort = row_collection[i].Cells[3].Value.ToString();
                     row.View_Text = row_collection[i].Cells[6].Value.ToString();
+                    row.Location = "";
                     if (row_collection[i].Cells[4].Value != null)
                     {
                         row.Function = row_collection[i].Cells[4].Value.ToString();
@@ -1068,11 +1069,11 @@ namespace ReportGeneration
                     string Name_of_the_column = "";
                     if (reportXml.fields_row[i].TableName != "Вычисляемое_поле")
                     {
-                        Name_of_the_column = "fields" + i.ToString();
+                        Name_of_the_column = reportXml.fields_row[i].View_Text;
                     }
                     else
                     {
-                        Name_of_the_column = "calculated" + reportXml.fields_row[i].FieldsName;
+                        Name_of_the_column = reportXml.fields_row[i].View_Text;
                     }
                     if (reportXml.CalculatedFields[j].Function[i] != "")
                     {
