@@ -33,7 +33,7 @@ namespace SyvoLio
             xmlDoc.AppendChild(xmldecl);
 
             XmlElement xmlElem = xmlDoc.CreateElement(classname);
-            xmlDoc.InsertAfter(xmldecl, xmlElem);
+            xmlDoc.InsertAfter(xmlElem, xmldecl);
 
             return xmlDoc;
         }
