@@ -274,8 +274,8 @@ namespace WorkWithBD
             //получение из файла конфигурации objMetaObjects - список объектов метаданных 
             PropertyInfo p = null;
             // The expected layout is Project/MetaObjects/Category/MetaObject, where each
-            // MetaObject has an ID attribute and a File child naming its XML file relative to
-            // PathConfiguration.
+            // MetaObject has an ID attribute, a Name child and a File child naming its XML file
+            // relative to PathConfiguration. Both loops below take every MetaObject of a Category.
             XmlElement projectmetaobjects = (mainXmlDoc.GetElementsByTagName("Project")[0] as XmlElement).GetElementsByTagName("MetaObjects")[0] as XmlElement;
             XmlNodeList metaobjectsgroup = projectmetaobjects.GetElementsByTagName("Category");
             //Получение объектов из конфигурации
@@ -300,7 +300,7 @@ namespace WorkWithBD
             foreach (XmlElement MetaobjectGroup in metaobjectsgroup)
             {
                 string ObjectCategoryDefalultName = (MetaobjectGroup.GetAttributeNode("defaultName") as XmlAttribute).InnerText;
-                foreach (XmlElement item7 in MetaobjectGroup.GetElementsByTagName("MetaObject")[0])
+                foreach (XmlElement item7 in MetaobjectGroup.GetElementsByTagName("MetaObject"))
                 {
                     string file7 = (item7.GetElementsByTagName("File")[0] as XmlElement).InnerText;
                     XmlDocument xmlDocument7 = new XmlDocument();
