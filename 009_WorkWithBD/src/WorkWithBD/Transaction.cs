@@ -221,6 +221,7 @@ namespace WorkWithBD
         public static bool Create_BD(string PathConfiguration)
         {
             List<object> ObjectList = new List<object>();
+            command_references.Clear();
             GetObjectsFromXMLFiles(ObjectList, PathConfiguration);
             bool result;
             foreach (object obj in ObjectList)
@@ -548,7 +549,7 @@ namespace WorkWithBD
                 }
                 return true;
             }
-            catch (SqlException e)
+            catch (System.Data.Common.DbException e)
             {
                 MessageBox.Show("Ошибка выполнения транзакции без результата:\n" + e.ToString(), "Ошибка", MessageBoxButtons.OK);
                 return false;
