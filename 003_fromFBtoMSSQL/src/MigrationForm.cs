@@ -131,6 +131,7 @@ namespace fromFBtoMSSQL {
 		#endregion
 
 		private void Work( BackgroundWorker worker, DoWorkEventArgs e ) {
+			tables.Clear();
 			foreach ( string tableName in tableNames ) {
 				// A cancel here breaks out of the loop. The first check in the SQL Server loop
 				// then returns without importing anything.
@@ -163,7 +164,7 @@ namespace fromFBtoMSSQL {
 						foreach( DataRow row in dTable.Rows ) {
 							if( worker.CancellationPending ) {
 								e.Cancel = true;
-								return;
+								break;
 							}
 
 							DataTableItem it = new DataTableItem();
@@ -175,7 +176,7 @@ namespace fromFBtoMSSQL {
 								foreach( DataColumn col in dTable.Columns ) {
 									if( worker.CancellationPending ) {
 										e.Cancel = true;
-										return;
+										break;
 									}
 
 									if( col.ColumnName != "ID" ) {
@@ -366,7 +367,7 @@ namespace fromFBtoMSSQL {
 						else {
 							// Single quotes are doubled so the value stays inside its SQL string
 							// literal.
-							values += "'" + val.ToString().Replace( "'", "''" ) + "',";
+							values += "'" + Convert.ToString( val, System.Globalization.CultureInfo.InvariantCulture ).Replace( "'", "''" ) + "',";
 						}
 					}
 
