@@ -747,7 +747,7 @@ namespace WorkWithBD
                 // plain int with no foreign key.
                 if ((name == "") || (name == null))
                 {
-                    MessageBox.Show("Реквизит " + item_prop.ColumnName + ", таблицы " + name +
+                    MessageBox.Show("Реквизит " + item_prop.ColumnName + ", таблицы " + Table +
                         " содержит ссылку на не существующий объект " + item_prop.ReferenceObjectGuid, "Ошибка", MessageBoxButtons.OK);
                     constraint = "";
                 }
@@ -816,7 +816,7 @@ namespace WorkWithBD
             // do-while below from indexing row 0 of an empty table.
             if (Table5 == null || Table5.Rows.Count == 0)
             {
-                MessageBox.Show("Ошибка", "Ошибка выполнения транзакции с результатом", MessageBoxButtons.OK);
+                MessageBox.Show("Ошибка выполнения транзакции с результатом", "Ошибка", MessageBoxButtons.OK);
                 result = false;
                 return false;
             }
@@ -949,7 +949,7 @@ namespace WorkWithBD
                 // Any exception from building or running the commands rolls back the object's
                 // transaction.
                 Translator.Transaction.Rollback();
-                MessageBox.Show("Ошибка", "Объект не добавлен в БД\n" + e.ToString(), MessageBoxButtons.OK);
+                MessageBox.Show("Объект не добавлен в БД\n" + e.ToString(), "Ошибка", MessageBoxButtons.OK);
                 return false;
             }
         }
