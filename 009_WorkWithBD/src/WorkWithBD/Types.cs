@@ -32,7 +32,7 @@ namespace WorkWithBD
         private string _ToolTip;
         private int _ColumnNumber;
         private bool _IsNull;
-        private bool _IsForeingKey;
+        public bool _IsForeingKey;
         private string _ReferenceTable;
         private string _ReferenceObjectGuid;
 
@@ -110,7 +110,7 @@ namespace WorkWithBD
             set
             {
                 _DataType = value;
-                // The foreign-key flag follows DataType alone and has no public accessor. Any type
+                // The foreign-key flag follows DataType alone (the public field _IsForeingKey). Any type
                 // other than "Ссылка" also clears the reference through the ReferenceTable setter,
                 // which empties ReferenceObjectGuid.
                 if (_DataType == "Ссылка")
