@@ -10,13 +10,13 @@ using XlFileFormat = Microsoft.Office.Interop.Excel.XlFileFormat;
 using DBShell;
 using Condition = DBShell.Translator.Condition;
 using System.ComponentModel;
-using MetaObjects;
+using WorkWithBD;
 
 namespace ExportImport
 {
     public class ExportForm : Form
     {
-        public MetaObjects.Book thisBook;
+        public WorkWithBD.Book thisBook;
         public ListView listView1;
         private int TopLocation = 10;
         string filename = string.Empty;

@@ -6,7 +6,7 @@ using System.IO;
 using System.Windows.Forms;
 using System.Drawing;
 
-using MetaObjects;
+using WorkWithBD;
 using System.Reflection;
 using DBShell;
 using Excel = Microsoft.Office.Interop.Excel;
