@@ -40,7 +40,7 @@ namespace PrintDocument
                 Microsoft.Office.Interop.Excel.Range DataRows  = null;
                 List<int> PropsColNums      = new List<int>();
 
-                MetaObjects.Document DOC = (MetaObjects.Document)Model.Find(o => o.GetType().Name == "Document" && o.GetType().GetProperty("Name").GetValue(o, null).ToString() == DocumentName);
+                WorkWithBD.Document DOC = (WorkWithBD.Document)Model.Find(o => o.GetType().Name == "Document" && o.GetType().GetProperty("Name").GetValue(o, null).ToString() == DocumentName);
                 
                 // ExcelOpen leaves ExApp null when the template file is missing or cannot be
                 // opened. In that case nothing is printed and the method returns.
@@ -78,7 +78,7 @@ namespace PrintDocument
                         string PrintableValue = String.Empty;
                         //Проставление шапки документа.
                         string ColName = "";
-                        foreach (MetaObjects.Prop pprop in DOC.Data.Props)
+                        foreach (WorkWithBD.Prop pprop in DOC.Data.Props)
                         {
                             PrintableValue = "";
                             ColName = "";
@@ -107,12 +107,12 @@ namespace PrintDocument
                 {
                     List<string> TablePartsProps = new List<string>();
                     //В массиве свойств табличной части ищем столбцы на указанных мастером печати позициях и формируем массив свойств (набор полей, из которых берем данные для печати).
-                    foreach (MetaObjects.TablePart TP in DOC.Data.TableParts)
+                    foreach (WorkWithBD.TablePart TP in DOC.Data.TableParts)
                     {
                         //Сброс настроек.
                         TableStartRow = -1; RowCounter = -1; DataRows = null; PropsColNums.Clear(); DocProps.Clear(); DBTable = null; CurrentRowPointer = 0; Cell = null; RowEmpty = false;
                         GC.Collect();
-                        foreach (MetaObjects.Prop TPProp in TP.Props) { DocProps.Add(TPProp.ColumnName); }
+                        foreach (WorkWithBD.Prop TPProp in TP.Props) { DocProps.Add(TPProp.ColumnName); }
                         // This overload clears TablePartsProps and refills it with the select
                         // entries for TP. DocProps holds only the bare column names that are used
                         // to look up the marks.
@@ -304,10 +304,10 @@ namespace PrintDocument
         {
             if (DBShell.Translator.DBState == ConnectionState.Open)
             {
-                MetaObjects.Document DOC = (MetaObjects.Document)Model.Find(o => o.GetType().Name == "Document" && o.GetType().GetProperty("Name").GetValue(o, null).ToString() == DocumentName);
+                WorkWithBD.Document DOC = (WorkWithBD.Document)Model.Find(o => o.GetType().Name == "Document" && o.GetType().GetProperty("Name").GetValue(o, null).ToString() == DocumentName);
 
                 List<int> PropsColNums = new List<int>();
-                MetaObjects.TablePart TABLEPART = null;
+                WorkWithBD.TablePart TABLEPART = null;
                 //Смещение ячейки, в которой были найдены свойства ТЧ - необходимо для рассчета начала печати.
                 object T_Offset = null;
                 //Строка таблицы для печати
@@ -393,7 +393,7 @@ namespace PrintDocument
         /// <returns>Таблица данных</returns>
         private static DataTable GetDataFromDB(List<object> Model, string DocumentName, string ID, List<string> Props)
         {
-            MetaObjects.Document DOC = (MetaObjects.Document)Model.Find(o => o.GetType().Name == "Document" && o.GetType().GetProperty("Name").GetValue(o, null).ToString() == DocumentName);
+            WorkWithBD.Document DOC = (WorkWithBD.Document)Model.Find(o => o.GetType().Name == "Document" && o.GetType().GetProperty("Name").GetValue(o, null).ToString() == DocumentName);
             if (DOC == null) return null;
 
             //Сборка запроса: ID документа должен совпадать с ID поля ссылки (для всех свойств-ссылок)
@@ -405,7 +405,7 @@ namespace PrintDocument
             List<DBShell.Translator.Condition> Conditions = new List<DBShell.Translator.Condition> { };
             Conditions.Add(new DBShell.Translator.Condition("d" + DOC.TableName.Substring(0, 1) + ".ID", ID, DBShell.ExpressionRelation.EQUAL));
 
-            foreach (MetaObjects.Prop pprop in DOC.Data.Props)
+            foreach (WorkWithBD.Prop pprop in DOC.Data.Props)
             {
                 if (pprop.DataType != "Ссылка")
                     Props.Add(string.Format("{0}.{1}", "d" + DOC.TableName.Substring(0, 1), pprop.ColumnName));
@@ -416,29 +416,29 @@ namespace PrintDocument
                     //Подбираем ID и свойствам, не являющихся табличными ссылками - собираем условия and
                     Sources.Add(TableName.Substring(1) + " as " + TableName.Substring(0, 2));
 
-                    List<MetaObjects.Prop> p0 = new List<MetaObjects.Prop> { };
+                    List<WorkWithBD.Prop> p0 = new List<WorkWithBD.Prop> { };
                     List<string> p1 = new List<string> { };
 
                     switch (TableName[0])
                     {
                         case 'b':
-                            MetaObjects.Book book = (MetaObjects.Book)Obj;
+                            WorkWithBD.Book book = (WorkWithBD.Book)Obj;
                             p0 = book.Data.Props;
                             p1 = book.ListOfFields.ListOfGuids;
                             break;
                         case 'd':
-                            MetaObjects.Document doc = (MetaObjects.Document)Obj;
+                            WorkWithBD.Document doc = (WorkWithBD.Document)Obj;
                             p0 = doc.Data.Props;
                             p1 = doc.ListOfFields.ListOfGuids;
                             break;
                         default:
                             p1 = new List<string> { };
-                            p0 = new List<MetaObjects.Prop> { };
+                            p0 = new List<WorkWithBD.Prop> { };
                             break;
                     }
                     foreach (string refProp in p1)
                     {
-                        MetaObjects.Prop innerProp = p0.Find(pd => pd.ID == refProp);
+                        WorkWithBD.Prop innerProp = p0.Find(pd => pd.ID == refProp);
                         if (innerProp != null)                        
                             Props.Add(string.Format("{0}.{1} as {2}", TableName.Substring(0, 2), innerProp.ColumnName, pprop.ColumnName + innerProp.ColumnName));
                     }
@@ -464,8 +464,8 @@ namespace PrintDocument
         /// <returns>Таблица данных (табличная часть)</returns>
         private static DataTable GetDataFromDB(List<object> Model, object TablePart, string DocumentName, string ID, List<string> Props)
         {
-            MetaObjects.Document DOC = (MetaObjects.Document)Model.Find(o => o.GetType().Name == "Document" && o.GetType().GetProperty("Name").GetValue(o, null).ToString() == DocumentName);
-            MetaObjects.TablePart TP = (MetaObjects.TablePart)TablePart;
+            WorkWithBD.Document DOC = (WorkWithBD.Document)Model.Find(o => o.GetType().Name == "Document" && o.GetType().GetProperty("Name").GetValue(o, null).ToString() == DocumentName);
+            WorkWithBD.TablePart TP = (WorkWithBD.TablePart)TablePart;
             if (DOC == null) return null;
 
             //Сборка запроса: FORKEY ТЧ должен совпадать с ID документа (FORKEY уже есть в ТЧ, т.е. указывать не нужно)
@@ -480,7 +480,7 @@ namespace PrintDocument
             // Props is cleared because the same list is reused for every table part.
             Props.Clear();
 
-            foreach (MetaObjects.Prop prop in TP.Props)            
+            foreach (WorkWithBD.Prop prop in TP.Props)            
             {
                 if (prop.DataType != "Ссылка")                
                     Props.Add(string.Format("{0}.{1}", "tp" + TP.TableName.Substring(0, 1), prop.ColumnName));
@@ -492,29 +492,29 @@ namespace PrintDocument
                     Sources.Add(TableName.Substring(1) + " as " + TableName.Substring(0, 2));
 
 
-                    List<MetaObjects.Prop> p0 = new List<MetaObjects.Prop> { };
+                    List<WorkWithBD.Prop> p0 = new List<WorkWithBD.Prop> { };
                     List<string> p1 = new List<string> { };
 
                     switch (TableName[0])
                     {
                         case 'b':
-                            MetaObjects.Book book = (MetaObjects.Book)Obj;
+                            WorkWithBD.Book book = (WorkWithBD.Book)Obj;
                             p0 = book.Data.Props;
                             p1 = book.ListOfFields.ListOfGuids;
                             break;
                         case 'd':
-                            MetaObjects.Document doc = (MetaObjects.Document)Obj;
+                            WorkWithBD.Document doc = (WorkWithBD.Document)Obj;
                             p0 = doc.Data.Props;
                             p1 = doc.ListOfFields.ListOfGuids;
                             break;
                         default:
                             p1 = new List<string> { };
-                            p0 = new List<MetaObjects.Prop> { };
+                            p0 = new List<WorkWithBD.Prop> { };
                             break;
                     }
                     foreach (string refProp in p1)
                     {
-                        MetaObjects.Prop innerProp = p0.Find(pd => pd.ID == refProp);
+                        WorkWithBD.Prop innerProp = p0.Find(pd => pd.ID == refProp);
                         if (innerProp != null)
                             Props.Add(string.Format("{0}.{1} as {2}", TableName.Substring(0, 2), innerProp.ColumnName, prop.ColumnName + innerProp.ColumnName));
                     }
@@ -544,7 +544,7 @@ namespace PrintDocument
                 switch (o.GetType().Name)
                 {
                     case "Book":
-                        MetaObjects.Book book = (MetaObjects.Book)o;
+                        WorkWithBD.Book book = (WorkWithBD.Book)o;
                         if (book.ID == TableName)
                         {
                             Obj = o;
@@ -552,7 +552,7 @@ namespace PrintDocument
                         }
                         break;
                     case "Document":
-                        MetaObjects.Document doc = (MetaObjects.Document)o;
+                        WorkWithBD.Document doc = (WorkWithBD.Document)o;
                         if (doc.ID == TableName)
                         {
                             Obj = o;
@@ -579,12 +579,12 @@ namespace PrintDocument
         /// <param name="DataRow">Смещения таблицы ТЧ</param>
         /// <param name="PROPSCOLNUMS">Позиции столбцов табл. ТЧ</param>
         /// <returns>Список свойств табл. ТЧ</returns>
-        private static List<string> GetPropsfromMarksString(ref Microsoft.Office.Interop.Word.Table Wtable, List<object> Model, MetaObjects.Document doc, ref MetaObjects.TablePart TABLEPART, ref object DataRow, ref List<int> PROPSCOLNUMS)
+        private static List<string> GetPropsfromMarksString(ref Microsoft.Office.Interop.Word.Table Wtable, List<object> Model, WorkWithBD.Document doc, ref WorkWithBD.TablePart TABLEPART, ref object DataRow, ref List<int> PROPSCOLNUMS)
         {
             string Mark = String.Empty;
             List<string> Props = new List<string>();
             int P1 = -1, P2 = -1;
-            MetaObjects.Prop Tprop = null;
+            WorkWithBD.Prop Tprop = null;
 
             // Only the first row with a mark whose text before "_" is a table-part name is used.
             // The method returns on that row, and the rest of the table is not scanned.
@@ -605,7 +605,7 @@ namespace PrintDocument
                         {
                             Mark = Wrange.Text.Substring(P1 + "<".Length, P2 - (P1 + "<".Length));
 
-                            foreach (MetaObjects.TablePart TP in doc.Data.TableParts)
+                            foreach (WorkWithBD.TablePart TP in doc.Data.TableParts)
                             {
                                 if (TP.Name == Mark)
                                 {
@@ -632,7 +632,7 @@ namespace PrintDocument
                                                 } 
                                                 else //Ссылка - записываем значение с дополнительного доп. свойства, переданного пользователем
                                                 {
-                                                    List<MetaObjects.Prop> innerProps = new List<MetaObjects.Prop> { };
+                                                    List<WorkWithBD.Prop> innerProps = new List<WorkWithBD.Prop> { };
                                                     List<string> innerPropsGuids = new List<string> { };
                                                     string Pval = string.Empty;
 
@@ -645,7 +645,7 @@ namespace PrintDocument
                                                         switch (o.GetType().Name)
                                                         {
                                                             case "Book":
-                                                                MetaObjects.Book book = (MetaObjects.Book)o;
+                                                                WorkWithBD.Book book = (WorkWithBD.Book)o;
                                                                 if (book.ID == Tprop.ReferenceObjectGuid)
                                                                 {
                                                                     innerProps = book.Data.Props;
@@ -653,7 +653,7 @@ namespace PrintDocument
                                                                 }
                                                                 break;
                                                             case "Document":
-                                                                MetaObjects.Document refDoc = (MetaObjects.Document)o;
+                                                                WorkWithBD.Document refDoc = (WorkWithBD.Document)o;
                                                                 if (refDoc.ID == Tprop.ReferenceObjectGuid)
                                                                 {
                                                                     innerPropsGuids = refDoc.ListOfFields.ListOfGuids;
