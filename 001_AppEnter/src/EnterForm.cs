@@ -383,7 +383,7 @@ namespace AppEnter
                 return;
             }
 
-            RegistryCU.SetValue(Application.ProductName, "UserName", this.LOGIN_INPUT.Text == "Администратор" ? "sa" : this.LOGIN_INPUT.Text);
+            ExportImport.Registry.WriteRegistryValue("UserName", this.LOGIN_INPUT.Text == "Администратор" ? "sa" : this.LOGIN_INPUT.Text, (int)RegistryValueKind.String);
             string Code = null;
             List<byte> bytes = new List<byte>();
             foreach (char c in this.PASS_INPUT.Text.ToCharArray())
@@ -391,11 +391,11 @@ namespace AppEnter
                 bytes.Add(Convert.ToByte(c));
             }
             Code = Convert.ToBase64String(bytes.ToArray());
-            RegistryCU.SetValue(Application.ProductName, "Password", Code);
+            ExportImport.Registry.WriteRegistryValue("Password", Code, (int)RegistryValueKind.String);
             bytes.Clear();
 
-            RegistryCU.SetValue(Application.ProductName, "DBName", this.InputDBName);
-            RegistryCU.SetValue(Application.ProductName, "ServerName", this.InputServerName);
+            ExportImport.Registry.WriteRegistryValue("DBName", this.InputDBName, (int)RegistryValueKind.String);
+            ExportImport.Registry.WriteRegistryValue("ServerName", this.InputServerName, (int)RegistryValueKind.String);
         }
 
         /// <summary>
@@ -452,6 +452,10 @@ namespace AppEnter
                 "и все справочники будут пустыми. \r\nЕсли Вы изучаете возможности программы, то нажмите \"Да\" - справочники будут заполнены примерными данными - это позволит Вам " +
                 "ознакомиться с тем, каким образом нужно вводить данные.\r\nНезависимо от Вашего ответа будут заполнены некоторые общие справочники, например, категорий проживающих, " +
                 "которые Вы сможете дополнить.", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
+            // Скрипт обрезается и получает имя базы ниже: это делается с копией, а исходный скрипт
+            // возвращается после создания, чтобы следующая база создавалась из него же.
+            object Script = InputObject;
+            InputObject = ((string[])InputObject).Clone();
             if (SelectItemToDB != DialogResult.Yes)
             {
                 string[] t = (string[])InputObject;
@@ -473,6 +477,7 @@ namespace AppEnter
                     MessageBox.Show("Создание базы данных прошло успешно.", Application.ProductName, MessageBoxButtons.OK);
                 }
             }
+            InputObject = Script;
         }
 
         private void EnterForm_Activated(object sender, EventArgs e)
