@@ -220,9 +220,9 @@ namespace ShowPreferences
         /// <param name="e"></param>
         void prefTitle_Resize(object sender, EventArgs e)
         {
-            // prefValue is null when no editor was added; every type set in the constructor adds
-            // one, so this is only reached with an editor present.
-            if (prefTitle.Height > prefValue.Height)
+            // prefValue is null while InitializeComponent adds the title: Mono's auto-size raises
+            // Resize then, before the constructor adds the editor.
+            if (prefValue != null && prefTitle.Height > prefValue.Height)
             {
                 // Grows the row when the title wraps past the 200 px MaximumSize, keeping a 10 px
                 // margin below the label.

@@ -131,7 +131,7 @@ namespace ShowPreferences
             }
             else if (pic.type == Types.Дата)
             {
-                ((DateTimePicker)pic.prefValue).Value = Convert.ToDateTime(value);
+                ((DateTimePicker)pic.prefValue).Value = DateTime.ParseExact(Convert.ToString(value), "yyyyMMdd HH:mm:ss", null);
             }
             else if (pic.type == Types.Число)
             {
