@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using AppEnter;
+using DBShell;
+using Microsoft.Win32;
+using Tests;
+using WorkWithBD;
+using Xunit;
+
+public class AppEnterTests {
+    static T Field<T>(object o, string name) {
+        return (T)o.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+    }
+
+    /// <summary>
+    /// The start's login dialog with nothing saved, as on the first start.
+    /// </summary>
+    static EnterForm FirstEnterForm() {
+        Translator.CloseConnection();
+        Registry.CurrentUser.DeleteSubKeyTree("Software\\" + Application.ProductName, false);
+        return Program.CreateEnterForm();
+    }
+
+    static void Type(EnterForm f, string login, string password, string server, string db) {
+        Field<TextBox>(f, "LOGIN_INPUT").Text = login;
+        Field<TextBox>(f, "PASS_INPUT").Text = password;
+        f.connectOnEnter1.SERVER_SELECT.Text = server;
+        f.connectOnEnter1.DB_SELECT.Text = db;
+    }
+
+    static int Rows(string table) {
+        return Translator.SelectTable(table, new string[] { "ID" }).Rows.Count;
+    }
+
+    [Fact]
+    public void StartEndsWhenTheLicenceIsNotGiven() {
+        var seen = Dialogs.Answer(() => Program.Main(), DialogResult.Cancel);
+        Assert.Equal(new[] { Application.ProductName + " - Регистрация" }, seen);
+    }
+
+    [Fact]
+    public void LoginIsSavedAndTheNextStartLogsInByItself() {
+        string db = SampleDb.Create(SampleDb.SystemTables);
+        EnterForm f = FirstEnterForm();
+        DialogResult r = DialogResult.None;
+        var seen = Dialogs.Answer(() => r = f.ShowDialog(), form => {
+            Type(f, SampleDb.User, SampleDb.Password, SampleDb.Server, db);
+            Field<Button>(f, "button1").PerformClick();
+            return f.DialogResult;
+        });
+        Assert.Equal(DialogResult.OK, r);
+        Assert.Single(seen);
+        Assert.Equal(db, Program.ProductKey().GetValue("DBName"));
+
+        Translator.CloseConnection();
+        EnterForm next = Program.CreateEnterForm();
+        seen = Dialogs.Answer(() => r = next.ShowDialog(), DialogResult.Cancel);
+        Assert.Equal(DialogResult.OK, r);
+        Assert.Equal(ConnectionState.Open, Translator.DBState);
+        Assert.Equal(1, Convert.ToInt32(Translator.SelectScalar("Constants", "COUNT(ID)", new Translator.Condition("ConstantName", "'MainWindowState'"))));
+    }
+
+    [Fact]
+    public void EmptyLoginAndWrongPasswordAreRefused() {
+        string db = SampleDb.Create(SampleDb.SystemTables);
+        EnterForm f = FirstEnterForm();
+        var seen = Dialogs.Answer(() => f.ShowDialog(), form => {
+            Type(f, "", SampleDb.Password, SampleDb.Server, db);
+            Field<Button>(f, "button1").PerformClick();
+            Type(f, SampleDb.User, "wrong", SampleDb.Server, db);
+            Field<Button>(f, "button1").PerformClick();
+            Assert.Equal(DialogResult.None, f.DialogResult);
+            return DialogResult.Cancel;
+        }, form => DialogResult.OK);
+        Assert.Equal(3, seen.Count);
+        Assert.StartsWith("Вы не ввели логин или пароль", seen[1]);
+        Assert.StartsWith("Нет соединения с базой", seen[2]);
+        Assert.Null(Program.ProductKey().GetValue("UserName"));
+    }
+
+    [Fact]
+    public void MainWindowListsTheConfigurationAndACataloguesRows() {
+        string db = SampleDb.Create();
+        MainForm f = new MainForm(db);
+        List<string> synonyms = f.objectsList.Items.Cast<object>().Select(o => (string)o.GetType().GetProperty("Synonym").GetValue(o, null)).ToList();
+        Assert.Equal(18, synonyms.Count);
+        Assert.Contains("Квитанция об оплате", synonyms);
+        f.objectsList.SelectedIndex = synonyms.IndexOf("Комнаты");
+        Assert.Equal("Номер комнаты", f.rowsList.Columns[0].Text);
+        Assert.Equal(Rows("Komnaty"), f.rowsList.Items.Count);
+        Assert.Equal("101", f.rowsList.Items[0].Text);
+        Assert.Equal(Translator.SelectScalar("Komnaty", "ID", new Translator.Condition("Nomer", "'101'")), f.rowsList.Items[0].Tag);
+    }
+
+    [Fact]
+    public void LoadingTheSampleConfigurationIntoAnEmptyDatabaseCreatesItsTables() {
+        string db = SampleDb.Create(SampleDb.SystemTables);
+        MainForm f = new MainForm(db);
+        Assert.Empty(f.objectsList.Items);
+        Dialogs.Answer(() => f.LoadConfiguration(Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "Configuration")), DialogResult.Yes);
+        Assert.Equal(18, f.objectsList.Items.Count);
+        Assert.Equal(0, Rows("Komnaty"));
+        Assert.Equal(0, Rows("Nachisleniya"));
+    }
+}
