@@ -791,6 +791,7 @@ namespace PrintDocument
             // The .dot template is opened read-only and saved as a .doc file straight away, so all
             // edits go to the copy.
             object fileName = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + "\\Шаблоны\\" + docName + ".dot";
+            Wapp = null;
 
             if (File.Exists(fileName.ToString()))
             {
