@@ -1191,6 +1191,7 @@ namespace PrintDocumentInWord
                     // Only the first-found occurrence pattern in this cell's text is used to size
                     // the padding. Replace then swaps every copy of that exact text in the cell.
                     range.Value2 = Cur_text.Replace(findstr, LabelVal);
+                    findstr = "<" + Label[0].ToString() + ">";
                 }   
             }
 
@@ -1208,6 +1209,7 @@ namespace PrintDocumentInWord
                 {
                     int column = range.Column;
                     int row = range.Row;
+                    range.Value2 = "";
                     // One row fewer than the data row count is inserted, because the marker's own
                     // row holds the first data row. For example, 3 data rows need 2 inserted rows,
                     // so rows row..row+2 take the data and row+3 is free for the sum line.
