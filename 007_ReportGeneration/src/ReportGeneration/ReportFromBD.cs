@@ -64,7 +64,7 @@ namespace ReportGeneration
                 xmlRead.LoadXml(table.Rows[i][3].ToString());
                 Guid guidRead = new Guid(table.Rows[i][4].ToString());
                 System.Xml.XmlElement elem_mo = null;
-                foreach (XmlElement n in xmlRead.ChildNodes[0].ChildNodes)
+                foreach (XmlElement n in xmlRead.DocumentElement.ChildNodes)
                 {
                     if (n.Name == "TableName")
                     {
@@ -74,7 +74,7 @@ namespace ReportGeneration
                 }
                 if (elem_mo != null)
                 {
-                    string tablename = ((xmlRead.ChildNodes[0] as XmlElement).GetElementsByTagName("TableName"))[0].InnerText;
+                    string tablename = ((xmlRead.DocumentElement as XmlElement).GetElementsByTagName("TableName"))[0].InnerText;
                     WorkWithBD.GuidToNameDictionary.GuidToName.Add(guidRead.ToString(), tablename);
                 }
             }
