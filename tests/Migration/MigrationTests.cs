@@ -79,7 +79,7 @@ public class MigrationTests {
             Application.DoEvents();
     }
 
-    [Fact(Skip = "Firebird is handed the file name with a backslash before its name")]
+    [Fact]
     public void CancelStopsAndAFullRunCopiesEveryRowWithReferencesToTheNewKeys() {
         SampleDb.Create(SampleDb.WithoutDemo);
         string file = MakeFdb();

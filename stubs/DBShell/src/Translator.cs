@@ -91,7 +91,7 @@ namespace DBShell
             fb.DataSource = p.Server;
             if (!string.IsNullOrEmpty(p.Port))
                 fb.Port = Convert.ToInt32(p.Port);
-            fb.Database = p.Database;
+            fb.Database = p.Database.Replace('\\', System.IO.Path.DirectorySeparatorChar);
             fb.UserID = p.User;
             fb.Password = p.Password;
             fb.ServerType = p.Network ? FbServerType.Default : FbServerType.Embedded;
