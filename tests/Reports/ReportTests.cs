@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml;
+using DBShell;
+using ReportGeneration;
+using Tests;
+using WorkWithBD;
+using Xunit;
+using Condition = DBShell.Translator.Condition;
+
+public class ReportTests {
+    static string db;
+
+    public ReportTests() {
+        if (db == null)
+            db = SampleDb.Create();
+        SampleDb.Connect(db);
+        SampleDb.LoadModel(db);
+    }
+
+    static object Model(string table) {
+        return HelpClass.allMetaObjects.First(o => (string)o.GetType().GetProperty("TableName").GetValue(o, null) == table);
+    }
+
+    // The builder's grid. Таблица: table, field, shown, sort, function, condition, caption, then one
+    // function per totals row. Сводная_таблица: table, field, shown, sort, condition, location,
+    // function, caption. A table part's field is "<table part>#<field>".
+    static DataGridViewRowCollection Grid(params object[][] rows) {
+        DataGridView grid = new DataGridView { AllowUserToAddRows = false };
+        for (int i = 0; i < rows[0].Length; i++)
+            grid.Columns.Add("c" + i, "");
+        foreach (object[] row in rows)
+            grid.Rows.Add(row);
+        return grid.Rows;
+    }
+
+    // Charges by service over the receipts with their table part: grouped by the service, summed.
+    static ReportXML Charges(string name, string condition, out DataTable table, params string[] totals) {
+        string[] t = totals.Length > 0 ? new[] { "SUM", "AVG", "MIN", "MAX", "COUNT" } : new string[0];
+        DataGridViewRowCollection rows = Grid(
+            new object[] { "Uslugi", "Naimenovanie", true, "По возрастанию", "Есть", "", "Услуга" }.Concat(t.Select(f => f == "COUNT" ? f : "")).ToArray(),
+            new object[] { "KvitanciyaObOplate", "Nachisleniya#Summa", true, "Не учитывать", "SUM", condition, "Начислено" }.Concat(t).ToArray());
+        object[,] objects = new object[2, 2];
+        objects[0, 0] = Model("KvitanciyaObOplate");
+        objects[1, 0] = Model("Uslugi");
+        ReportFromBD builder = new ReportFromBD();
+        ReportXML report = new ReportXML();
+        Assert.True(builder.GetReport(TypeOfReport.Таблица, objects, rows, new List<string[]>(), report));
+        builder.CreateReportXml(report, name, "Таблица", rows, totals.ToList());
+        table = builder.Data_table;
+        return report;
+    }
+
+    static void Save(ReportXML report) {
+        Assert.Empty(Dialogs.Answer(() => Assert.True(ReportFromBD.SaveReportToBD(report)), DialogResult.No));
+    }
+
+    static object[] Column(DataTable table, string column) {
+        return table.Rows.Cast<DataRow>().Select(r => r[column] is DBNull ? null : r[column] is decimal ? (object)(double)(decimal)r[column] : r[column]).ToArray();
+    }
+
+    [Fact]
+    public void TableReportIsBuiltSavedToOtchetyUpdatedOnYesAndWrittenToAFile() {
+        DataTable table;
+        ReportXML report = Charges("Начисления по квитанциям 1 и 3", "KvitanciyaObOplate.Nomer <> '000000002'", out table);
+        Assert.Equal(new object[] { "Пользование холодильником", "Проживание" }, Column(table, "fields0"));
+        Assert.Equal(new object[] { 120.0, 900.0 }, Column(table, "fields1"));
+
+        Save(report);
+        report.fields_row[1].View_Text = "Начислено, руб.";
+        List<string> seen = Dialogs.Answer(() => Assert.True(ReportFromBD.SaveReportToBD(report)), DialogResult.Yes);
+        Assert.Equal(new[] { "Отчет с таким именем уже имеется в БД. Обновить?" }, seen);
+        DataTable stored = Translator.SelectTable("Otchety", new[] { "ObjectDefinition" }, new Condition("ObjectName", "N'Начисления по квитанциям 1 и 3'"));
+        Assert.Single(stored.Rows);
+        Assert.Contains("Начислено, руб.", (string)stored.Rows[0][0]);
+
+        string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        string cwd = Environment.CurrentDirectory;
+        Environment.CurrentDirectory = dir;
+        try { ReportFromBD.SaveReportToFile(report); }
+        finally { Environment.CurrentDirectory = cwd; }
+        XmlDocument file = new XmlDocument();
+        file.Load(Path.Combine(dir, "Начисления по квитанциям 1 и 3.xml"));
+        Directory.Delete(dir, true);
+        Assert.Equal("ReportXML", file.DocumentElement.Name);
+        Assert.Equal("Таблица", file.DocumentElement["ReportType"].InnerText);
+    }
+
+    [Fact]
+    public void StoredReportTakesExtraConditionsJoinsGroupingOrderAndHaving() {
+        DataTable table;
+        Save(Charges("Начисления по услугам", "", out table));
+        Report report = new Report();
+
+        Assert.True(report.GeneraitReportWithCondition(ref table, "Начисления по услугам", null,
+            new List<Condition> { new Condition("KvitanciyaObOplate.IdProzhivayushhego", "1") }));
+        Assert.Equal(new object[] { "Пользование холодильником", "Проживание" }, Column(table, "Услуга"));
+        Assert.Equal(new object[] { 120.0, 900.0 }, Column(table, "Начислено"));
+
+        // Services not in the list are joined from the right: those never charged come with no sum.
+        Assert.True(report.GeneraitReportWithJoinCondition(ref table, "Начисления по услугам", new List<string> { "KvitanciyaObOplate.Nomer" },
+            new List<Condition> { new Condition("Uslugi.Stoimost", "150", ExpressionRelation.больше_равно) }, new List<string> { "Nachisleniya" }));
+        Assert.Equal(new object[] { "Доступ в Интернет", "Замена замка", "Проживание", "Проживание", "Проживание", "Ремонт мебели" }, Column(table, "Услуга"));
+        Assert.Equal(new object[] { 150.0, null, 450.0, 450.0, 450.0, null }, Column(table, "Начислено"));
+
+        Assert.True(report.GeneraitReportWithAllCondition(ref table, "Начисления по услугам", null, null,
+            new List<string> { "SUM(Nachisleniya.Summa) DESC" }, null, null, new List<string> { "SUM(Nachisleniya.Summa) > 130" }));
+        Assert.Equal(new object[] { "Проживание", "Доступ в Интернет" }, Column(table, "Услуга"));
+        Assert.Equal(new object[] { 1350.0, 150.0 }, Column(table, "Начислено"));
+    }
+
+    [Fact]
+    public void SummaryReportLaysSumsOutBySideAndTopFields() {
+        DataGridViewRowCollection rows = Grid(
+            new object[] { "Uslugi", "Naimenovanie", true, "По возрастанию", "", "Сбоку", "", "Услуга" },
+            new object[] { "KvitanciyaObOplate", "Nomer", true, "По возрастанию", "", "Вверху", "", "Квитанция" },
+            new object[] { "KvitanciyaObOplate", "Nachisleniya#Summa", true, "Не учитывать", "", "В центре", "SUM", "Сумма" });
+        object[,] objects = new object[2, 2];
+        objects[0, 0] = Model("KvitanciyaObOplate");
+        objects[1, 0] = Model("Uslugi");
+        ReportFromBD builder = new ReportFromBD();
+        ReportXML report = new ReportXML();
+        Assert.True(builder.GetReport(TypeOfReport.Сводная_таблица, objects, rows, new List<string[]>(), report));
+        builder.CreateReportXml(report, "Начисления по квитанциям", "Сводная_таблица", rows, null);
+        Save(report);
+
+        DataTable table = null;
+        Assert.True(new Report().GeneraitReportWithCondition(ref table, "Начисления по квитанциям", null, null));
+        Assert.Equal(new[] { "Поле сбоку №1", "000000001", "000000002", "000000003" }, table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+        Assert.Equal(new object[] { "Пользование холодильником", "60", null, "60" }, Cells(table.Rows[0]));
+        Assert.Equal(new object[] { "Проживание", "450", "450", "450" }, Cells(table.Rows[1]));
+        Assert.Equal(new object[] { "Доступ в Интернет", null, "150", null }, Cells(table.Rows[2]));
+    }
+
+    [Fact]
+    public void SavingUnderATakenNameAnsweredNoKeepsTheStoredReportAlsoWithAQuoteInTheName() {
+        DataTable table;
+        ReportXML report = Charges("Итоги 'по услугам'", "", out table);
+        Save(report);
+        report.fields_row[1].View_Text = "Другое";
+        bool saved = true;
+        Assert.Single(Dialogs.Answer(() => saved = ReportFromBD.SaveReportToBD(report), DialogResult.No));
+        Assert.False(saved);
+        DataTable stored = Translator.SelectTable("Otchety", new[] { "ObjectDefinition" }, new Condition("ObjectName", "N'Итоги ''по услугам'''"));
+        Assert.Single(stored.Rows);
+        Assert.DoesNotContain("Другое", (string)stored.Rows[0][0]);
+        Assert.True(new Report().GeneraitReportWithCondition(ref table, "Итоги 'по услугам'", null, null));
+        Assert.Equal(new object[] { 150.0, 120.0, 1350.0 }, Column(table, "Начислено"));
+    }
+
+    [Fact]
+    public void CallersConditionsJoinTheStoredOnesWithAndOrReplaceThemAndAllLeavesUnchargedServicesOut() {
+        DataTable table;
+        Save(Charges("Начисления проживающему", "KvitanciyaObOplate.IdProzhivayushhego = 1", out table));
+        Report report = new Report();
+        Assert.True(report.GeneraitReportWithCondition(ref table, "Начисления проживающему", null,
+            new List<Condition> { new Condition("Uslugi.Naimenovanie", "N'Проживание'", ExpressionRelation.Равно, "or") }));
+        Assert.Equal(new object[] { 900.0 }, Column(table, "Начислено"));
+        Assert.True(report.GeneraitReportWithAllCondition(ref table, "Начисления проживающему", null, null, null, null,
+            new List<Condition> { new Condition("KvitanciyaObOplate.IdProzhivayushhego", "3") }, null));
+        Assert.Equal(new object[] { "Доступ в Интернет", "Проживание" }, Column(table, "Услуга"));
+        Assert.Equal(new object[] { 150.0, 450.0 }, Column(table, "Начислено"));
+        Assert.True(report.GeneraitReportWithJoinCondition(ref table, "Начисления проживающему", null, null, new List<string> { "ALL" }));
+        Assert.Equal(new object[] { 120.0, 900.0 }, Column(table, "Начислено"));
+    }
+
+    [Fact]
+    public void SummaryReportWithASecondSideFieldGivesARowForEachPairOfSideValues() {
+        DataGridViewRowCollection rows = Grid(
+            new object[] { "Uslugi", "Naimenovanie", true, "Не учитывать", "", "Сбоку", "", "Услуга" },
+            new object[] { "KvitanciyaObOplate", "Nomer", true, "По возрастанию", "", "Сбоку", "", "Квитанция" },
+            new object[] { "KvitanciyaObOplate", "IdProzhivayushhego", true, "Не учитывать", "", "Вверху", "", "Проживающий" },
+            new object[] { "KvitanciyaObOplate", "Nachisleniya#Summa", true, "Не учитывать", "", "В центре", "SUM", "Сумма" });
+        object[,] objects = new object[2, 2];
+        objects[0, 0] = Model("KvitanciyaObOplate");
+        objects[1, 0] = Model("Uslugi");
+        ReportFromBD builder = new ReportFromBD();
+        ReportXML report = new ReportXML();
+        Assert.True(builder.GetReport(TypeOfReport.Сводная_таблица, objects, rows, new List<string[]>(), report));
+        builder.CreateReportXml(report, "Начисления по квитанциям и проживающим", "Сводная_таблица", rows, null);
+        builder.SummaryTableFromReport(report);
+        Assert.Equal(new[] { "Поле сбоку №1", "Поле сбоку №2", "1", "3" }, builder.Data_table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
+        Assert.Equal(new[] {
+            "Пользование холодильником|000000001|60|", "Пользование холодильником|000000002||", "Пользование холодильником|000000003|60|",
+            "Проживание|000000001|450|", "Проживание|000000002||450", "Проживание|000000003|450|",
+            "Доступ в Интернет|000000001||", "Доступ в Интернет|000000002||150", "Доступ в Интернет|000000003||" },
+            builder.Data_table.Rows.Cast<DataRow>().Select(r => string.Join("|", Cells(r))));
+    }
+
+    static object[] Cells(DataRow row) {
+        string point = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+        return row.ItemArray.Select(v => v is DBNull ? null : ((string)v).Contains(point) && decimal.TryParse((string)v, out decimal d) ? d.ToString("0.##") : v).ToArray();
+    }
+}
