@@ -36,7 +36,7 @@ namespace ExportImport
 
         #region LocalFuntionality
 
-        private static string InitialDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + @"\Documents";
+        private static string InitialDir = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location) + @"\Документы";
         private OpenFileDialog opf = new OpenFileDialog();
         private string filename = String.Empty;
         private static string Dir = String.Empty;
@@ -535,7 +535,7 @@ namespace ExportImport
             }
 
             ValuesMassive = new string[maxNum];
-            for (int i = RowNum + 1; ; i++)
+            for (int i = RowNum + 1; i <= Wtable.Rows.Count; i++)
             {
                 emptyValueCounter = 0;
                 for (int j = 0; j < ValuesMassive.Length; j++)
@@ -544,9 +544,6 @@ namespace ExportImport
                 }
                 for (int j = ColNum; j < ColNum + maxNum; j++)
                 {
-                    // Reading past the last table row makes Cell throw, so a Word table whose data
-                    // runs to its final row ends the import with an exception instead of the
-                    // empty-row test.
                     Obj = Wtable.Cell(i, j).Range.Text;
 
                     if (Obj != null)
@@ -678,7 +675,7 @@ namespace ExportImport
                 startCol += 1;
             }
 
-            foreach (ListViewItem lvi in listView1.Items)
+            foreach (ListViewItem lvi in new System.Collections.ArrayList(listView1.Items))
             {
                 #region VARIABLES
 
@@ -734,8 +731,6 @@ namespace ExportImport
                             int.TryParse(objId.ToString(), out UID);
                             if (UID > 0)
                             {
-                                // Removing items while iterating listView1.Items with foreach can
-                                // shift the remaining items, so some rows may not be visited.
                                 lvi.Remove();
                                 continue;
                             }
