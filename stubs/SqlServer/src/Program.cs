@@ -1,5 +1,5 @@
 // Stand-in for Microsoft SQL Server, the program's database server, which can't be had here:
-// a TDS server on 127.0.0.1:1433 for the SqlClient that Mono ships. Logins, databases, storage
+// a TDS server on port 1433 for the SqlClient that Mono ships. Logins, databases, storage
 // and the SQL engine are the local PostgreSQL's: a login opens a PostgreSQL connection with the
 // same user and password, a SQL Server database is the PostgreSQL database of the same name
 // (master when the login names none), and each batch runs there once TSql.cs has rewritten it.
@@ -17,9 +17,11 @@ static class Program
     static void Main(string[] args)
     {
         int port = args.Length > 0 ? int.Parse(args[0]) : 1433;
-        var listener = new TcpListener(IPAddress.Loopback, port);
+        // Every address of this machine: the program reaches the local server by its machine name
+        // too, which Mono resolves to the network address, not to 127.0.0.1.
+        var listener = new TcpListener(IPAddress.Any, port);
         listener.Start();
-        Console.WriteLine("SQL Server stand-in listening on 127.0.0.1:" + port);
+        Console.WriteLine("SQL Server stand-in listening on port " + port);
         while (true)
         {
             TcpClient client = listener.AcceptTcpClient();
@@ -312,7 +314,7 @@ partial class Session(TcpClient client)
         for (int i = 0; i < n; i++)
         {
             Type t = reader.GetFieldType(i);
-            I32(0); U16(1);
+            I32(0); U16(9);
             if (t == typeof(short) || t == typeof(int) || t == typeof(long)) { B(0x26); B(Size(t)); }
             else if (t == typeof(bool)) { B(0x68); B(1); }
             else if (t == typeof(double) || t == typeof(float)) { B(0x6D); B(t == typeof(float) ? 4 : 8); }
