@@ -182,10 +182,10 @@ namespace DBShell
             try
             {
                 using (DbCommand command = Command(sql))
-                using (DbDataReader reader = command.ExecuteReader())
+                using (DbDataAdapter adapter = command is SqlCommand ? (DbDataAdapter)new SqlDataAdapter((SqlCommand)command) : new FbDataAdapter((FbCommand)command))
                 {
                     DataTable table = new DataTable();
-                    table.Load(reader);
+                    adapter.Fill(table);
                     return table;
                 }
             }
