@@ -227,8 +227,7 @@ namespace ExportImport
             {
                 ExApp.Quit();
                 ExApp = null;
-                // After a failed open, ExWorkSheet stays null, yet Load still calls ExcelDataRead
-                // next.
+                Tag = DialogResult.Cancel;
                 this.Close();
             }
         }
@@ -331,9 +330,8 @@ namespace ExportImport
             SelectedRow.Select();
 
             // Cell A1 must hold exactly the catalogue's Synonym (after trimming). Otherwise
-            // notShown is set and Load closes the form without showing the list. An empty A1 makes
-            // Value2 null, so the ToString call here throws.
-            if (SelectedRow.Value2.ToString().Trim() != thisBook.Synonym)
+            // notShown is set and Load closes the form without showing the list.
+            if (Convert.ToString(SelectedRow.Value2).Trim() != thisBook.Synonym)
             {
                 MessageBox.Show("Импортируемый документ не соответствует данному справочнику.\nНачните заново.",
                     System.Windows.Forms.Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
