@@ -177,6 +177,17 @@ public class ExportImportTests : IDisposable {
         app.Workbooks[1].SaveAs(Made(Path.GetTempPath(), "Этажи.xls"));
         Import(made.Last(), out List<string> seen);
         Assert.Equal("Импортируемый документ не соответствует данному справочнику.\nНачните заново.", seen[2]);
+        ((Excel.Range)ws.Cells[1, 1]).Value2 = null;
+        app.Workbooks[1].Save();
+        Import(made.Last(), out seen);
+        Assert.Equal("Импортируемый документ не соответствует данному справочнику.\nНачните заново.", seen[2]);
+        File.WriteAllText(made.Last(), "Комнаты");
+        List<Exception> errors = new List<Exception>();
+        System.Threading.ThreadExceptionEventHandler error = (o, e) => errors.Add(e.Exception);
+        Application.ThreadException += error;
+        Import(made.Last(), out seen);
+        Application.ThreadException -= error;
+        Assert.Empty(errors);
         Assert.Equal(3, Rooms().Count);
 
         File.WriteAllText(Made(Path.GetTempPath(), "Комнаты.doc"), Word(new[] { "Номер комнаты", "Этаж", "Площадь, кв. м" }, new[] { "201", "002", "18.50" },
