@@ -198,3 +198,45 @@ public class FirebirdCreateTests : CreateTests {
             + "ObjectName varchar(255), ObjectDefinition blob sub_type text, ObjectID varchar(50) NOT NULL)");
     }
 }
+
+public class SqlServerCreateTests : CreateTests {
+    static readonly string Password = Environment.GetEnvironmentVariable("SA_PASSWORD");
+
+    public SqlServerCreateTests() {
+        string name = "wwbd" + Guid.NewGuid().ToString("N");
+        Translator.DBType = DBMS.MicrosoftSQL;
+        Translator.SetConnectionParametres("127.0.0.1", true, "", "master", "sa", Password);
+        Translator.ExecuteDDLCommand("CREATE DATABASE " + name);
+        Translator.SetConnectionParametres("127.0.0.1", true, "", name, "sa", Password);
+        Translator.OpenConnection();
+        Translator.ExecuteDDLCommand("CREATE TABLE MetaObjects ( ID int IDENTITY PRIMARY KEY NOT NULL, ObjectTypeID int NOT NULL, "
+            + "ObjectName nvarchar(255) NULL, ObjectDefinition nvarchar(max) NULL, ObjectID nvarchar(50) NOT NULL)");
+    }
+
+    [Fact]
+    public void ChangedObjectAltersItsTablesAndMetaObjectsRow() {
+        object[] objects = Model.Dormitory();
+        Book rooms = (Book)objects[1];
+        string dir = Model.WriteConfiguration(objects);
+        Dialogs.Answer(() => Transaction.Create_BD(dir), DialogResult.Yes);
+        rooms.Data.Props[0].Name = "НомерКомнаты";
+        rooms.Data.Props[1].DataType = "Строка";
+        rooms.Data.deleteprop(rooms.Data.Props[2]);
+        rooms.Data.addprop("Этаж");
+        Model.Add(rooms.Data.addTablePart("Жильцы").Props, "ФИО", "Строка", 100);
+        bool ok = false;
+        List<string> seen = Dialogs.Answer(() => ok = Transaction.AddObjectToBD(rooms, false), DialogResult.Yes);
+        Assert.True(ok);
+        Assert.Equal(new[] { "Подтверждение изменений базы данных" }, seen);
+        Assert.Equal(new[] { "ETAZH", "ID", "IDOBSHHEZHITIYA", "NOMERKOMNATY", "PLOSHHAD" },
+            Translator.SelectTable("Komnaty", new[] { "*" }).Columns.Cast<DataColumn>().Select(c => c.ColumnName.ToUpper()).OrderBy(c => c));
+        Translator.InsertInto("Komnaty", L("NomerKomnaty"), L("101"));
+        DataRow room = Translator.SelectTable("Komnaty", new[] { "*" }).Rows[0];
+        Assert.Equal("", room["Ploshhad"]);
+        Assert.Equal(0m, room["Etazh"]);
+        Translator.InsertInto("ZHilcy", L("FORKEY", "FIO"), L(room["ID"].ToString(), "Иванов"));
+        Assert.ThrowsAny<Exception>(() => Translator.InsertInto("ZHilcy", L("FORKEY"), L("999")));
+        Assert.Equal(((XmlDocument)Model.Xml("AnyTypeToXML", rooms)).OuterXml,
+            Translator.SelectScalar("MetaObjects", "ObjectDefinition", new Translator.Condition("ObjectID", "'" + rooms.ID + "'")));
+    }
+}
