@@ -84,6 +84,38 @@ public class AppEnterTests {
     }
 
     [Fact]
+    public void ServerChosenUnderExtraListsItsDatabasesAndNewOnesAreMadeWithAndWithoutDemoData() {
+        string db = SampleDb.Create(SampleDb.SystemTables);
+        Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Microsoft SQL Server\100\Tools\Shell").SetValue("AutoRegisteredLocalServers", "1");
+        EnterForm f = FirstEnterForm();
+        string demo = "demo_" + Guid.NewGuid().ToString("N").Substring(0, 8), empty = "empty_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+        List<object> listed = null;
+        var seen = Dialogs.Answer(() => f.ShowDialog(), form => {
+            Type(f, SampleDb.User, SampleDb.Password, "", "");
+            Field<Button>(f, "Extra").PerformClick();
+            f.connectOnEnter1.SERVER_SELECT.SelectedItem = Environment.MachineName;
+            listed = f.connectOnEnter1.DB_SELECT.Items.Cast<object>().ToList();
+            f.connectOnEnter1.DB_SELECT.Text = db;
+            f.connectOnEnter1.createNewDBButton.PerformClick();
+            f.connectOnEnter1.DB_SELECT.Text = demo;
+            f.connectOnEnter1.createNewDBButton.PerformClick();
+            f.connectOnEnter1.DB_SELECT.Text = empty;
+            f.connectOnEnter1.createNewDBButton.PerformClick();
+            return DialogResult.Cancel;
+        }, form => DialogResult.OK, form => DialogResult.Yes, form => DialogResult.OK, form => DialogResult.No, form => DialogResult.OK);
+        Assert.Contains(db, listed);
+        Assert.StartsWith("На сервере есть База данных с таким именем", seen[1]);
+        Assert.Equal(6, seen.Count);
+        Assert.StartsWith("Создание базы данных прошло успешно", seen[3]);
+        Assert.StartsWith("Создание базы данных прошло успешно", seen[5]);
+        SampleDb.Connect(demo);
+        Assert.NotEqual(0, Rows("Komnaty"));
+        SampleDb.Connect(empty);
+        Assert.Equal(0, Rows("Komnaty"));
+        Assert.NotEqual(0, Rows("KategoriiProzhivayushhix"));
+    }
+
+    [Fact]
     public void MainWindowListsTheConfigurationAndACataloguesRows() {
         string db = SampleDb.Create();
         MainForm f = new MainForm(db);
