@@ -29,8 +29,6 @@ public class ExportImportTests : IDisposable {
         SampleDb.Connect(db);
         SampleDb.LoadModel(db);
         rooms = HelpClass.allMetaObjects.OfType<Book>().First(b => b.TableName == "Komnaty");
-        Book floor = HelpClass.allMetaObjects.OfType<Book>().First(b => b.TableName == "Etazhi");
-        floor.ListOfFields.ListOfGuids.Add(floor.Data.Props[0].ID);
         Translator.ExecuteDDLCommand("DELETE FROM Komnaty");
         Translator.ExecuteDDLCommand("DELETE FROM Etazhi");
         for (int i = 1; i <= 2; i++) {

@@ -31,8 +31,6 @@ public class PrintingTests {
         }
         SampleDb.Connect(db);
         SampleDb.LoadModel(db);
-        foreach (Book b in HelpClass.allMetaObjects.OfType<Book>().Where(b => b.TableName == "Uslugi" || b.TableName == "Prozhivayushhie"))
-            b.ListOfFields.ListOfGuids.Add(b.Data.Props.Find(p => p.ColumnName == "Naimenovanie" || p.ColumnName == "FIO").ID);
         return HelpClass.allMetaObjects;
     }
 
