@@ -49,7 +49,7 @@ namespace AppEnter
             // Шаблоны печати лежат в папке Шаблоны рядом с программой: <Имя документа>.xlt и .dot
             // для печати по меткам, <Имя документа>ПоАлгоритму.xlt, .dot и .xml - для печати по алгоритму.
             documentMenu = new ToolStripMenuItem("Документ");
-            documentMenu.DropDownItems.Add("Печать в Excel", null, delegate { if (SelectedID() != null) PrintDocument.printDocument.PrintExcel(HelpClass.allMetaObjects, SelectedDocument().Name, SelectedID(), SelectedDocument().Name, true); });
+            documentMenu.DropDownItems.Add("Печать в Excel", null, delegate { if (SelectedID() != null) PrintDocument.printDocument.PrintExcel(HelpClass.allMetaObjects, SelectedDocument().Name, SelectedID(), SelectedDocument().Name, true, "SUM"); });
             documentMenu.DropDownItems.Add("Печать в Word", null, delegate { if (SelectedID() != null) PrintDocument.printDocument.PrintWord(HelpClass.allMetaObjects, SelectedDocument().Name, SelectedID(), SelectedDocument().Name); });
             documentMenu.DropDownItems.Add("Печать по алгоритму в Word", null, delegate { if (SelectedID() != null) PrintDocumentInWord.PrintDocument.PrintWord(SelectedDocument().Synonym, SelectedID(), SelectedDocument().Name + "ПоАлгоритму"); });
             documentMenu.DropDownItems.Add("Печать по алгоритму в Excel", null, delegate { if (SelectedID() != null) PrintDocumentInWord.PrintDocument.PrintExcel(SelectedDocument().Synonym, SelectedID(), SelectedDocument().Name + "ПоАлгоритму"); });
