@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Windows.Forms;
 using System.Xml;
+using AppEnter;
 using DBShell;
 using ReportGeneration;
 using Tests;
@@ -22,6 +23,8 @@ public class ReportTests {
         SampleDb.Connect(db);
         SampleDb.LoadModel(db);
     }
+
+    static readonly string[] Totals = { "Итого", "Среднее", "Наименьшее", "Наибольшее", "Количество" };
 
     static object Model(string table) {
         return HelpClass.allMetaObjects.First(o => (string)o.GetType().GetProperty("TableName").GetValue(o, null) == table);
@@ -90,6 +93,30 @@ public class ReportTests {
         Directory.Delete(dir, true);
         Assert.Equal("ReportXML", file.DocumentElement.Name);
         Assert.Equal("Таблица", file.DocumentElement["ReportType"].InnerText);
+    }
+
+    [Fact]
+    public void StoredReportOpensByNameFromTheMainWindowWithTotalsUnderItsCaptions() {
+        DataTable built;
+        Save(Charges("Итоги начислений", "KvitanciyaObOplate.Nomer <> '000000002'", out built, Totals));
+        MainForm main = new MainForm(db);
+        ToolStripMenuItem reports = (ToolStripMenuItem)main.menu.Items[3];
+        reports.ShowDropDown();
+        ToolStripItem item = reports.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Итоги начислений");
+        DataTable shown = null;
+        List<string> seen = Dialogs.Answer(() => item.PerformClick(), form => {
+            shown = (DataTable)((DataGridView)form.Controls[0]).DataSource;
+            Assert.Equal(7, ((DataGridView)form.Controls[0]).Rows.Count);
+            return DialogResult.Cancel;
+        });
+        Assert.Equal(new[] { "Итоги начислений" }, seen);
+        Assert.Equal(new object[] { "Пользование холодильником", "Проживание", null, null, null, null, "2" }, Column(shown, "Услуга"));
+        Assert.Equal(new object[] { 120.0, 900.0, 1020.0, 510.0, 120.0, 900.0, 2.0 }, Column(shown, "Начислено"));
+
+        bool opened = true;
+        seen = Dialogs.Answer(() => opened = new Report().GeneraitReport(db, "Нет такого отчета"), DialogResult.OK);
+        Assert.False(opened);
+        Assert.Equal(new[] { "Отчета с таким именем нет в БД" }, seen);
     }
 
     [Fact]
@@ -168,6 +195,16 @@ public class ReportTests {
         Assert.Equal(new object[] { 150.0, 450.0 }, Column(table, "Начислено"));
         Assert.True(report.GeneraitReportWithJoinCondition(ref table, "Начисления проживающему", null, null, new List<string> { "ALL" }));
         Assert.Equal(new object[] { 120.0, 900.0 }, Column(table, "Начислено"));
+    }
+
+    [Fact]
+    public void TotalsLeaveEmptyCellsOut() {
+        DataTable table;
+        Save(Charges("Итоги по услугам от 120 руб.", "", out table, Totals));
+        Assert.True(new Report().GeneraitReportWithJoinCondition(ref table, "Итоги по услугам от 120 руб.", null,
+            new List<Condition> { new Condition("Uslugi.Stoimost", "120", ExpressionRelation.больше_равно) }, new List<string> { "Nachisleniya" }));
+        Assert.Equal(new object[] { null, 150.0, null, 1350.0, null, 1500.0, 750.0, 150.0, 1350.0, 2.0 }, Column(table, "Начислено"));
+        Assert.Equal("5", table.Rows[9]["Услуга"]);
     }
 
     [Fact]
