@@ -1066,15 +1066,8 @@ namespace ReportGeneration
                 DataRow dataRow = Data_table.Rows.Add(obj);
                 for (int i = 0; i < fields_row_count; i++)
                 {
-                    string Name_of_the_column = "";
-                    if (reportXml.fields_row[i].TableName != "Вычисляемое_поле")
-                    {
-                        Name_of_the_column = reportXml.fields_row[i].View_Text;
-                    }
-                    else
-                    {
-                        Name_of_the_column = reportXml.fields_row[i].View_Text;
-                    }
+                    // The columns already carry their shown names (SetColumnNameFromReport).
+                    string Name_of_the_column = reportXml.fields_row[i].View_Text;
                     if (reportXml.CalculatedFields[j].Function[i] != "")
                     {
                         if (reportXml.CalculatedFields[j].Function[i] == "AVG")
