@@ -270,14 +270,20 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
-    public class Paragraphs : IEnumerable<Paragraph>
+    // A 1-based collection, as Word's are.
+    public class Items<T> : IEnumerable<T>
     {
-        readonly List<Paragraph> L;
-        internal Paragraphs(List<Paragraph> l) { L = l; }
+        readonly List<T> L;
+        internal Items(List<T> l) { L = l; }
         public int Count => L.Count;
-        public Paragraph this[int Index] => L[Index - 1];
-        public IEnumerator<Paragraph> GetEnumerator() => L.GetEnumerator();
+        public T this[int Index] => L[Index - 1];
+        public IEnumerator<T> GetEnumerator() => L.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => L.GetEnumerator();
+    }
+
+    public class Paragraphs : Items<Paragraph>
+    {
+        internal Paragraphs(List<Paragraph> l) : base(l) { }
     }
 
     public class Paragraph
@@ -315,14 +321,9 @@ namespace Microsoft.Office.Interop.Word
         }
     }
 
-    public class Tables : IEnumerable<Table>
+    public class Tables : Items<Table>
     {
-        readonly List<Table> L;
-        internal Tables(List<Table> l) { L = l; }
-        public int Count => L.Count;
-        public Table this[int Index] => L[Index - 1];
-        public IEnumerator<Table> GetEnumerator() => L.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => L.GetEnumerator();
+        internal Tables(List<Table> l) : base(l) { }
     }
 
     public class Table
