@@ -148,14 +148,7 @@ public class ReportTests {
             new object[] { "Uslugi", "Naimenovanie", true, "По возрастанию", "", "Сбоку", "", "Услуга" },
             new object[] { "KvitanciyaObOplate", "Nomer", true, "По возрастанию", "", "Вверху", "", "Квитанция" },
             new object[] { "KvitanciyaObOplate", "Nachisleniya#Summa", true, "Не учитывать", "", "В центре", "SUM", "Сумма" });
-        object[,] objects = new object[2, 2];
-        objects[0, 0] = Model("KvitanciyaObOplate");
-        objects[1, 0] = Model("Uslugi");
-        ReportFromBD builder = new ReportFromBD();
-        ReportXML report = new ReportXML();
-        Assert.True(builder.GetReport(TypeOfReport.Сводная_таблица, objects, rows, new List<string[]>(), report));
-        builder.CreateReportXml(report, "Начисления по квитанциям", "Сводная_таблица", rows, null);
-        Save(report);
+        Save(Summary("Начисления по квитанциям", rows, out _));
 
         DataTable table = null;
         Assert.True(new Report().GeneraitReportWithCondition(ref table, "Начисления по квитанциям", null, null));
@@ -214,13 +207,7 @@ public class ReportTests {
             new object[] { "KvitanciyaObOplate", "Nomer", true, "По возрастанию", "", "Сбоку", "", "Квитанция" },
             new object[] { "KvitanciyaObOplate", "IdProzhivayushhego", true, "Не учитывать", "", "Вверху", "", "Проживающий" },
             new object[] { "KvitanciyaObOplate", "Nachisleniya#Summa", true, "Не учитывать", "", "В центре", "SUM", "Сумма" });
-        object[,] objects = new object[2, 2];
-        objects[0, 0] = Model("KvitanciyaObOplate");
-        objects[1, 0] = Model("Uslugi");
-        ReportFromBD builder = new ReportFromBD();
-        ReportXML report = new ReportXML();
-        Assert.True(builder.GetReport(TypeOfReport.Сводная_таблица, objects, rows, new List<string[]>(), report));
-        builder.CreateReportXml(report, "Начисления по квитанциям и проживающим", "Сводная_таблица", rows, null);
+        ReportXML report = Summary("Начисления по квитанциям и проживающим", rows, out ReportFromBD builder);
         builder.SummaryTableFromReport(report);
         Assert.Equal(new[] { "Поле сбоку №1", "Поле сбоку №2", "1", "3" }, builder.Data_table.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
         Assert.Equal(new[] {
@@ -228,6 +215,18 @@ public class ReportTests {
             "Проживание|000000001|450|", "Проживание|000000002||450", "Проживание|000000003|450|",
             "Доступ в Интернет|000000001||", "Доступ в Интернет|000000002||150", "Доступ в Интернет|000000003||" },
             builder.Data_table.Rows.Cast<DataRow>().Select(r => string.Join("|", Cells(r))));
+    }
+
+    // A Сводная_таблица over receipts and services built from the grid's rows.
+    static ReportXML Summary(string name, DataGridViewRowCollection rows, out ReportFromBD builder) {
+        object[,] objects = new object[2, 2];
+        objects[0, 0] = Model("KvitanciyaObOplate");
+        objects[1, 0] = Model("Uslugi");
+        builder = new ReportFromBD();
+        ReportXML report = new ReportXML();
+        Assert.True(builder.GetReport(TypeOfReport.Сводная_таблица, objects, rows, new List<string[]>(), report));
+        builder.CreateReportXml(report, name, "Сводная_таблица", rows, null);
+        return report;
     }
 
     static object[] Cells(DataRow row) {
