@@ -170,6 +170,7 @@ namespace AppEnter
                 {
                     RegistryKey ServerKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(string.Format("Software\\{0}\\", Application.ProductName), true);
                     ServerKey.SetValue("DBName", connectOnEnter1.DB_SELECT.Text);
+                    ServerKey.Close();
                     this.UpdateLogins();
                 }
                 else
@@ -199,6 +200,7 @@ namespace AppEnter
                     {
                         RegistryKey ServerKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(string.Format("Software\\{0}\\", Application.ProductName), true);
                         ServerKey.SetValue("ServerName", connectOnEnter1.SERVER_SELECT.Text);
+                        ServerKey.Close();
 
                         DataTable data;
 

@@ -28,7 +28,8 @@ public class AppEnterTests {
 
     static void Type(EnterForm f, string login, string password, string server, string db) {
         Field<TextBox>(f, "LOGIN_INPUT").Text = login;
-        Field<TextBox>(f, "PASS_INPUT").Text = password;
+        TextBox pass = Field<TextBox>(f, "PASS_INPUT");
+        pass.Text = password.Substring(0, Math.Min(password.Length, pass.MaxLength)); // typed, as far as the field takes it
         f.connectOnEnter1.SERVER_SELECT.Text = server;
         f.connectOnEnter1.DB_SELECT.Text = db;
     }
@@ -43,24 +44,38 @@ public class AppEnterTests {
         Assert.Equal(new[] { Application.ProductName + " - Регистрация" }, seen);
     }
 
+    /// <summary>
+    /// This machine's SQL Server as its tools register it, so that the login's server list offers it.
+    /// </summary>
+    static void RegisterLocalServer() {
+        using (RegistryKey key = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Microsoft SQL Server\100\Tools\Shell"))
+            key.SetValue("AutoRegisteredLocalServers", "1");
+    }
+
     [Fact]
-    public void LoginIsSavedAndTheNextStartLogsInByItself() {
+    public void LoginPickedFromTheListsIsSavedWholeAndTheNextStartLogsInByItself() {
         string db = SampleDb.Create(SampleDb.SystemTables);
+        RegisterLocalServer();
         EnterForm f = FirstEnterForm();
         DialogResult r = DialogResult.None;
         var seen = Dialogs.Answer(() => r = f.ShowDialog(), form => {
-            Type(f, SampleDb.User, SampleDb.Password, SampleDb.Server, db);
+            Type(f, SampleDb.User, SampleDb.Password, "", "");
+            Field<Button>(f, "Extra").PerformClick();
+            f.connectOnEnter1.SERVER_SELECT.SelectedItem = Environment.MachineName;
+            f.connectOnEnter1.DB_SELECT.SelectedItem = db;
             Field<Button>(f, "button1").PerformClick();
             return f.DialogResult;
         });
         Assert.Equal(DialogResult.OK, r);
         Assert.Single(seen);
-        Assert.Equal(db, Program.ProductKey().GetValue("DBName"));
+        using (RegistryKey saved = Registry.CurrentUser.OpenSubKey("Software\\" + Application.ProductName + "\\"))
+            Assert.Equal(new object[] { Environment.MachineName, db, SampleDb.User }, new[] { "ServerName", "DBName", "UserName" }.Select(n => saved.GetValue(n)));
 
         Translator.CloseConnection();
         EnterForm next = Program.CreateEnterForm();
         seen = Dialogs.Answer(() => r = next.ShowDialog(), DialogResult.Cancel);
         Assert.Equal(DialogResult.OK, r);
+        Assert.Empty(seen);
         Assert.Equal(ConnectionState.Open, Translator.DBState);
         Assert.Equal(1, Convert.ToInt32(Translator.SelectScalar("Constants", "COUNT(ID)", new Translator.Condition("ConstantName", "'MainWindowState'"))));
     }
@@ -86,7 +101,7 @@ public class AppEnterTests {
     [Fact]
     public void ServerChosenUnderExtraListsItsDatabasesAndNewOnesAreMadeWithAndWithoutDemoData() {
         string db = SampleDb.Create(SampleDb.SystemTables);
-        Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Microsoft SQL Server\100\Tools\Shell").SetValue("AutoRegisteredLocalServers", "1");
+        RegisterLocalServer();
         EnterForm f = FirstEnterForm();
         string demo = "demo_" + Guid.NewGuid().ToString("N").Substring(0, 8), empty = "empty_" + Guid.NewGuid().ToString("N").Substring(0, 8);
         List<object> listed = null;
