@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using DBShell;
 using WorkWithBD;
@@ -106,14 +107,18 @@ namespace AppEnter
             DataTable rows = Translator.SelectTable(selected is Book ? ((Book)selected).TableName : ((Document)selected).TableName, columns.ToArray());
             if (rows == null)
                 return;
+            // Ссылка показывается полями ListOfFields объекта, на который она ссылается, как в экспорте.
+            ExportImport.ExportForm references = new ExportImport.ExportForm(HelpClass.allMetaObjects.OfType<Book>().First(), rowsList, HelpClass.allMetaObjects);
             foreach (DataRow row in rows.Rows)
             {
-                ListViewItem item = new ListViewItem(Convert.ToString(row[1]));
-                for (int i = 2; i < rows.Columns.Count; i++)
-                    item.SubItems.Add(Convert.ToString(row[i]));
+                string[] texts = new string[data.Props.Count];
+                for (int i = 0; i < texts.Length; i++)
+                    texts[i] = data.Props[i].DataType == "Ссылка" && row[i + 1] != DBNull.Value ? references.GetSubColumnValue(data.Props[i].ReferenceObjectGuid, Convert.ToString(row[i + 1])) : Convert.ToString(row[i + 1]);
+                ListViewItem item = new ListViewItem(texts);
                 item.Tag = row["ID"];
                 rowsList.Items.Add(item);
             }
+            references.Dispose();
         }
 
         private Document SelectedDocument()
