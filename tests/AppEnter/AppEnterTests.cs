@@ -142,6 +142,12 @@ public class AppEnterTests {
         Assert.Equal(Rows("Komnaty"), f.rowsList.Items.Count);
         Assert.Equal("101", f.rowsList.Items[0].Text);
         Assert.Equal(Translator.SelectScalar("Komnaty", "ID", new Translator.Condition("Nomer", "'101'")), f.rowsList.Items[0].Tag);
+        // A reference shows the referenced floor's number, not its key.
+        int shown = f.rowsList.Columns.Cast<ColumnHeader>().ToList().FindIndex(c => c.Text == "Этаж");
+        foreach (ListViewItem room in f.rowsList.Items) {
+            object floor = Translator.SelectScalar("Komnaty", "IdEtazha", new Translator.Condition("ID", room.Tag.ToString()));
+            Assert.Equal(Convert.ToInt32(Translator.SelectScalar("Etazhi", "Nomer", new Translator.Condition("ID", floor.ToString()))), int.Parse(room.SubItems[shown].Text));
+        }
     }
 
     [Fact]

@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Windows.Forms;
+using AppEnter;
 using DBShell;
 using ExportImport;
 using Tests;
@@ -60,15 +61,12 @@ public class ExportImportTests : IDisposable {
         Translator.InsertInto("Komnaty", new List<string> { "Nomer", "KolichestvoMest", "Ploshhad", "IdEtazha" }, new List<string> { number, places, area, floor });
     }
 
-    // The catalogue's rows as the main window lists them: one column per field, the ID in Tag.
+    // The catalogue's rows in the main window: one column per field, the ID in Tag.
     ListView List() {
-        ListView lv = new ListView { View = View.Details };
-        lv.CreateControl();
-        foreach (Prop p in rooms.Data.Props)
-            lv.Columns.Add(p.Synonym, 100);
-        foreach (DataRow row in Translator.SelectTable("Komnaty", new[] { "ID", "Nomer", "KolichestvoMest", "Ploshhad", "IdEtazha" }).Select("", "Nomer"))
-            lv.Items.Add(new ListViewItem(row.ItemArray.Skip(1).Select(Convert.ToString).ToArray()) { Tag = row["ID"] });
-        return lv;
+        MainForm f = new MainForm(db);
+        f.objectsList.SelectedItem = f.objectsList.Items.OfType<Book>().First(b => b.TableName == "Komnaty");
+        IntPtr window = f.rowsList.Handle; // its rows can be selected once it has a window
+        return f.rowsList;
     }
 
     string Made(string dir, string name) {
@@ -202,7 +200,7 @@ public class ExportImportTests : IDisposable {
         lv.Items[1].Selected = true;
         Assert.Equal(new[] { "Печатать только выбранные строки?" }, Dialogs.Answer(() => ExportListView.ShowListView("Комнаты", lv, true, true), DialogResult.No));
         Excel.Worksheet ws = Open(Made(Reports, "Комнаты.xls"));
-        Assert.Equal(new object[] { "Комнаты", null, "Номер комнаты", "Этаж", 1.0, "101", floors[0], 3.0, "201" },
+        Assert.Equal(new object[] { "Комнаты", null, "Номер комнаты", "Этаж", 1.0, "101", "001", 3.0, "201" },
             new[] { Cell(ws, 1, 1), Cell(ws, 3, 1), Cell(ws, 3, 2), Cell(ws, 3, 5), Cell(ws, 4, 1), Cell(ws, 4, 2), Cell(ws, 4, 5), Cell(ws, 6, 1), Cell(ws, 6, 2) });
 
         Dialogs.Answer(() => ExportListView.ShowListView("Комнаты", lv, false, true), DialogResult.Yes);
