@@ -104,12 +104,14 @@ public class ReportTests {
         reports.ShowDropDown();
         ToolStripItem item = reports.DropDownItems.Cast<ToolStripItem>().First(i => i.Text == "Итоги начислений");
         DataTable shown = null;
+        object[] names = null;
         List<string> seen = Dialogs.Answer(() => item.PerformClick(), form => {
             shown = (DataTable)((DataGridView)form.Controls[0]).DataSource;
-            Assert.Equal(7, ((DataGridView)form.Controls[0]).Rows.Count);
+            names = ((DataGridView)form.Controls[0]).Rows.Cast<DataGridViewRow>().Select(r => r.HeaderCell.Value).ToArray();
             return DialogResult.Cancel;
         });
         Assert.Equal(new[] { "Итоги начислений" }, seen);
+        Assert.Equal(new object[] { null, null }.Concat(Totals), names);
         Assert.Equal(new object[] { "Пользование холодильником", "Проживание", null, null, null, null, "2" }, Column(shown, "Услуга"));
         Assert.Equal(new object[] { 120.0, 900.0, 1020.0, 510.0, 120.0, 900.0, 2.0 }, Column(shown, "Начислено"));
 
