@@ -108,7 +108,7 @@ namespace AppEnter
             if (rows == null)
                 return;
             // Ссылка показывается полями ListOfFields объекта, на который она ссылается, как в экспорте.
-            ExportImport.ExportForm references = new ExportImport.ExportForm(HelpClass.allMetaObjects.OfType<Book>().First(), rowsList, HelpClass.allMetaObjects);
+            ExportImport.ExportForm references = data.Props.Exists(p => p.DataType == "Ссылка") ? new ExportImport.ExportForm(HelpClass.allMetaObjects.OfType<Book>().First(), rowsList, HelpClass.allMetaObjects) : null;
             foreach (DataRow row in rows.Rows)
             {
                 string[] texts = new string[data.Props.Count];
@@ -118,7 +118,7 @@ namespace AppEnter
                 item.Tag = row["ID"];
                 rowsList.Items.Add(item);
             }
-            references.Dispose();
+            references?.Dispose();
         }
 
         private Document SelectedDocument()
