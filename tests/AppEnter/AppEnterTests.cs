@@ -148,6 +148,11 @@ public class AppEnterTests {
             object floor = Translator.SelectScalar("Komnaty", "IdEtazha", new Translator.Condition("ID", room.Tag.ToString()));
             Assert.Equal(Convert.ToInt32(Translator.SelectScalar("Etazhi", "Nomer", new Translator.Condition("ID", floor.ToString()))), int.Parse(room.SubItems[shown].Text));
         }
+        // A room is shown by its number as it is, a document by its number as it was written.
+        f.objectsList.SelectedIndex = synonyms.IndexOf("Проживающие");
+        Assert.Equal("101", f.rowsList.Items[0].SubItems[f.rowsList.Columns.Cast<ColumnHeader>().ToList().FindIndex(c => c.Text == "Комната")].Text);
+        f.objectsList.SelectedIndex = synonyms.IndexOf("Журнал начислений и оплат");
+        Assert.Equal("000000001", f.rowsList.Items[0].SubItems[f.rowsList.Columns.Cast<ColumnHeader>().ToList().FindIndex(c => c.Text == "Квитанция")].Text);
     }
 
     [Fact]

@@ -30,6 +30,7 @@ public class ExportImportTests : IDisposable {
         SampleDb.Connect(db);
         SampleDb.LoadModel(db);
         rooms = HelpClass.allMetaObjects.OfType<Book>().First(b => b.TableName == "Komnaty");
+        Translator.ExecuteDDLCommand("DELETE FROM Prozhivayushhie");
         Translator.ExecuteDDLCommand("DELETE FROM Komnaty");
         Translator.ExecuteDDLCommand("DELETE FROM Etazhi");
         for (int i = 1; i <= 2; i++) {
@@ -62,9 +63,9 @@ public class ExportImportTests : IDisposable {
     }
 
     // The catalogue's rows in the main window: one column per field, the ID in Tag.
-    ListView List() {
+    ListView List(string table = "Komnaty") {
         MainForm f = new MainForm(db);
-        f.objectsList.SelectedItem = f.objectsList.Items.OfType<Book>().First(b => b.TableName == "Komnaty");
+        f.objectsList.SelectedItem = f.objectsList.Items.OfType<Book>().First(b => b.TableName == table);
         IntPtr window = f.rowsList.Handle; // its rows can be selected once it has a window
         return f.rowsList;
     }
@@ -85,8 +86,10 @@ public class ExportImportTests : IDisposable {
 
     // Runs ExportForm on the list: unticks the given fields, presses OK and answers the question
     // about all rows (Yes) or the selected ones (No).
-    List<string> Export(ListView lv, DialogResult allRows, params string[] untick) {
-        return Dialogs.Answer(() => new ExportForm(rooms, lv, HelpClass.allMetaObjects).ShowDialog(), f => {
+    List<string> Export(ListView lv, DialogResult allRows, params string[] untick) => Export(rooms, lv, allRows, untick);
+
+    List<string> Export(Book book, ListView lv, DialogResult allRows, params string[] untick) {
+        return Dialogs.Answer(() => new ExportForm(book, lv, HelpClass.allMetaObjects).ShowDialog(), f => {
             foreach (string c in untick)
                 ((CheckBox)f.Controls.Find(c, true)[0]).Checked = false;
             ((Button)f.AcceptButton).PerformClick();
@@ -130,9 +133,9 @@ public class ExportImportTests : IDisposable {
 
     // Opens the file in ImportForm, presses Проверка, then OK; returns the rows left after the
     // check and the dialogs' texts.
-    int Import(string file, out List<string> seen) {
+    int Import(string file, out List<string> seen, Book book = null) {
         int left = -1;
-        seen = Dialogs.Answer(() => new ImportForm(rooms, HelpClass.allMetaObjects, main).ShowDialog(), OpenFile(file), f => {
+        seen = Dialogs.Answer(() => new ImportForm(book ?? rooms, HelpClass.allMetaObjects, main).ShowDialog(), OpenFile(file), f => {
             ((Button)f.Controls["checkButton"]).PerformClick();
             left = ((ListView)f.Controls["listView1"]).Items.Count;
             ((Button)f.Controls["okButton"]).PerformClick();
@@ -155,6 +158,17 @@ public class ExportImportTests : IDisposable {
         Assert.StartsWith("В справочнике есть реквизиты не допускающие пустых значений.", seen[2]);
         Assert.Equal("Импортировано строк: 2.", seen.Last());
         Assert.Equal(new[] { "101 0 18.50 " + floors[0], "102 2 12.00 " + floors[0], "201 0 18.50 " + floors[1] }, Rooms());
+    }
+
+    [Fact]
+    public void AResidentExportedWithItsRoomIsImportedBackIntoThatRoom() {
+        Book residents = HelpClass.allMetaObjects.OfType<Book>().First(b => b.TableName == "Prozhivayushhie");
+        object room = Translator.SelectScalar("Komnaty", "ID", new Translator.Condition("Nomer", "201"));
+        Translator.InsertInto("Prozhivayushhie", new List<string> { "FIO", "IdKomnaty" }, new List<string> { "Орлов Олег", room.ToString() });
+        Export(residents, List("Prozhivayushhie"), DialogResult.Yes, "DataRozhdeniya", "Telefon", "IdGruppy", "IdKategorii");
+        Translator.ExecuteDDLCommand("DELETE FROM Prozhivayushhie");
+        Assert.Equal(1, Import(Made(Docs, "Проживающие.xls"), out List<string> seen, residents));
+        Assert.Equal(room, Translator.SelectScalar("Prozhivayushhie", "IdKomnaty", new Translator.Condition("FIO", "'Орлов Олег'")));
     }
 
     static string Word(params string[][] rows) {
