@@ -142,17 +142,18 @@ public class AppEnterTests {
         Assert.Equal(Rows("Komnaty"), f.rowsList.Items.Count);
         Assert.Equal("101", f.rowsList.Items[0].Text);
         Assert.Equal(Translator.SelectScalar("Komnaty", "ID", new Translator.Condition("Nomer", "'101'")), f.rowsList.Items[0].Tag);
+        int Column(string header) => f.rowsList.Columns.Cast<ColumnHeader>().ToList().FindIndex(c => c.Text == header);
         // A reference shows the referenced floor's number, not its key.
-        int shown = f.rowsList.Columns.Cast<ColumnHeader>().ToList().FindIndex(c => c.Text == "Этаж");
+        int shown = Column("Этаж");
         foreach (ListViewItem room in f.rowsList.Items) {
             object floor = Translator.SelectScalar("Komnaty", "IdEtazha", new Translator.Condition("ID", room.Tag.ToString()));
             Assert.Equal(Convert.ToInt32(Translator.SelectScalar("Etazhi", "Nomer", new Translator.Condition("ID", floor.ToString()))), int.Parse(room.SubItems[shown].Text));
         }
         // A room is shown by its number as it is, a document by its number as it was written.
         f.objectsList.SelectedIndex = synonyms.IndexOf("Проживающие");
-        Assert.Equal("101", f.rowsList.Items[0].SubItems[f.rowsList.Columns.Cast<ColumnHeader>().ToList().FindIndex(c => c.Text == "Комната")].Text);
+        Assert.Equal("101", f.rowsList.Items[0].SubItems[Column("Комната")].Text);
         f.objectsList.SelectedIndex = synonyms.IndexOf("Журнал начислений и оплат");
-        Assert.Equal("000000001", f.rowsList.Items[0].SubItems[f.rowsList.Columns.Cast<ColumnHeader>().ToList().FindIndex(c => c.Text == "Квитанция")].Text);
+        Assert.Equal("000000001", f.rowsList.Items[0].SubItems[Column("Квитанция")].Text);
     }
 
     [Fact]
