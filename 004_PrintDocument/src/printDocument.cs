@@ -82,7 +82,7 @@ namespace PrintDocument
                         {
                             PrintableValue = "";
                             ColName = "";
-                            foreach (var pr in DocProps.FindAll(x => x.Contains(pprop.ColumnName)))
+                            foreach (var pr in DocProps.FindAll(x => x.EndsWith("." + pprop.ColumnName) || x.EndsWith(" as " + pprop.ColumnName + x.Split('.', ' ')[1])))
                             {
                                 // Select entries are either "alias.Column" or "alias.Column as
                                 // Alias". The " as " branch runs after the alias branch, so for
@@ -123,7 +123,7 @@ namespace PrintDocument
                         {
                             DataRows = Cell.EntireRow;
                             TableStartRow = DataRows.Row;
-                            FoundedColumns = DataRows.Column;
+                            FoundedColumns = Cell.Column;
 
                             foreach (string TPProp in DocProps)
                             {
@@ -162,11 +162,9 @@ namespace PrintDocument
                                         {
                                             RowEmpty = true;
                                             RowCounter = DataRows.Row;
-                                            Cell = (Microsoft.Office.Interop.Excel.Range)ws.Cells[DataRows.Row, DataRows.Column];
+                                            Cell = (Microsoft.Office.Interop.Excel.Range)ws.Cells[DataRows.Row, FoundedColumns];
                                             // The last record reuses the marked row, so the EMPTY
-                                            // mark is removed from the column where the mark row
-                                            // was found. This step relies on that cell holding a
-                                            // value.
+                                            // mark is removed from the cell where it was found.
                                             Cell.Value2 = Cell.Value2.ToString().Replace("<" + TP.Name + "_EMPTY>", "");
                                         }
 
@@ -202,7 +200,7 @@ namespace PrintDocument
                                                     //Копирование форматирования ячейки заголовка табличной части
                                                     if (FrostBordersExist)
                                                     {
-                                                        CopyCellsBorders(ws.Range[Cell, ws.Cells[Cell.Row, Cell.Column + (CWStartPos > 0 ? CWStartPos - 1 : 0)]], ws.Range[ws.Cells[Cell.Row - 1, Cell.Column + (CWStartPos > 0 ? CWStartPos - 1 : 0)], ws.Cells[Cell.Row - 1, Cell.Column + (CWStartPos > 0 ? CWStartPos - 1 : 0)]]);
+                                                        CopyCellsBorders(ws.Range[Cell, ws.Cells[Cell.Row, Cell.Column + (CWStartPos > 0 ? CWStartPos - 1 : 0)]], ws.Range[ws.Cells[Cell.Row - 1, Cell.Column], ws.Cells[Cell.Row - 1, Cell.Column + (CWStartPos > 0 ? CWStartPos - 1 : 0)]]);
                                                     }
                                                     // From here on Cell points at the inserted row, so
                                                     // the value and alignment below are written there
@@ -216,10 +214,10 @@ namespace PrintDocument
                                                 string PrintableValue = string.Empty;
                                                 //В случае заполнения єдфмшки подбираем в табличке свойство, которое соответствует текущей позиции столбца, заполняем яч.
                                                 string ColName = "";
-                                                // A match uses Contains, so a property name that is
-                                                // a substring of another property's select entry
-                                                // also picks up that entry's value.
-                                                foreach (var pr in TablePartsProps.FindAll(x => x.Contains(DocProps[i])))
+                                                // A property's select entries are its own column
+                                                // (alias.Column) or, for a reference, the referenced
+                                                // fields (alias.Field as ColumnField).
+                                                foreach (var pr in TablePartsProps.FindAll(x => x.EndsWith("." + DocProps[i]) || x.EndsWith(" as " + DocProps[i] + x.Split('.', ' ')[1])))
                                                 {
                                                     if (pr.Contains("tp" + TP.TableName.Substring(0, 1) + "."))
                                                         ColName = pr.Substring(pr.IndexOf("tp" + TP.TableName.Substring(0, 1) + ".") + ("tp" + TP.TableName.Substring(0, 1) + ".").Length);
@@ -280,7 +278,7 @@ namespace PrintDocument
                                 {
                                     // When there is no data, the marked row is removed so that the
                                     // raw marks are not printed.
-                                    Cell.EntireRow.Delete(XlDeleteShiftDirection.xlShiftUp);
+                                    DataRows.Delete(XlDeleteShiftDirection.xlShiftUp);
                                 }
                             }
                         }
@@ -414,7 +412,9 @@ namespace PrintDocument
                     object Obj = null;
                     string TableName = GetReferenceTableName(Model, pprop.ReferenceObjectGuid, out Obj);
                     //Подбираем ID и свойствам, не являющихся табличными ссылками - собираем условия and
-                    Sources.Add(TableName.Substring(1) + " as " + TableName.Substring(0, 2));
+                    // Each reference gets its own alias, numbered by its place among the sources.
+                    string Alias = TableName.Substring(0, 2) + Sources.Count;
+                    Sources.Add(TableName.Substring(1) + " as " + Alias);
 
                     List<WorkWithBD.Prop> p0 = new List<WorkWithBD.Prop> { };
                     List<string> p1 = new List<string> { };
@@ -440,12 +440,12 @@ namespace PrintDocument
                     {
                         WorkWithBD.Prop innerProp = p0.Find(pd => pd.ID == refProp);
                         if (innerProp != null)                        
-                            Props.Add(string.Format("{0}.{1} as {2}", TableName.Substring(0, 2), innerProp.ColumnName, pprop.ColumnName + innerProp.ColumnName));
+                            Props.Add(string.Format("{0}.{1} as {2}", Alias, innerProp.ColumnName, pprop.ColumnName + innerProp.ColumnName));
                     }
 
                     // The referenced row is joined through its ID, which equals the reference
                     // column of the document.
-                    Conditions.Add(new DBShell.Translator.Condition(TableName.Substring(0, 2) + ".ID",
+                    Conditions.Add(new DBShell.Translator.Condition(Alias + ".ID",
                         "d" + DOC.TableName.Substring(0, 1) + "." + pprop.ColumnName,
                         "AND"));
                 }
@@ -489,7 +489,9 @@ namespace PrintDocument
                     object Obj = null;
                     string TableName = GetReferenceTableName(Model, prop.ReferenceObjectGuid, out Obj);
                     //Подбираем ID и свойствам, не являющихся табличными ссылками - собираем условия and
-                    Sources.Add(TableName.Substring(1) + " as " + TableName.Substring(0, 2));
+                    // Each reference gets its own alias, numbered by its place among the sources.
+                    string Alias = TableName.Substring(0, 2) + Sources.Count;
+                    Sources.Add(TableName.Substring(1) + " as " + Alias);
 
 
                     List<WorkWithBD.Prop> p0 = new List<WorkWithBD.Prop> { };
@@ -516,10 +518,10 @@ namespace PrintDocument
                     {
                         WorkWithBD.Prop innerProp = p0.Find(pd => pd.ID == refProp);
                         if (innerProp != null)
-                            Props.Add(string.Format("{0}.{1} as {2}", TableName.Substring(0, 2), innerProp.ColumnName, prop.ColumnName + innerProp.ColumnName));
+                            Props.Add(string.Format("{0}.{1} as {2}", Alias, innerProp.ColumnName, prop.ColumnName + innerProp.ColumnName));
                     }
 
-                    Conditions.Add(new DBShell.Translator.Condition(TableName.Substring(0, 2) + ".ID",
+                    Conditions.Add(new DBShell.Translator.Condition(Alias + ".ID",
                         string.Format("{0}.{1}","tp" + TP.TableName.Substring(0, 1), prop.ColumnName)));
                 }
             }

@@ -60,6 +60,14 @@ public class PrintingTests {
         return d.Paragraphs.Select(p => p.Range.Text.TrimEnd('\a').TrimEnd('\r')).ToList();
     }
 
+    // A copy of a file in Шаблоны under another name, with its texts replaced pairwise.
+    static void Variant(string file, string name, params string[] replace) {
+        string text = File.ReadAllText(Path.Combine(Templates, file));
+        for (int i = 0; i < replace.Length; i += 2)
+            text = text.Replace(replace[i], replace[i + 1]);
+        File.WriteAllText(Path.Combine(Templates, name + Path.GetExtension(file)), text);
+    }
+
     [Fact]
     public void ExcelTemplateGetsTheHeaderTheReferenceEachChargeInOrderAndTheTotalAsAFormula() {
         string xls = Fresh(Path.Combine(Templates, Receipt + ".xls"));
@@ -137,5 +145,31 @@ public class PrintingTests {
         Assert.Equal(new[] { "Отсутствует файл шаблона для данного документа", "Отсутствует файл шаблона для данного документа",
             "Отсутствует XML файл с инструкцией заполнения шаблона для данного документа" }, seen);
         Assert.Empty(Directory.GetFiles(Saved, Synonym + " 000000001*"));
+    }
+
+    [Fact]
+    public void AnEmptyMarkBesideTheChargesIsRemovedAndWithoutChargesItsRowGoesAlsoWhenTheLastColumnHasNoMark() {
+        List<object> model = Model();
+        // The sum has no mark; the EMPTY mark stands alone in its column.
+        Variant(Receipt + ".xlt", "БезСуммы", "&lt;Начисления_EMPTY&gt;&lt;Начисления_IdUslugi&gt;", "&lt;Начисления_IdUslugi&gt;",
+            "&lt;Начисления_Summa&gt;", "&lt;Начисления_EMPTY&gt;");
+        string xls = Fresh(Path.Combine(Templates, "БезСуммы.xls"));
+        PrintDocument.printDocument.PrintExcel(model, Receipt, "1", "БезСуммы", true);
+        Assert.Equal(new[] { "Проживание|1", "Пользование холодильником|1" }, Sheet(xls).Skip(5).Take(2));
+        PrintDocument.printDocument.PrintExcel(model, Receipt, EmptyReceipt(), "БезСуммы", true);
+        Assert.Equal("|Итого:|#Начисления_SUM", Sheet(xls)[5]);
+    }
+
+    [Fact]
+    public void ARoomsOccupancyShowsItsOwnNumberAndEachOfTwoRoomsItRefersTo() {
+        List<object> model = Model();
+        Translator.ExecuteDDLCommand("ALTER TABLE ZanyatostKomnat ADD IdKomnatyPrezhnej int");
+        Translator.Update("ZanyatostKomnat", new List<string> { "IdKomnatyPrezhnej" }, new List<string> { "2" }, new Translator.Condition("ID", "1", ExpressionRelation.EQUAL));
+        WorkWithBD.Document occupancy = model.OfType<WorkWithBD.Document>().First(d => d.TableName == "ZanyatostKomnat");
+        occupancy.Data.Props.Add(new Prop { ColumnName = "IdKomnatyPrezhnej", DataType = "Ссылка", ReferenceObjectGuid = occupancy.Data.Props.Find(p => p.ColumnName == "IdKomnaty").ReferenceObjectGuid });
+        Variant(Receipt + ".xlt", "Занятость", "Квитанция об оплате", "Занятость", "от &lt;Data&gt;", "Комната &lt;IdKomnaty&gt;, прежняя &lt;IdKomnatyPrezhnej&gt;");
+        string xls = Fresh(Path.Combine(Templates, "Занятость.xls"));
+        PrintDocument.printDocument.PrintExcel(model, occupancy.Name, "1", "Занятость", true);
+        Assert.Equal(new[] { "Занятость № 000000001", "Комната 101, прежняя 102", "Проживающий: Иванов Иван Иванович" }, Sheet(xls).Take(3));
     }
 }
