@@ -153,7 +153,7 @@ namespace PrintDocumentInWord
                     object obj_0 = WdOriginalFormat.wdOriginalDocumentFormat;
                     object obj_1 = WdSaveOptions.wdDoNotSaveChanges;
                     object obj_2 = System.Type.Missing;
-                    wordapplication.Quit(ref obj_0, ref obj_1, ref obj_2);
+                    wordapplication.Quit(ref obj_1, ref obj_0, ref obj_2);
                     wordapplication = null;
                     MessageBox.Show("Не удалось открыть файл шаблона", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                     return false;
@@ -532,9 +532,7 @@ namespace PrintDocumentInWord
                                 if (othertablefieldstype == "Число")
                                 {
                                     DataRow SearchRow = (DataRow)Tables.Find(p => p[0].ToString() == othertablename)[1];
-                                    // Without <conditiontype> the number condition means equality,
-                                    // and the field is unboxed straight to int. It must therefore
-                                    // be stored as a 32-bit integer.
+                                    // Without <conditiontype> the number condition means equality.
                                     if (Condition.GetElementsByTagName("conditiontype")[0] != null)
                                     {
                                         string relation = Condition.GetElementsByTagName("conditiontype")[0].InnerText;
@@ -586,7 +584,7 @@ namespace PrintDocumentInWord
                                     }
                                     else
                                     {
-                                        if ((int)SearchRow[fieldname] != Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
+                                        if (Convert.ToInt32(SearchRow[fieldname]) != Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
                                         {
                                             ReadTable = false;
                                         }
@@ -646,7 +644,9 @@ namespace PrintDocumentInWord
                                 int CharType = Convert.ToInt32(field.GetElementsByTagName("chartype")[0].InnerText);
 
                                 object SqlValue = null;
-                                if (Sql != null)
+                                // A table left unread by its usage condition gives its query
+                                // fields empty values too, as their %field% rows are missing.
+                                if (Sql != null && ReadTable)
                                 {
                                     string fieldName = "";
                                     string fieldTable = "";
@@ -862,42 +862,42 @@ namespace PrintDocumentInWord
                                         string relation = Condition.GetElementsByTagName("conditiontype")[0].InnerText;
                                         if (relation == "равенство")
                                         {
-                                            if ((int)SearchRow[fieldname] != Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
+                                            if (Convert.ToInt32(SearchRow[fieldname]) != Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
                                             {
                                                 ReadTable = false;
                                             }
                                         }
                                         else if (relation == "больше")
                                         {
-                                            if ((int)SearchRow[fieldname] <= Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
+                                            if (Convert.ToInt32(SearchRow[fieldname]) <= Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
                                             {
                                                 ReadTable = false;
                                             }
                                         }
                                         else if (relation == "меньше")
                                         {
-                                            if ((int)SearchRow[fieldname] >= Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
+                                            if (Convert.ToInt32(SearchRow[fieldname]) >= Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
                                             {
                                                 ReadTable = false;
                                             }
                                         }
                                         else if (relation == "большеравно")
                                         {
-                                            if ((int)SearchRow[fieldname] < Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
+                                            if (Convert.ToInt32(SearchRow[fieldname]) < Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
                                             {
                                                 ReadTable = false;
                                             }
                                         }
                                         else if (relation == "меньшеравно")
                                         {
-                                            if ((int)SearchRow[fieldname] > Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
+                                            if (Convert.ToInt32(SearchRow[fieldname]) > Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
                                             {
                                                 ReadTable = false;
                                             }
                                         }
                                         else if (relation == "неравно")
                                         {
-                                            if ((int)SearchRow[fieldname] == Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
+                                            if (Convert.ToInt32(SearchRow[fieldname]) == Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
                                             {
                                                 ReadTable = false;
                                             }
@@ -905,7 +905,7 @@ namespace PrintDocumentInWord
                                     }
                                     else
                                     {
-                                        if ((int)SearchRow[fieldname] != Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
+                                        if (Convert.ToInt32(SearchRow[fieldname]) != Convert.ToInt32(Condition.GetElementsByTagName("value")[0].InnerText))
                                         {
                                             ReadTable = false;
                                         }
@@ -1052,7 +1052,11 @@ namespace PrintDocumentInWord
                     String ParText = CurPar.Range.Text;
 
                     int Pos1 = ParText.IndexOf('<'); //левая угловая скобка для метки
-                    int Pos2 = ParText.IndexOf('>'); //правая угловая скобка для метки
+                    int Pos2 = ParText.IndexOf('>', Pos1); //правая угловая скобка для метки
+                    if (Pos2 < 0)
+                    {
+                        break;
+                    }
                     string mark = ParText.Substring(Pos1 + 1, Pos2 - Pos1 - 1); //вытаскиваем номер метки	
 
                     // Only marks of at most three characters count as label numbers, so labels run
@@ -1159,8 +1163,8 @@ namespace PrintDocumentInWord
                 while ((range = FindByMark(findstr)) != null)
                 {
                     string Cur_text = range.Value2.ToString();
-                    int Pos1 = Cur_text.IndexOf('<') - 1; //левая угловая скобка для метки
-                    int Pos2 = Cur_text.IndexOf('>') + 1; //правая угловая скобка для метки
+                    int Pos1 = Cur_text.IndexOf(findstr) - 1; //левая угловая скобка для метки
+                    int Pos2 = Cur_text.IndexOf(findstr) + findstr.Length; //правая угловая скобка для метки
                     // Underscores and line-break characters next to the mark in the cell are added
                     // to findstr. The whole drawn line is then swapped for the padded value.
                     while (Pos1 >= 0 && (Cur_text[Pos1] == '_' || Cur_text[Pos1] == 11))
@@ -1261,7 +1265,8 @@ namespace PrintDocumentInWord
                             double sum = 0;
                             for (int i = 0; i < table_row_count; i++)
                             {
-                                sum += Convert.ToDouble(SqlTable.Rows[i][j]);
+                                if (!Convert.IsDBNull(SqlTable.Rows[i][j]))
+                                    sum += Convert.ToDouble(SqlTable.Rows[i][j]);
                             }
 
                             char new_word = (char)(65 + column + j - 1);

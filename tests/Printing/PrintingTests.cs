@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
+using System.Xml;
 using DBShell;
 using Microsoft.Office.Interop.Excel;
 using Tests;
@@ -171,5 +172,36 @@ public class PrintingTests {
         string xls = Fresh(Path.Combine(Templates, "Занятость.xls"));
         PrintDocument.printDocument.PrintExcel(model, occupancy.Name, "1", "Занятость", true);
         Assert.Equal(new[] { "Занятость № 000000001", "Комната 101, прежняя 102", "Проживающий: Иванов Иван Иванович" }, Sheet(xls).Take(3));
+    }
+
+    [Fact]
+    public void ByTheAlgorithmUsageConditionsOnTheSumDecideWhichTablesAreRead() {
+        Model();
+        XmlDocument x = new XmlDocument();
+        x.Load(Path.Combine(Templates, ByAlgorithm + ".xml"));
+        // The resident is read for a sum of 510, the charges' count and sum for one over 1000 only, the charges for one over 0.
+        string[] usage = { "<value>510</value>", "<conditiontype>больше</conditiontype><value>1000</value>", "<conditiontype>больше</conditiontype><value>0</value>" };
+        for (int i = 0; i < 3; i++)
+            x.GetElementsByTagName("joinconditions")[i].InnerXml += "<joincondition><type>Условие использования</type><field>Summa</field>"
+                + "<table>KvitanciyaObOplate</table><fieldstype>Число</fieldstype>" + usage[i] + "</joincondition>";
+        x.Save(Path.Combine(Templates, "ПоУсловиям.xml"));
+        Variant(ByAlgorithm + ".dot", "ПоУсловиям", "Начислено услуг:", "Начислено услуг (&gt; 0):");
+        string doc = Fresh(Path.Combine(Saved, Synonym + " 000000001.doc"));
+        Assert.Empty(Dialogs.Answer(() => Assert.True(PrintDocumentInWord.PrintDocument.PrintWord(Synonym, "1", "ПоУсловиям")), DialogResult.OK));
+        Assert.Equal(new[] { "Проживающий: Иванов Иван Иванович", "Начислено услуг (> 0):     на сумму     руб." }, Paragraphs(doc).Skip(3).Take(2));
+    }
+
+    [Fact]
+    public void ByTheAlgorithmALabelAfterAnotherMarkTakesItsLineAndAChargeWithoutASumAddsNothing() {
+        Model();
+        string id = EmptyReceipt();
+        Translator.InsertInto("Nachisleniya", new List<string> { "FORKEY", "IdUslugi", "Kolichestvo", "Summa" }, new List<string> { id, "1", "1", null });
+        Variant(ByAlgorithm + ".xml", "НомерПослеДаты");
+        Variant(ByAlgorithm + ".xlt", "НомерПослеДаты", "Квитанция об оплате № &lt;1&gt; от &lt;2&gt;", "от &lt;2&gt; № &lt;1&gt;___");
+        string xls = Fresh(Path.Combine(Saved, Synonym + " 000000004.xls"));
+        Assert.Empty(Dialogs.Answer(() => Assert.True(PrintDocumentInWord.PrintDocument.PrintExcel(Synonym, id, "НомерПослеДаты")), DialogResult.OK));
+        List<string> rows = Sheet(xls);
+        Assert.Equal("от " + new DateTime(2008, 11, 10).ToString("d MMMM yyyy") + " № 000000004", rows[1]);
+        Assert.Equal(new[] { "Проживание|1", "|Итого:|0" }, rows.Skip(5).Take(2));
     }
 }
