@@ -93,6 +93,9 @@ partial class Session
         }
         if (w0 == "delete" && w1 != "from") t.Insert(1, new('w', "FROM"));
 
+        // A word that qualifies a name (dO.ID) is a name, also where it is defined (AS dO), even when
+        // PostgreSQL reserves it.
+        var qualifiers = t.Where((k, i) => k.Kind == 'w' && P(t, i + 1) == ".").Select(k => k.Text.ToLowerInvariant()).ToHashSet();
         var o = new StringBuilder();
         var closing = new Dictionary<int, string>();
         for (int i = 0; i < t.Count; i++)
@@ -134,7 +137,7 @@ partial class Session
                     if (depth == 0) { closing[j] = ", 'CONNECT') THEN 1 ELSE 0 END)"; break; }
                 }
             }
-            else if (keywords.Contains(w)) { }
+            else if (keywords.Contains(w) && !qualifiers.Contains(w)) { }
             else if (P(t, i + 1) == "(" && Word(t, i - 1) is not ("table" or "into" or "references") && !Names.ContainsKey(s)) { }
             else s = Name(s);
             if (s.Length > 0 && o.Length > 0 && s != "." && o[^1] != '.') o.Append(' ');
