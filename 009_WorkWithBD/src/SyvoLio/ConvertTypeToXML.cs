@@ -12,8 +12,9 @@ namespace SyvoLio
 {
     /// <summary>
     /// Writes an object graph to XML and fills an existing object back from it through its public
-    /// properties. Each property becomes an element named after it, with a Type attribute. Reading
-    /// matches elements by name only and never reads that attribute.
+    /// properties. Each property becomes an element named after it, with a Type attribute; a null
+    /// nested object is left out. Reading matches elements by name only and never reads that
+    /// attribute.
     /// </summary>
     class ConvertTypeToXML
     {
@@ -80,12 +81,12 @@ namespace SyvoLio
                     // \конец cохраняем тип элемента до преобразования его в строчный элемент
 
                     // преобразовываем любой элемент в строчный элемент
-                    xmlElem.InnerText = property.GetValue(Myobject, null).ToString();
+                    xmlElem.InnerText = Convert.ToString(property.GetValue(Myobject, null));
                     Element.AppendChild(xmlElem);
                 }
                 // если элемент класса является другим классом
                 if (!(property.PropertyType.Namespace.ToString().Contains("System")) 
-                    & !(property.PropertyType.ToString().Contains("List")))
+                    & !(property.PropertyType.ToString().Contains("List")) & property.GetValue(Myobject, null) != null)
                 {
                     xmlElem = doc.CreateElement(property.Name.ToString());
                     // сохраняем тип элемента до преобразования его в строчный элемент
@@ -222,7 +223,7 @@ namespace SyvoLio
                     Type TypeOfElem = property.PropertyType;
                     object valueObj = new Object();
                     valueObj = Convert.ChangeType(ValueElement.InnerText, TypeOfElem);
-                    property.SetValue(Myobject, valueObj, null); 
+                    property.SetValue(Myobject, valueObj, null);
                 }
                  // если элемент класса является другим классом
                 if (!(property.PropertyType.Namespace.ToString().Contains("System"))
@@ -297,7 +298,7 @@ namespace SyvoLio
                             // проходимся циклом по всем элементам
                             foreach (XmlElement item in ListElement.ChildNodes)
                             {
-                                FirstParamObject = Convert.ChangeType(item.InnerText, ParamItemType);
+                                FirstParamObject = System.ComponentModel.TypeDescriptor.GetConverter(ParamItemType).ConvertFromString(item.InnerText);
                                 addMethod.Invoke(ObjectClass, new object[] { FirstParamObject });
                             }
                         }
