@@ -13,8 +13,8 @@ namespace SyvoLio
     /// <summary>
     /// Writes an object graph to XML and fills an existing object back from it through its public
     /// properties. Each property becomes an element named after it, with a Type attribute; a null
-    /// nested object is left out. Reading matches elements by name only and never reads that
-    /// attribute.
+    /// nested object is left out. Reading matches child elements by name only and never reads that
+    /// attribute; a property without its element keeps its value.
     /// </summary>
     class ConvertTypeToXML
     {
@@ -214,11 +214,9 @@ namespace SyvoLio
                 // если элемент klassa является системный тип.
                 if (property.PropertyType.Namespace == "System" && !property.PropertyType.ToString().Contains("List"))
                 {
-                    // GetElementsByTagName searches all descendants in document order. This takes
-                    // the first element with the property's name at any depth, not necessarily a
-                    // direct child.
-                    XmlNodeList nameNodeList = Element.GetElementsByTagName(property.Name.ToString());
+                    XmlNodeList nameNodeList = Element.SelectNodes(property.Name.ToString());
                     XmlElement ValueElement = (nameNodeList.Count>0)?((nameNodeList[0]) as XmlElement):null;
+                    if (ValueElement == null) continue;
                     // преобразовываем любой элемент в строчный элемент
                     Type TypeOfElem = property.PropertyType;
                     object valueObj = new Object();
@@ -229,8 +227,9 @@ namespace SyvoLio
                 if (!(property.PropertyType.Namespace.ToString().Contains("System"))
                     & !(property.PropertyType.ToString().Contains("List")))
                 {
-                    XmlNodeList nameNodeList = Element.GetElementsByTagName(property.Name.ToString());
+                    XmlNodeList nameNodeList = Element.SelectNodes(property.Name.ToString());
                     XmlElement ValueElement = (nameNodeList.Count > 0) ? ((nameNodeList[0]) as XmlElement) : null;
+                    if (ValueElement == null) continue;
                     // конструируем объект соответсвующего типа
                     object ObjectClass = property.GetValue(Myobject, null);
                     // Если элемент является объектом, биндинг которого mode = onewaytosourse в момент создания на форме 
@@ -272,8 +271,9 @@ namespace SyvoLio
                 if ((property.PropertyType.Namespace.ToString().Contains("System"))
                     & (property.PropertyType.ToString().Contains("List")))
                 {
-                    XmlNodeList nameNodeList = Element.GetElementsByTagName(property.Name.ToString());
+                    XmlNodeList nameNodeList = Element.SelectNodes(property.Name.ToString());
                     XmlElement ListElement = (nameNodeList.Count > 0) ? ((nameNodeList[0]) as XmlElement) : null;
+                    if (ListElement == null) continue;
                     // конструируем объект соответсвующего типа
                     object ObjectClass = property.GetValue(Myobject, null);
                     Type ObjectType = ObjectClass.GetType();
