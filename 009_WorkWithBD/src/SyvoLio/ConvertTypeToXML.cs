@@ -220,7 +220,7 @@ namespace SyvoLio
                     // преобразовываем любой элемент в строчный элемент
                     Type TypeOfElem = property.PropertyType;
                     object valueObj = new Object();
-                    valueObj = Convert.ChangeType(ValueElement.InnerText, TypeOfElem);
+                    valueObj = System.ComponentModel.TypeDescriptor.GetConverter(TypeOfElem).ConvertFromString(ValueElement.InnerText);
                     property.SetValue(Myobject, valueObj, null);
                 }
                  // если элемент класса является другим классом
