@@ -221,7 +221,7 @@ namespace SyvoLio
                     Type TypeOfElem = property.PropertyType;
                     object valueObj = new Object();
                     valueObj = System.ComponentModel.TypeDescriptor.GetConverter(TypeOfElem).ConvertFromString(ValueElement.InnerText);
-                    property.SetValue(Myobject, valueObj, null);
+                    if (property.CanWrite) property.SetValue(Myobject, valueObj, null);
                 }
                  // если элемент класса является другим классом
                 if (!(property.PropertyType.Namespace.ToString().Contains("System"))
@@ -265,7 +265,7 @@ namespace SyvoLio
 
                     // конструируем класс из XML
                     Reflection_Class_XML(ref ObjectClass, ValueElement);
-                    property.SetValue(Myobject, ObjectClass, null);
+                    if (property.CanWrite) property.SetValue(Myobject, ObjectClass, null);
                 }
                 // если элемент класса является класом List\Array
                 if ((property.PropertyType.Namespace.ToString().Contains("System"))
@@ -354,7 +354,7 @@ namespace SyvoLio
                         }
                     }
                     // перезаполняем свойство
-                    property.SetValue(Myobject, ObjectClass, null);
+                    if (property.CanWrite) property.SetValue(Myobject, ObjectClass, null);
 
                 }
             }
