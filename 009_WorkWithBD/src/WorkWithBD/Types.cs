@@ -859,8 +859,8 @@ namespace WorkWithBD
         /// Конструктор
         public Document()
         {
-            // Numeration is not created by this constructor or by the (Name, Synonym) one. Only
-            // Document(string) sets it, so code reading Numeration must allow for null.
+            // Numeration is not created by this constructor. Document(string) and
+            // Document(string, string) set it, so code reading Numeration must allow for null.
             Data = new Data();
             Tabs = new List<Tabs>();
             ID = "0";
@@ -882,6 +882,7 @@ namespace WorkWithBD
             // Assigned after Name so the given synonym replaces the derived one.
             this.Synonym = Synonym;
             Comment = "";
+            Numeration = new Numeration();
             Data = new Data();
             Tabs = new List<Tabs>();
 
