@@ -99,7 +99,7 @@ namespace WorkWithBD
         static Transaction()
         {
             // The static constructor runs once per process, so GuidToName lives for the whole
-            // session.
+            // session; each configuration read refills it.
             GuidToNameDictionary.GuidToName = new Dictionary<string, string>();
             GuidToNameDictionary.ListOfNames = new List<string>();
         }
@@ -269,6 +269,7 @@ namespace WorkWithBD
         public static void GetObjectsFromXMLFiles(List<object> ObjectList, string PathConfiguration)
         {
             ObjectList.Clear();
+            GuidToNameDictionary.GuidToName.Clear();
 
             XmlDocument mainXmlDoc = new XmlDocument();
             mainXmlDoc.Load(PathConfiguration + "\\main.xml");
@@ -292,8 +293,8 @@ namespace WorkWithBD
                     //Record Document
                     string item7_name = (xmlDocument7.GetElementsByTagName(ObjectCategoryName)[0] as XmlElement).GetElementsByTagName("TableName")[0].InnerText;
                     // Dictionary.Add throws on a duplicate key, so every MetaObject ID must be
-                    // unique across all categories. The IDs also must not already be in GuidToName
-                    // from an earlier load, since nothing here removes them.
+                    // unique across all categories. GuidToName is emptied above, so it holds this
+                    // configuration's objects alone.
                     GuidToNameDictionary.GuidToName.Add(id.ToString(), item7_name);
                 }
             }
