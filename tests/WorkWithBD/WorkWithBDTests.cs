@@ -183,6 +183,26 @@ public class ModelTests {
         Assert.Equal("Mebel", back.Data.TableParts[0].TableName);
         Assert.Equal(2, back.Data.TableParts[0].Props[1].Precision + back.Data.Props[1].Precision);
     }
+
+    [Fact]
+    public void NullsNullablesReadOnlyAndMissingElementsComeBackFromXml() {
+        Guid room = Guid.NewGuid();
+        XmlDocument xml = (XmlDocument)Model.Xml("AnyTypeToXML", new Stay { Before = new Stay { Note = "Комната 101", Floor = 1 }, Room = room });
+        xml.DocumentElement.RemoveChild(xml.DocumentElement["Floor"]);
+        Stay back = new Stay();
+        Model.Xml("XMLToAnyType", back, xml);
+        Assert.Equal(new object[] { room, null, "", 1, null }, new object[] { back.Room, back.Floor, back.Note, back.Before.Floor, back.Before.Before });
+        Assert.Contains("<NumLength Type=\"Int32\">9</NumLength>", ((XmlDocument)Model.Xml("AnyTypeToXML", new Document("Заявление", "Заявление о заселении"))).OuterXml);
+    }
+
+    [Fact]
+    public void ConfigurationIsReadAgain() {
+        string dir = Model.WriteConfiguration(Model.Dormitory());
+        List<object> objects = new List<object>();
+        Transaction.GetObjectsFromXMLFiles(objects, dir);
+        Transaction.GetObjectsFromXMLFiles(objects, dir);
+        Assert.Equal(3, objects.Count);
+    }
 }
 
 public class FirebirdCreateTests : CreateTests {
@@ -238,5 +258,15 @@ public class SqlServerCreateTests : CreateTests {
         Assert.ThrowsAny<Exception>(() => Translator.InsertInto("ZHilcy", L("FORKEY"), L("999")));
         Assert.Equal(((XmlDocument)Model.Xml("AnyTypeToXML", rooms)).OuterXml,
             Translator.SelectScalar("MetaObjects", "ObjectDefinition", new Translator.Condition("ObjectID", "'" + rooms.ID + "'")));
+    }
+}
+
+namespace Tests {
+    public class Stay {
+        public Stay Before { get; set; }
+        public string Note { get; set; }
+        public Guid Room { get; set; }
+        public int? Floor { get; set; }
+        public int Nights { get { return 3; } }
     }
 }
