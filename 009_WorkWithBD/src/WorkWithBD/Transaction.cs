@@ -1110,10 +1110,14 @@ namespace WorkWithBD
             {
                 if (MyHierarchy.IsHierarchy)
                 {
-                    command = "ALTER TABLE " + TableName + " ADD Parent int NOT NULL";
+                    // Rows already in the table get 0 through a default that is dropped at once,
+                    // so the columns end as Create_Table makes them.
+                    command = "ALTER TABLE " + TableName + " ADD Parent int NOT NULL CONSTRAINT DF__" + TableName + "__Parent DEFAULT 0";
                     command_for_transaction.Add(command);
-                    command = "ALTER TABLE " + TableName + " ADD IsGroup bit NOT NULL";
+                    command = "ALTER TABLE " + TableName + " ADD IsGroup bit NOT NULL CONSTRAINT DF__" + TableName + "__IsGroup DEFAULT 0";
                     command_for_transaction.Add(command);
+                    command_for_transaction.Add("ALTER TABLE " + TableName + " DROP CONSTRAINT DF__" + TableName + "__Parent");
+                    command_for_transaction.Add("ALTER TABLE " + TableName + " DROP CONSTRAINT DF__" + TableName + "__IsGroup");
                     //добавляем строку с действием транзации
                     to_user = "Добавление в таблицу " + TableName + " столбцов Parent и IsGroup";
                     command_for_user.Add(to_user);
