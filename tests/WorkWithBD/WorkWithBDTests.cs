@@ -259,6 +259,19 @@ public class SqlServerCreateTests : CreateTests {
         Assert.Equal(((XmlDocument)Model.Xml("AnyTypeToXML", rooms)).OuterXml,
             Translator.SelectScalar("MetaObjects", "ObjectDefinition", new Translator.Condition("ObjectID", "'" + rooms.ID + "'")));
     }
+
+    [Fact]
+    public void HierarchyTurnedOnOverExistingRows() {
+        object[] objects = Model.Dormitory();
+        Book rooms = (Book)objects[1];
+        Dialogs.Answer(() => Transaction.Create_BD(Model.WriteConfiguration(objects)), DialogResult.Yes);
+        Translator.InsertInto("Komnaty", L("Nomer"), L("101"));
+        rooms.Hierarchy.IsHierarchy = true;
+        bool ok = false;
+        Dialogs.Answer(() => ok = Transaction.AddObjectToBD(rooms, false), DialogResult.Yes);
+        Assert.True(ok);
+        Assert.Equal(0, Convert.ToInt32(Translator.SelectScalar("Komnaty", "Parent")));
+    }
 }
 
 namespace Tests {
