@@ -201,7 +201,7 @@ namespace WorkWithBD
                     command.ExecuteNonQuery();
                     command.CommandText = detach;
                     command.ExecuteNonQuery();
-                    SQLConnection.Close();
+                    connect.Close();
                     return true;
                 }
                 catch (Exception ex)
