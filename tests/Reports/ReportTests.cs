@@ -12,6 +12,7 @@ using ReportGeneration;
 using Tests;
 using WorkWithBD;
 using Xunit;
+using ReportTestTypes;
 using Condition = DBShell.Translator.Condition;
 
 public class ReportTests {
@@ -203,6 +204,39 @@ public class ReportTests {
     }
 
     [Fact]
+    public void StoredReportKeepsANotEqualConditionAndOpensWithoutTheLocationsItWasStoredWithout() {
+        DataTable table;
+        ReportXML report = Charges("Начисления не по квитанции 2", "", out table);
+        report.Query_Data.WhereCondition.Add(new Condition("KvitanciyaObOplate.Nomer", "'000000002'", ExpressionRelation.неравно));
+        report.fields_row[0].Location = null;
+        Save(report);
+        Assert.True(new Report().GeneraitReportWithCondition(ref table, "Начисления не по квитанции 2", null, null));
+        Assert.Equal(new object[] { 120.0, 900.0 }, Column(table, "Начислено"));
+
+        Condition named = new Condition("ObjectName", "N'Начисления не по квитанции 2'");
+        XmlDocument xml = new XmlDocument();
+        xml.LoadXml((string)Translator.SelectScalar("Otchety", "ObjectDefinition", named));
+        foreach (XmlNode location in xml.SelectNodes("//Location"))
+            location.ParentNode.RemoveChild(location);
+        Translator.Update("Otchety", new List<string> { "ObjectDefinition" }, new List<string> { xml.OuterXml }, named);
+        Assert.True(new Report().GeneraitReportWithCondition(ref table, "Начисления не по квитанции 2", null, null));
+        Assert.Equal(new object[] { 120.0, 900.0 }, Column(table, "Начислено"));
+    }
+
+    // Definitions are written and read back by the same converter whatever their class: here a nested object before
+    // a field of the same name, a null object and text, a computed property and a list without a setter.
+    [Fact]
+    public void DefinitionsOfAnyShapeAreReadBackAsWritten() {
+        Type converter = typeof(ReportXML).Assembly.GetType("SyvoLio.ConvertTypeToXML");
+        Room room = new Room { Inner = new Room { Number = "101" }, Number = "102" };
+        room.Beds.Add("у окна");
+        XmlDocument xml = (XmlDocument)converter.GetMethod("AnyTypeToXML").Invoke(null, new object[] { room });
+        Room back = new Room();
+        converter.GetMethod("XMLToAnyType").Invoke(null, new object[] { back, xml });
+        Assert.Equal(new object[] { "102", "101", "", "у окна" }, new object[] { back.Number, back.Inner.Number, back.Note, back.Beds.Single() });
+    }
+
+    [Fact]
     public void SummaryReportWithASecondSideFieldGivesARowForEachPairOfSideValues() {
         DataGridViewRowCollection rows = Grid(
             new object[] { "Uslugi", "Naimenovanie", true, "Не учитывать", "", "Сбоку", "", "Услуга" },
@@ -234,5 +268,15 @@ public class ReportTests {
     static object[] Cells(DataRow row) {
         string point = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
         return row.ItemArray.Select(v => v is DBNull ? null : ((string)v).Contains(point) && decimal.TryParse((string)v, out decimal d) ? d.ToString("0.##") : v).ToArray();
+    }
+}
+
+namespace ReportTestTypes {
+    public class Room {
+        public Room Inner { get; set; }
+        public string Number { get; set; }
+        public string Note { get; set; }
+        public string Name { get { return "Комната " + Number; } }
+        public List<string> Beds { get; } = new List<string>();
     }
 }

@@ -58,13 +58,13 @@ namespace SyvoLio
                     Attribute1 = doc.CreateAttribute("Type");
                     Attribute1.Value = info.PropertyType.Name.ToString();
                     childElement.SetAttributeNode(Attribute1);
-                    childElement.InnerText = info.GetValue(Myobject, null).ToString();
+                    childElement.InnerText = Convert.ToString(info.GetValue(Myobject, null));
                     Element.AppendChild(childElement);
                 }
                 #endregion
                 #region подход для нестандартного типа
-                // Any type outside System is written as a nested element, and its value is walked
-                // recursively.
+                // Any type outside System is written as a nested element, and its value, unless null,
+                // is walked recursively.
                 if (!info.PropertyType.Namespace.ToString().Contains("System") && !info.PropertyType.ToString().Contains("List"))
                 {
                     childElement = doc.CreateElement(info.Name.ToString());//здесь попадают объекты классов методов, объектов, 
@@ -73,7 +73,7 @@ namespace SyvoLio
                     Attribute2.Value = info.PropertyType.Name.ToString();
                     childElement.SetAttributeNode(Attribute2);
                     Element.AppendChild(childElement);
-                    Reflection_Class(info.GetValue(Myobject, null), doc, childElement);//особый рекурсивный подход - попадаем кудато глубже
+                    if (info.GetValue(Myobject, null) != null) Reflection_Class(info.GetValue(Myobject, null), doc, childElement);//особый рекурсивный подход - попадаем кудато глубже
                 }
                 #endregion
                 #region список
@@ -172,20 +172,24 @@ namespace SyvoLio
                 #region подход для простого примитивного типа
                 if (info.PropertyType.Namespace == "System" && !info.PropertyType.ToString().Contains("List"))
                 {
-                    // GetElementsByTagName searches every level below Element, so the first
-                    // element with this name wins, even one inside a nested object.
-                    XmlNodeList node_e1 = Element.GetElementsByTagName(info.Name.ToString());
+                    // Only the direct children of Element are searched, not those of nested objects.
+                    XmlNodeList node_e1 = Element.SelectNodes(info.Name.ToString());
                     XmlElement element = (node_e1.Count > 0) ? node_e1[0] as XmlElement : null;
                     Type TypeElem = info.PropertyType;
                     object ElementValue = new object();
-                    ElementValue = Convert.ChangeType(element.InnerText, TypeElem);
-                    info.SetValue(Myobject, ElementValue, null);
+                    // A property without an element (one written before the class had it) or
+                    // without a setter keeps its value.
+                    if (element != null && info.CanWrite)
+                    {
+                        ElementValue = Convert.ChangeType(element.InnerText, TypeElem);
+                        info.SetValue(Myobject, ElementValue, null);
+                    }
                 }
                 #endregion
                 #region подход для нестандартного типа
                 if (!info.PropertyType.Namespace.ToString().Contains("System") && !info.PropertyType.ToString().Contains("List"))
                 {
-                    XmlNodeList node_e2 = Element.GetElementsByTagName(info.Name.ToString());
+                    XmlNodeList node_e2 = Element.SelectNodes(info.Name.ToString());
                     XmlElement element = (node_e2.Count > 0) ? node_e2[0] as XmlElement : null;
                     Object k = info.GetValue(Myobject, null);
                     if (k == null)
@@ -214,15 +218,15 @@ namespace SyvoLio
                     }
                     // The recursion can put a new object into k, as it does for Condition, so k is
                     // stored back afterwards.
-                    Reflection_Class_XML(ref k, element);
-                    info.SetValue(Myobject, k, null);
+                    if (element != null) Reflection_Class_XML(ref k, element);
+                    if (info.CanWrite) info.SetValue(Myobject, k, null);
                 }
                 #endregion
                 #region список
                 //если класс - список - то заполняем его содержимое рекурсивно
                 if (info.PropertyType.Namespace.ToString().Contains("System") && info.PropertyType.ToString().Contains("List"))
                 {
-                    XmlNodeList node_list = Element.GetElementsByTagName(info.Name.ToString());
+                    XmlNodeList node_list = Element.SelectNodes(info.Name.ToString());
                     XmlElement element = (node_list.Count > 0) ? node_list[0] as XmlElement : null;
                     Object k = info.GetValue(Myobject, null);
                     // Items are added to the list that already exists, so anything already in it
@@ -234,7 +238,7 @@ namespace SyvoLio
                     ConstructorInfo TypeElemConstr = null;
                     int p_count = 0;
                     //методом отражения получаем параметры методов .Add и . Item
-                    if (TypeOfList.GetProperty("Item") != null)
+                    if (element != null && TypeOfList.GetProperty("Item") != null)
                     {
                         ListItem = TypeOfList.GetProperty("Item");
                         // The item type comes from the declared Item property, not from the Type
@@ -299,7 +303,7 @@ namespace SyvoLio
                             }
                         }
                     }
-                    info.SetValue(Myobject, k, null);
+                    if (info.CanWrite) info.SetValue(Myobject, k, null);
                 }
                 #endregion
             }
@@ -318,13 +322,13 @@ namespace SyvoLio
 
                 node = Element.GetElementsByTagName("relation");
                 elem = (node.Count > 0) ? node[0] as XmlElement : null;
-                // Only these texts are recognised. Any other text leaves the relation at равно,
-                // which was set by the constructor.
+                // These texts and the names of ExpressionRelation that mean the same are recognised.
+                // Any other text leaves the relation at равно, which was set by the constructor.
                 if (elem.InnerText == "равенство") My_Condition.relation = ExpressionRelation.равно;
-                if (elem.InnerText == "неравенство") My_Condition.relation = ExpressionRelation.неравно;
-                if (elem.InnerText == "больше") My_Condition.relation = ExpressionRelation.больше;
+                if (elem.InnerText == "неравенство" || elem.InnerText == "неравно" || elem.InnerText == "NotEqual" || elem.InnerText == "notequal") My_Condition.relation = ExpressionRelation.неравно;
+                if (elem.InnerText == "больше" || elem.InnerText == "great") My_Condition.relation = ExpressionRelation.больше;
                 if (elem.InnerText == "больше_равно") My_Condition.relation = ExpressionRelation.больше_равно;
-                if (elem.InnerText == "меньше") My_Condition.relation = ExpressionRelation.меньше;
+                if (elem.InnerText == "меньше" || elem.InnerText == "less") My_Condition.relation = ExpressionRelation.меньше;
                 if (elem.InnerText == "меньше_равно") My_Condition.relation = ExpressionRelation.меньше_равно;
                 if (elem.InnerText == "like") My_Condition.relation = ExpressionRelation.like;
                 if (elem.InnerText == "IN") My_Condition.relation = ExpressionRelation.IN;
