@@ -237,6 +237,13 @@ public class ReportTests {
     }
 
     [Fact]
+    public void ModelIsReadOverTheLoginOnceTheConnectionIsClosed() {
+        Translator.CloseConnection();
+        SampleDb.LoadModel(db);
+        Assert.Contains(HelpClass.allMetaObjects, o => o is Document);
+    }
+
+    [Fact]
     public void SummaryReportWithASecondSideFieldGivesARowForEachPairOfSideValues() {
         DataGridViewRowCollection rows = Grid(
             new object[] { "Uslugi", "Naimenovanie", true, "Не учитывать", "", "Сбоку", "", "Услуга" },

@@ -26,7 +26,6 @@ namespace ReportGeneration
         {
             if (Translator.DBState != ConnectionState.Open)
             {
-                Translator.SetConnectionParametres("dbserver.example", false, "", DBName, "sa", "<password>");
                 Translator.OpenConnection();
                 if (Translator.DBState != ConnectionState.Open)
                 {
