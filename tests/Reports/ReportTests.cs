@@ -237,6 +237,20 @@ public class ReportTests {
     }
 
     [Fact]
+    public void ACalculatedFieldsConditionUsesItsOwnFormulaInAnyGridOrder() {
+        List<string[]> calculated = new List<string[]> {
+            new[] { "Uslugi", "Stoimost", "Сумма", "Uslugi", "Stoimost" }, new[] { "Uslugi", "Stoimost", "Умножение", "Uslugi", "Stoimost" } };
+        DataGridViewRowCollection rows = Grid(
+            new object[] { "Uslugi", "Naimenovanie", true, "По возрастанию", "Нет", "", "Услуга" },
+            new object[] { "Вычисляемое_поле", "2", true, "Не учитывать", "Нет", "calculated2 > 40000", "Квадрат" },
+            new object[] { "Вычисляемое_поле", "1", true, "Не учитывать", "Нет", "", "Вдвое" });
+        object[,] objects = { { Model("Uslugi"), null } };
+        ReportFromBD builder = new ReportFromBD();
+        Assert.True(builder.GetReport(TypeOfReport.Таблица, objects, rows, calculated, new ReportXML()));
+        Assert.Equal(new object[] { "Проживание" }, Column(builder.Data_table, "fields0"));
+    }
+
+    [Fact]
     public void ModelIsReadOverTheLoginOnceTheConnectionIsClosed() {
         Translator.CloseConnection();
         SampleDb.LoadModel(db);

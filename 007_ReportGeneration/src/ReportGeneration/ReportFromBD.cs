@@ -546,7 +546,12 @@ namespace ReportGeneration
                             ParamsForOrder2.Add("calculated" + posit_calcul.ToString());
                         }
                         formula += ")";
-                        list.Add(formula);
+                        // list[n - 1] holds the formula of calculated field n.
+                        while (list.Count < posit_calcul)
+                        {
+                            list.Add(null);
+                        }
+                        list[posit_calcul - 1] = formula;
                         if (row_collection[j].Cells[4].Value.ToString() == "Нет")
                         {
                             ParamsForOrder.Add(formula + " as calculated" + posit_calcul.ToString());
@@ -572,9 +577,10 @@ namespace ReportGeneration
                     if (Cond.ToString().Contains("calculated"))
                     {
                         string STR = Cond.ToString();
-                        for (int k = 0; k < list.Count; k++)
+                        // From the last number down, so that calculated1 is not found inside calculated10.
+                        for (int k = list.Count - 1; k >= 0; k--)
                         {
-                            if (STR.Contains("calculated" + (k + 1).ToString()))
+                            if (list[k] != null && STR.Contains("calculated" + (k + 1).ToString()))
                             {
                                 STR = STR.Replace("calculated" + (k + 1).ToString(), list[k]);
                             }
