@@ -201,6 +201,10 @@ public class ReportTests {
             new List<Condition> { new Condition("Uslugi.Stoimost", "120", ExpressionRelation.больше_равно) }, new List<string> { "Nachisleniya" }));
         Assert.Equal(new object[] { null, 150.0, null, 1350.0, null, 1500.0, 750.0, 150.0, 1350.0, 2.0 }, Column(table, "Начислено"));
         Assert.Equal("5", table.Rows[9]["Услуга"]);
+        // A service never charged: no average, least or greatest of nothing.
+        Assert.True(new Report().GeneraitReportWithJoinCondition(ref table, "Итоги по услугам от 120 руб.", null,
+            new List<Condition> { new Condition("Uslugi.Stoimost", "200") }, new List<string> { "Nachisleniya" }));
+        Assert.Equal(new object[] { null, 0.0, null, null, null, 0.0 }, Column(table, "Начислено"));
     }
 
     [Fact]

@@ -1087,7 +1087,10 @@ namespace ReportGeneration
                                     count++;
                                 }
                             }
-                            dataRow[Name_of_the_column] = System.Convert.ToDecimal(arithmetic_average / (double)count);
+                            if (count > 0)
+                            {
+                                dataRow[Name_of_the_column] = System.Convert.ToDecimal(arithmetic_average / (double)count);
+                            }
                         }
                         if (reportXml.CalculatedFields[j].Function[i] == "SUM")
                         {
@@ -1104,13 +1107,13 @@ namespace ReportGeneration
                         if (reportXml.CalculatedFields[j].Function[i] == "MIN")
                         {
                             double minimum = 0;
-                            if (Data_table.Rows[0][Name_of_the_column].ToString() != "")
+                            if (Data_table_rows_count > 0 && Data_table.Rows[0][Name_of_the_column].ToString() != "")
                             {
                                 minimum = System.Convert.ToDouble(Data_table.Rows[0][Name_of_the_column]);
                             }
                             else
                             {
-                                minimum = 10000;
+                                minimum = double.MaxValue;
                             }
                             for (int k = 1; k < Data_table_rows_count; k++)
                             {
@@ -1119,18 +1122,21 @@ namespace ReportGeneration
                                     minimum = System.Convert.ToDouble(Data_table.Rows[k][Name_of_the_column]);
                                 }
                             }
-                            dataRow[Name_of_the_column] = System.Convert.ToDecimal(minimum);
+                            if (minimum != double.MaxValue)
+                            {
+                                dataRow[Name_of_the_column] = System.Convert.ToDecimal(minimum);
+                            }
                         }
                         if (reportXml.CalculatedFields[j].Function[i] == "MAX")
                         {
                             double maximum = 0;
-                            if (Data_table.Rows[0][Name_of_the_column].ToString() != "")
+                            if (Data_table_rows_count > 0 && Data_table.Rows[0][Name_of_the_column].ToString() != "")
                             {
                                 maximum = System.Convert.ToDouble(Data_table.Rows[0][Name_of_the_column]);
                             }
                             else
                             {
-                                maximum = -10000;
+                                maximum = double.MinValue;
                             }
                             for (int k = 1; k < Data_table_rows_count; k++)
                             {
@@ -1139,7 +1145,10 @@ namespace ReportGeneration
                                     maximum = System.Convert.ToDouble(Data_table.Rows[k][Name_of_the_column]);
                                 }
                             }
-                            dataRow[Name_of_the_column] = System.Convert.ToDecimal(maximum);
+                            if (maximum != double.MinValue)
+                            {
+                                dataRow[Name_of_the_column] = System.Convert.ToDecimal(maximum);
+                            }
                         }
                         if (reportXml.CalculatedFields[j].Function[i] == "COUNT")
                         {
