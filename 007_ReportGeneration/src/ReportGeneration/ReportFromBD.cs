@@ -651,6 +651,10 @@ namespace ReportGeneration
                 {
                     Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForOrder.ToArray(), JoinTable, JoinCond, WhereCond.ToArray());
                 }
+                if (Data_table == null)
+                {
+                    return false;
+                }
                 return true;
             }
             return false;
@@ -1216,7 +1220,7 @@ namespace ReportGeneration
             Condition conditiondop = new Condition("Otchety.ObjectName", "'" + (reportXml.ReportName ?? "").Replace("'", "''") + "'", ExpressionRelation.Равно);
             DataTable table = Translator.SelectTable("Otchety", new string[] { "*" }, conditiondop);
             XmlDocument xml;
-            if (table.Rows.Count > 0)
+            if (table != null && table.Rows.Count > 0)
             {
                 xml = new XmlDocument();
                 xml.LoadXml(table.Rows[0][2].ToString().Replace("##", "'"));
