@@ -322,8 +322,8 @@ namespace ShowPreferences
             //проходимся по всем элементам, которые есть на панели
             foreach (Control c in panel1.Controls)
             {
-                // Every row is written on OK, changed or not; the result of each update is
-                // ignored.
+                // Every row is written on OK, changed or not (a list with nothing selected keeps
+                // its stored value); the result of each update is ignored.
                 if (c is PrefItemControl)
                 {
                     PrefItemControl dataItem = c as PrefItemControl;
@@ -348,14 +348,17 @@ namespace ShowPreferences
             cName.AddRange(new string[] { (Translator.DBType == DBMS.MSSQL ? "Value" : "CValue") });
 
             List<String> constName = new List<string>();
+            // A list whose stored value matched no item has nothing selected: the stored value is kept.
+            if (pic.prefValue is ComboBox && ((ComboBox)pic.prefValue).SelectedItem == null)
+            {
+                return success;
+            }
             if (pic.type == Types.Текст)
             {
                 constName.AddRange(new string[] { pic.prefValue.Text });
             }
             else if (pic.type == Types.Перечисления)
             {
-                // Throws if nothing is selected, which happens when the stored value matched no
-                // list item.
                 constName.AddRange(new string[] { Convert.ToString(((comboItem)((ComboBox)pic.prefValue).SelectedItem).Tag) });
             }
             else if (pic.type == Types.Дата)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -57,5 +58,18 @@ public class PreferencesTests {
             Assert.Equal("Сохранить изменения перед закрытием окна настроек?", seen[1]);
             Assert.Equal(answer == DialogResult.Yes ? "Иванов И. И." : "Петров П. П.", Value("ДиректорСтудгородка"));
         }
+    }
+
+    [Fact]
+    public void OkKeepsListValuesThatMatchNoItemAndSavesTheRest() {
+        SampleDb.Create(SampleDb.SystemTables);
+        string[] lists = { "СостояниеОкнаОтчета", "ПечататьСразу" };
+        foreach (string c in lists)
+            Translator.Update("Constants", new List<string> { "Value" }, new List<string> { "5" }, new Translator.Condition("ConstantName", "'" + c + "'"));
+        Preferences p = new Preferences();
+        Item(p, "ДиректорСтудгородка").prefValue.Text = "Иванов И. И.";
+        Ok(p);
+        Assert.Equal(DialogResult.OK, p.DialogResult);
+        Assert.Equal(new[] { "5", "5", "Иванов И. И." }, lists.Concat(new[] { "ДиректорСтудгородка" }).Select(Value));
     }
 }
