@@ -5,6 +5,7 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
+using System.Text;
 using Microsoft.Win32;
 using WorkWithBD;
 
@@ -388,10 +389,7 @@ namespace AppEnter
             ExportImport.Registry.WriteRegistryValue("UserName", this.LOGIN_INPUT.Text == "Администратор" ? "sa" : this.LOGIN_INPUT.Text, (int)RegistryValueKind.String);
             string Code = null;
             List<byte> bytes = new List<byte>();
-            foreach (char c in this.PASS_INPUT.Text.ToCharArray())
-            {
-                bytes.Add(Convert.ToByte(c));
-            }
+            bytes.AddRange(Encoding.UTF8.GetBytes(this.PASS_INPUT.Text));
             Code = Convert.ToBase64String(bytes.ToArray());
             ExportImport.Registry.WriteRegistryValue("Password", Code, (int)RegistryValueKind.String);
             bytes.Clear();

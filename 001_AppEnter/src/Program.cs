@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using Protect;
@@ -53,12 +54,8 @@ namespace AppEnter
             string server = Convert.ToString(key.GetValue("ServerName", "1"));
             string dbName = Convert.ToString(key.GetValue("DBName", "1"));
             string user = Convert.ToString(key.GetValue("UserName", ""));
-            // Пароль хранится как Base64 от кодов символов (см. EnterForm).
-            string password = "";
-            foreach (byte b in Convert.FromBase64String(Convert.ToString(key.GetValue("Password", ""))))
-            {
-                password += (char)b;
-            }
+            // Пароль хранится как Base64 от его байтов UTF-8 (см. EnterForm).
+            string password = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(key.GetValue("Password", ""))));
             return new EnterForm(dbName, server, password, user, CreationScript(), user != "" && password != "");
         }
 

@@ -81,6 +81,24 @@ public class AppEnterTests {
     }
 
     [Fact]
+    public void ACyrillicPasswordIsSavedForTheNextStart() {
+        string db = SampleDb.Create(SampleDb.SystemTables), user = "komendant", password = "Пароль#1";
+        // The SQL Server stand-in's logins are PostgreSQL's roles (it passes lower-case words on as they are).
+        Translator.ExecuteDDLCommand("drop role if exists " + user);
+        Translator.ExecuteDDLCommand("create role " + user + " login password '" + password + "'");
+        EnterForm f = FirstEnterForm();
+        DialogResult r = DialogResult.None;
+        Dialogs.Answer(() => r = f.ShowDialog(), form => {
+            Type(f, user, password, SampleDb.Server, db);
+            Field<Button>(f, "button1").PerformClick();
+            return f.DialogResult;
+        });
+        Assert.Equal(DialogResult.OK, r);
+        Assert.Equal(password, Field<TextBox>(Program.CreateEnterForm(), "PASS_INPUT").Text); // the next start logs in with it
+        Translator.CloseConnection(); // the next sample database is made by sa
+    }
+
+    [Fact]
     public void EmptyLoginAndWrongPasswordAreRefused() {
         string db = SampleDb.Create(SampleDb.SystemTables);
         EnterForm f = FirstEnterForm();
