@@ -5,6 +5,7 @@ using System.Data;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
+using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Win32;
 using WorkWithBD;
@@ -390,7 +391,8 @@ namespace AppEnter
             string Code = null;
             List<byte> bytes = new List<byte>();
             bytes.AddRange(Encoding.UTF8.GetBytes(this.PASS_INPUT.Text));
-            Code = Convert.ToBase64String(bytes.ToArray());
+            // Пароль хранится зашифрованным ключом текущего пользователя (ProtectedData).
+            Code = Convert.ToBase64String(ProtectedData.Protect(bytes.ToArray(), null, DataProtectionScope.CurrentUser));
             ExportImport.Registry.WriteRegistryValue("Password", Code, (int)RegistryValueKind.String);
             bytes.Clear();
 

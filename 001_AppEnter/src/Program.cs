@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.Win32;
@@ -54,8 +55,16 @@ namespace AppEnter
             string server = Convert.ToString(key.GetValue("ServerName", "1"));
             string dbName = Convert.ToString(key.GetValue("DBName", "1"));
             string user = Convert.ToString(key.GetValue("UserName", ""));
-            // Пароль хранится как Base64 от его байтов UTF-8 (см. EnterForm).
-            string password = Encoding.UTF8.GetString(Convert.FromBase64String(Convert.ToString(key.GetValue("Password", ""))));
+            // Пароль хранится зашифрованным ключом текущего пользователя (см. EnterForm); пароль,
+            // который не расшифровывается, не сохранён.
+            string password = "";
+            try
+            {
+                password = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(Convert.ToString(key.GetValue("Password", ""))), null, DataProtectionScope.CurrentUser));
+            }
+            catch (CryptographicException)
+            {
+            }
             return new EnterForm(dbName, server, password, user, CreationScript(), user != "" && password != "");
         }
 

@@ -4,6 +4,7 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Windows.Forms;
 using AppEnter;
 using DBShell;
@@ -81,7 +82,7 @@ public class AppEnterTests {
     }
 
     [Fact]
-    public void ACyrillicPasswordIsSavedForTheNextStart() {
+    public void ACyrillicPasswordIsSavedEncryptedForTheNextStart() {
         string db = SampleDb.Create(SampleDb.SystemTables), user = "komendant", password = "Пароль#1";
         // The SQL Server stand-in's logins are PostgreSQL's roles (it passes lower-case words on as they are).
         Translator.ExecuteDDLCommand("drop role if exists " + user);
@@ -94,6 +95,7 @@ public class AppEnterTests {
             return f.DialogResult;
         });
         Assert.Equal(DialogResult.OK, r);
+        Assert.NotEqual(Convert.ToBase64String(Encoding.UTF8.GetBytes(password)), Program.ProductKey().GetValue("Password"));
         Assert.Equal(password, Field<TextBox>(Program.CreateEnterForm(), "PASS_INPUT").Text); // the next start logs in with it
         Translator.CloseConnection(); // the next sample database is made by sa
     }
