@@ -35,11 +35,19 @@ namespace Tests
                         if (!form.Modal || !form.Visible || !form.IsHandleCreated || answered.Contains(form))
                             continue;
                         answered.Add(form);
-                        Func<Form, DialogResult> answer = answers[Math.Min(seen.Count, answers.Length - 1)];
                         FieldInfo text = form.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
-                        lock (seen)
-                            seen.Add(text != null ? (string)text.GetValue(form) : form.Text);
-                        form.BeginInvoke((Action)(() => form.DialogResult = answer(form)));
+                        // A form seen while its Load still runs may close by itself (an automatic
+                        // logon): it is neither answered nor counted.
+                        form.BeginInvoke((Action)(() => {
+                            if (form.DialogResult != DialogResult.None)
+                                return;
+                            Func<Form, DialogResult> answer;
+                            lock (seen) {
+                                answer = answers[Math.Min(seen.Count, answers.Length - 1)];
+                                seen.Add(text != null ? (string)text.GetValue(form) : form.Text);
+                            }
+                            form.DialogResult = answer(form);
+                        }));
                     }
                 }
             });
