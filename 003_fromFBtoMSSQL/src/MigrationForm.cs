@@ -185,6 +185,9 @@ namespace fromFBtoMSSQL {
 											bool val_bool = ( row[col.ColumnName].ToString() == "1" );
 											it.data.Add( col.ColumnName, val_bool );
 										}
+										else if( row.IsNull( col ) && col.DataType != typeof( string ) ) {
+											continue; // left out of the INSERT, so it stays NULL.
+										}
 										else if( col.DataType == typeof( DateTime ) ) {
 											// DateTime
 											DateTime val_dt;

@@ -43,6 +43,7 @@ public class MigrationTests {
         "INSERT INTO Uslugi VALUES (260, 'Стирка-М', 99.99)",
         "INSERT INTO KvitanciyaObOplate VALUES (180, '1', 'К-1', '2021-09-30 14:05:00', 440, 1350.49)",
         "INSERT INTO KvitanciyaObOplate VALUES (170, '0', 'К-2', '2021-10-31 09:00:00', 430, 99.98)",
+        "INSERT INTO KvitanciyaObOplate VALUES (190, '0', 'К-3', NULL, NULL, NULL)",
         "INSERT INTO Nachisleniya VALUES (95, 180, 270, 1250.50)",
         "INSERT INTO Nachisleniya VALUES (96, 180, 260, 99.99)",
         "INSERT INTO Nachisleniya VALUES (97, 170, 260, 99.98)" };
@@ -84,7 +85,7 @@ public class MigrationTests {
         SampleDb.Create(SampleDb.WithoutDemo);
         string file = MakeFdb();
         var rows = new Dictionary<string, int> { { "Komendanty", 2 }, { "Obshhezhitiya", 2 }, { "Prozhivayushhie", 2 },
-            { "PasportnyeDannye", 2 }, { "Uslugi", 2 }, { "KvitanciyaObOplate", 2 }, { "Nachisleniya", 3 } };
+            { "PasportnyeDannye", 2 }, { "Uslugi", 2 }, { "KvitanciyaObOplate", 3 }, { "Nachisleniya", 3 } };
         var before = rows.Keys.ToDictionary(t => t, Count);
         // As on the program's users' machines: a decimal comma.
         CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("ru-RU");
