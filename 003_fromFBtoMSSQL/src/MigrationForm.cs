@@ -496,6 +496,10 @@ namespace fromFBtoMSSQL {
 				// and re-enables the start button.
 				ControlBox = false;
 			}
+			else {
+				// The file didn't open as a Firebird database: the program goes on with SQL Server.
+				DBShell.Translator.DBType = DBShell.DBMS.SQLServer;
+			}
 		}
 
 		private void btCancel_Click( object sender, EventArgs e ) {

@@ -130,15 +130,20 @@ public class MigrationTests {
     }
 
     [Fact]
-    public void FileThatDoesNotExistIsRefused() {
+    public void FileThatDoesNotExistOrIsNoDatabaseIsRefused() {
         string file = Path.Combine(Path.GetTempPath(), "nothing.FDB");
         Translator.DBType = DBMS.SQLServer;
         var form = new MigrationForm(null);
         form.Show();
         var seen = Dialogs.Answer(() => ((Button)form.Controls["btOpenAndBegin"]).PerformClick(), OpenFile(file), f => DialogResult.OK);
-        form.Close();
         Assert.Equal(2, seen.Count);
         Assert.Contains("nothing.FDB", seen[1]);
+        Assert.Equal(DBMS.SQLServer, Translator.DBType);
+
+        File.WriteAllText(file, "nothing");
+        Dialogs.Answer(() => ((Button)form.Controls["btOpenAndBegin"]).PerformClick(), OpenFile(file));
+        form.Close();
+        File.Delete(file);
         Assert.Equal(DBMS.SQLServer, Translator.DBType);
     }
 }
