@@ -124,6 +124,9 @@ namespace fromFBtoMSSQL {
 				msg = "Миграция завершилась успешно.";
 				icon = MessageBoxIcon.Information;
 			}
+			// An error may end the worker while it still reads Firebird.
+			DBShell.Translator.CloseConnection();
+			DBShell.Translator.DBType = DBShell.DBMS.SQLServer;
 			MessageBox.Show( msg, Application.ProductName, MessageBoxButtons.OK, icon );
 			btOpenAndBegin.Enabled = true;
 			ControlBox = true;
