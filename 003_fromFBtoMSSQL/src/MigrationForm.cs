@@ -493,6 +493,10 @@ namespace fromFBtoMSSQL {
 
 			// The worker starts only when the Firebird connection actually opened.
 			if( DBShell.Translator.DBState == ConnectionState.Open ) {
+				// The rows to migrate are counted in the Firebird database just opened.
+				totalRowsCount = 0;
+				totalProgress.Value = 0;
+				onload( this, EventArgs.Empty );
 				btOpenAndBegin.Enabled = false;
 				bgWorker.RunWorkerAsync();
 				// The close box stays hidden while the worker runs. RunWorkerCompleted restores it
