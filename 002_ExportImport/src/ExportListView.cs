@@ -80,10 +80,10 @@ namespace ExportImport
                 Sheets    = NewExcelBook.Worksheets;
                 Worksheet = (Microsoft.Office.Interop.Excel.Worksheet)Sheets[1];
 
-                // The last column letter is 'A' + Columns.Count - 2, so the title spans one column
-                // fewer than the list has. For 5 list columns the range is A1:D1. This arithmetic
-                // only yields a single letter, so more than 27 columns would go past 'Z'.
-                SheetRange = Worksheet.get_Range("A1", ((char)('A' + listView1.Columns.Count - 2)).ToString() + "1");
+                // List column 0 is printed only when its header is not empty; the printed columns
+                // start in Excel column A, and the title spans them all.
+                int first = (!string.IsNullOrEmpty(listView1.Columns[0].Text)) ? 0 : 1;
+                SheetRange = Worksheet.get_Range(Worksheet.Cells[1, 1], Worksheet.Cells[1, listView1.Columns.Count - first]);
                 SheetRange.Merge(System.Type.Missing);
                 SheetRange.Font.Name = "Times New Roman";
                 SheetRange.Borders.ColorIndex = 1;
@@ -96,21 +96,19 @@ namespace ExportImport
                 SheetRange.WrapText = true;
                 SheetRange.RowHeight = 55;
 
-                // List column 0 is skipped when its header is empty. Column i is written to Excel
-                // column i, so list column 1 lands in A, and column 0, when it has a header, is
-                // passed to Cells with index 0.
-                int i = (!string.IsNullOrEmpty(listView1.Columns[0].Text)) ? 0 : 1;
+                // List column i is written to Excel column i + 1 - first.
+                int i = first;
                 for (i=i; i < listView1.Columns.Count; i++)
                     if (!string.IsNullOrEmpty(listView1.Columns[i].Text))
                     {
                         // Headers go in row 2, and data starts in row 3.
-                        SheetRange = Worksheet.Cells[2, i] as Microsoft.Office.Interop.Excel.Range;
+                        SheetRange = Worksheet.Cells[2, i + 1 - first] as Microsoft.Office.Interop.Excel.Range;
                         SheetRange.Value2 = listView1.Columns[i].Text;
                         SheetRange.EntireRow.Font.Bold = true;
 
                         for (int j = 0; j < listView1.Items.Count; j++)
                         {
-                            SheetRange = Worksheet.Cells[j + 3, i] as Microsoft.Office.Interop.Excel.Range;
+                            SheetRange = Worksheet.Cells[j + 3, i + 1 - first] as Microsoft.Office.Interop.Excel.Range;
                             // Items can have fewer subitems than the list has columns, and missing
                             // cells are written as empty strings.
                             if (i < listView1.Items[j].SubItems.Count)
@@ -122,14 +120,14 @@ namespace ExportImport
                         }
                     }
 
-                SheetRange = Worksheet.get_Range("A2", ((char)('A' + listView1.Columns.Count - 2)).ToString() + "2");
+                SheetRange = Worksheet.get_Range(Worksheet.Cells[2, 1], Worksheet.Cells[2, listView1.Columns.Count - first]);
                 SheetRange.Borders.ColorIndex = 1;
                 SheetRange.Borders.LineStyle = Microsoft.Office.Interop.Excel.XlLineStyle.xlContinuous;
                 SheetRange.Borders.Weight = Microsoft.Office.Interop.Excel.XlBorderWeight.xlMedium;
 
                 // Data rows are 3 through Items.Count + 2. For 10 items that is A3 to the last
-                // letter on row 12.
-                SheetRange = Worksheet.get_Range("A3", ((char)('A' + listView1.Columns.Count - 2)).ToString() + (listView1.Items.Count + 2).ToString());
+                // printed column on row 12.
+                SheetRange = Worksheet.get_Range(Worksheet.Cells[3, 1], Worksheet.Cells[listView1.Items.Count + 2, listView1.Columns.Count - first]);
                 SheetRange.Borders.ColorIndex = 1;
                 SheetRange.Borders.LineStyle = Microsoft.Office.Interop.Excel.XlLineStyle.xlContinuous;
                 SheetRange.Borders.Weight = Microsoft.Office.Interop.Excel.XlBorderWeight.xlThin;    
@@ -268,7 +266,7 @@ namespace ExportImport
                             SheetRange = Worksheet.Cells[4 + i, j + firstColumnNumber]  as Microsoft.Office.Interop.Excel.Range;
                             // Each cell takes the text colour of its whole row, not of the
                             // individual subitem.
-                            SheetRange.Value2 = lv1.SelectedItems[i].SubItems[columnsToPrint[j]].Text;
+                            SheetRange.Value2 = columnsToPrint[j] < lv1.SelectedItems[i].SubItems.Count ? lv1.SelectedItems[i].SubItems[columnsToPrint[j]].Text : "";
                             SheetRange.Font.Color = ColorTranslator.ToOle(lv1.SelectedItems[i].ForeColor);
                             ExportForm.PaintCellBorders(ref SheetRange, j, columnsToPrint.Count - 1, i == 0, i == lv1.SelectedItems.Count - 1, showNumbers);
                         }
@@ -289,7 +287,7 @@ namespace ExportImport
                         for (int j = 0; j < columnsToPrint.Count; j++)
                         {
                             SheetRange = Worksheet.Cells[4 + i, j + firstColumnNumber]  as Microsoft.Office.Interop.Excel.Range;
-                            SheetRange.Value2 = lv1.Items[i].SubItems[columnsToPrint[j]].Text;
+                            SheetRange.Value2 = columnsToPrint[j] < lv1.Items[i].SubItems.Count ? lv1.Items[i].SubItems[columnsToPrint[j]].Text : "";
                             SheetRange.Font.Color = ColorTranslator.ToOle(lv1.Items[i].ForeColor);
                             ExportForm.PaintCellBorders(ref SheetRange, j, columnsToPrint.Count - 1, i == 0, i == lv1.Items.Count - 1, showNumbers);
 

@@ -212,25 +212,30 @@ public class ExportImportTests : IDisposable {
     public void ListsArePrintedWithOrWithoutNumbersAndAsAReport() {
         ListView lv = List();
         lv.Items[1].Selected = true;
+        lv.Items.Add("103").Tag = 0; // a row without its other columns
         Assert.Equal(new[] { "Печатать только выбранные строки?" }, Dialogs.Answer(() => ExportListView.ShowListView("Комнаты", lv, true, true), DialogResult.No));
         Excel.Worksheet ws = Open(Made(Reports, "Комнаты.xls"));
-        Assert.Equal(new object[] { "Комнаты", null, "Номер комнаты", "Этаж", 1.0, "101", "001", 3.0, "201" },
-            new[] { Cell(ws, 1, 1), Cell(ws, 3, 1), Cell(ws, 3, 2), Cell(ws, 3, 5), Cell(ws, 4, 1), Cell(ws, 4, 2), Cell(ws, 4, 5), Cell(ws, 6, 1), Cell(ws, 6, 2) });
+        Assert.Equal(new object[] { "Комнаты", null, "Номер комнаты", "Этаж", 1.0, "101", "001", 3.0, "201", "103" },
+            new[] { Cell(ws, 1, 1), Cell(ws, 3, 1), Cell(ws, 3, 2), Cell(ws, 3, 5), Cell(ws, 4, 1), Cell(ws, 4, 2), Cell(ws, 4, 5), Cell(ws, 6, 1), Cell(ws, 6, 2), Cell(ws, 7, 2) });
 
         Dialogs.Answer(() => ExportListView.ShowListView("Комнаты", lv, false, true), DialogResult.Yes);
         ws = Open(Made(Reports, "Комнаты (1).xls"));
         Assert.Equal(new object[] { "Номер комнаты", "102", null }, new[] { Cell(ws, 3, 1), Cell(ws, 4, 1), Cell(ws, 5, 1) });
 
+        Assert.Empty(Dialogs.Answer(() => ExportListView.ShowReport("Комнаты", lv), DialogResult.OK));
+        ws = Open(Made(Reports, "Комнаты (2).xls"));
+        Assert.Equal(new object[] { "Номер комнаты", "Этаж", "101", "001" }, new[] { Cell(ws, 2, 1), Cell(ws, 2, 4), Cell(ws, 3, 1), Cell(ws, 3, 4) });
+
         lv.Columns.Insert(0, "");
         foreach (ListViewItem item in lv.Items)
             item.SubItems.Insert(0, new ListViewItem.ListViewSubItem(item, item.Tag.ToString()));
         Assert.Empty(Dialogs.Answer(() => ExportListView.ShowReport("Комнаты", lv), DialogResult.OK));
-        ws = Open(Made(Reports, "Комнаты (2).xls"));
+        ws = Open(Made(Reports, "Комнаты (3).xls"));
         Assert.Equal(new object[] { "Комнаты", "Номер комнаты", "Этаж", "101", "3", "201" },
             new[] { Cell(ws, 1, 1), Cell(ws, 2, 1), Cell(ws, 2, 4), Cell(ws, 3, 1), Cell(ws, 5, 2), Cell(ws, 5, 1) });
 
         ExportListView.ShowReport("Комнаты", new ListView());
-        Assert.False(File.Exists(Made(Reports, "Комнаты (3).xls")));
+        Assert.False(File.Exists(Made(Reports, "Комнаты (4).xls")));
     }
 
     // ImportForm opens the file chosen by its name alone and is closed at once; returns the rows read.
