@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 
 using System.Collections.Generic;
+using System.Linq;
 
 
 namespace ExportImport
@@ -213,7 +214,7 @@ namespace ExportImport
                 Worksheet = (Microsoft.Office.Interop.Excel.Worksheet)Sheets[1];
 
                 // В первой строке отчета сделать заголовок
-                SheetRange = Worksheet.get_Range("A1", ((char)('A' + lv1.Columns.Count - 2)).ToString() + "1");
+                SheetRange = Worksheet.get_Range(Worksheet.Cells[1, 1], Worksheet.Cells[1, firstColumnNumber - 1 + lv1.Columns.Cast<ColumnHeader>().Count(c => c.Width > ExportListView.defNotVisibleColumnWidth)]);
                 SheetRange.Merge(System.Type.Missing);
                 SheetRange.Borders.ColorIndex = 1;
                 SheetRange.Borders.LineStyle = Microsoft.Office.Interop.Excel.XlLineStyle.xlContinuous;
