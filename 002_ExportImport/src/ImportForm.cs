@@ -125,12 +125,13 @@ namespace ExportImport
 
         private void ImportForm_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Quits only Excel on close; a Word instance is quit right after reading in Load.
+            // Quits Excel and Word on close, also when reading failed before Load quit them.
             if (ExApp != null)
             {
                 ExApp.Quit();
             }
             ExApp = null;
+            CloseWord();
         }
 
         private void ImportForm_Load(object sender, EventArgs e)
@@ -240,8 +241,8 @@ namespace ExportImport
             }
             catch
             {
-                // If Word cannot be started, Wapp stays null, while WordDataRead and CloseWord
-                // still use the Word objects.
+                // If Word cannot be started, Tag is set to Cancel, and WordDataRead then closes
+                // the form without reading.
                 Tag = DialogResult.Cancel;
                 return;
             }
@@ -281,6 +282,7 @@ namespace ExportImport
                 object orgOrFmt = missing;
                 Wapp.Quit(ref format, ref saveChanges, ref orgOrFmt);
                 Wapp = null;
+                Tag = DialogResult.Cancel;
                 Close();
             }
         }
@@ -298,6 +300,10 @@ namespace ExportImport
 
         private void CloseWord()
         {
+            if (Wapp == null)
+            {
+                return;
+            }
             // Quit takes the save option first; the local names here do not match the arguments
             // they are passed as.
             object orgOrFmt = WORD.WdSaveOptions.wdPromptToSaveChanges;
@@ -463,7 +469,11 @@ namespace ExportImport
             string RangeText = String.Empty;
             #endregion
 
-           
+            if ((DialogResult)Tag == DialogResult.Cancel)
+            {
+                Close();
+                return;
+            }
             // Only the first table of the document is examined; a document with no table leaves
             // the list empty.
             if(Wdoc.Tables.Count > 0)

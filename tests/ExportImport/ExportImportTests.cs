@@ -192,15 +192,17 @@ public class ExportImportTests : IDisposable {
         Import(made.Last(), out seen);
         Assert.Equal("Импортируемый документ не соответствует данному справочнику.\nНачните заново.", seen[2]);
         File.WriteAllText(made.Last(), "Комнаты");
+        File.WriteAllText(Made(Path.GetTempPath(), "Комнаты.doc"), "Комнаты");
         List<Exception> errors = new List<Exception>();
         System.Threading.ThreadExceptionEventHandler error = (o, e) => errors.Add(e.Exception);
         Application.ThreadException += error;
+        Import(made[made.Count - 2], out seen);
         Import(made.Last(), out seen);
         Application.ThreadException -= error;
         Assert.Empty(errors);
         Assert.Equal(3, Rooms().Count);
 
-        File.WriteAllText(Made(Path.GetTempPath(), "Комнаты.doc"), Word(new[] { "Номер комнаты", "Этаж", "Площадь, кв. м" }, new[] { "201", "002", "18.50" },
+        File.WriteAllText(made.Last(), Word(new[] { "Номер комнаты", "Этаж", "Площадь, кв. м" }, new[] { "201", "002", "18.50" },
             new[] { "301", "002", "20.5" }, new[] { "302", "001", "21" }));
         Assert.Equal(2, Import(made.Last(), out seen));
         Assert.Equal("Импортировано строк: 2.", seen.Last());
