@@ -401,7 +401,7 @@ namespace ExportImport
             for (int i = 0; i <= selectedProps.Count; i++)
             {
                 R = WorkSheet.get_Range(WorkSheet.Cells[rnum, i + 1], WorkSheet.Cells[rnum, i + 1]);
-                R.Borders[Microsoft.Office.Interop.Excel.XlBordersIndex.xlEdgeBottom].Weight = Microsoft.Office.Interop.Excel.XlBorderWeight.xlThin;
+                R.Borders[Microsoft.Office.Interop.Excel.XlBordersIndex.xlEdgeBottom].Weight = Microsoft.Office.Interop.Excel.XlBorderWeight.xlMedium;
                 Range column = (Range)WorkSheet.Columns[i + 1, Type.Missing];
                 column.AutoFit();
             }
