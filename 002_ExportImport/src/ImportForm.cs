@@ -744,9 +744,9 @@ namespace ExportImport
                             }
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        MessageBox.Show("Код ошибки: \r\nСообщение об ошибке: ");
+                        MessageBox.Show("Код ошибки: " + ex.HResult + "\r\nСообщение об ошибке: " + ex.Message);
                         objId = null;
                         UID = 0;
                         continue;
@@ -916,9 +916,9 @@ namespace ExportImport
                             UID++;
                         }
                     }
-                    catch
+                    catch (Exception ex)
                     {
-                        MessageBox.Show("Код ошибки: \r\nСообщение об ошибке: ");
+                        MessageBox.Show("Код ошибки: " + ex.HResult + "\r\nСообщение об ошибке: " + ex.Message);
                     }
                     finally
                     {
