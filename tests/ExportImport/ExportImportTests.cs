@@ -24,6 +24,7 @@ public class ExportImportTests : IDisposable {
     // number (Etazhi lists its Nomer, three digits long).
     public ExportImportTests() {
         main.Show();
+        Directory.CreateDirectory(Docs); // the open-file dialog starts there (else in ~/Desktop, which Mono requires to exist)
         ForgetImportFolder();
         if (db == null)
             db = SampleDb.Create(SampleDb.WithoutDemo);
