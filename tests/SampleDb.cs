@@ -14,7 +14,7 @@ namespace Tests
     /// Transaction.ConnectToNewBD as EnterForm's "Создать новую базу данных" does; Translator is
     /// then logged in to it (DBType MicrosoftSQL).
     ///   string db = SampleDb.Create();          every batch: MetaObjects, Otchety, Constants, the
-    ///                                           sample configuration (001_AppEnter/Configuration:
+    ///                                           sample configuration (AppEnter/Configuration:
     ///                                           tables and MetaObjects rows), the common dictionaries
     ///                                           KategoriiProzhivayushhix and Uslugi, then the demo rows
     ///                                           of every catalogue and document (e.g. KvitanciyaObOplate
