@@ -347,7 +347,7 @@ namespace ShowPreferences
             List<String> cName = new List<string>();
             cName.AddRange(new string[] { (Translator.DBType == DBMS.MSSQL ? "Value" : "CValue") });
 
-            List<String> constName = new List<string>();
+            List<String> values = new List<string>();
             // A list whose stored value matched no item has nothing selected: the stored value is kept.
             if (pic.prefValue is ComboBox && ((ComboBox)pic.prefValue).SelectedItem == null)
             {
@@ -355,36 +355,36 @@ namespace ShowPreferences
             }
             if (pic.type == Types.Текст)
             {
-                constName.AddRange(new string[] { pic.prefValue.Text });
+                values.AddRange(new string[] { pic.prefValue.Text });
             }
             else if (pic.type == Types.Перечисления)
             {
-                constName.AddRange(new string[] { Convert.ToString(((comboItem)((ComboBox)pic.prefValue).SelectedItem).Tag) });
+                values.AddRange(new string[] { Convert.ToString(((comboItem)((ComboBox)pic.prefValue).SelectedItem).Tag) });
             }
             else if (pic.type == Types.Дата)
             {
                 // Written as text in a fixed "yyyyMMdd HH:mm:ss" form, e.g. 20240105 14:30:00,
                 // independent of the current culture.
-                constName.AddRange(new string[] { ((DateTimePicker)pic.prefValue).Value.ToString("yyyyMMdd HH:mm:ss") });
+                values.AddRange(new string[] { ((DateTimePicker)pic.prefValue).Value.ToString("yyyyMMdd HH:mm:ss") });
                 
             }
             else if (pic.type == Types.Число)
             {
                 // Uses the current culture, so the decimal separator in the stored text depends on
                 // system settings.
-                constName.AddRange(new string[] { Convert.ToString(((NumericUpDown)pic.prefValue).Value) });
+                values.AddRange(new string[] { Convert.ToString(((NumericUpDown)pic.prefValue).Value) });
 
             }
             else if (pic.type == Types.Булево)
             {
-                constName.AddRange(new string[] { Convert.ToString(((comboItem)((ComboBox)pic.prefValue).SelectedItem).Tag) });
+                values.AddRange(new string[] { Convert.ToString(((comboItem)((ComboBox)pic.prefValue).SelectedItem).Tag) });
             }
 
             Translator.Condition whereCon = new Translator.Condition("ID", Convert.ToString(pic.Tag));
             
             // Updates only the value column of the row whose ID was stored in Tag; returns true
             // only when at least one row changed.
-            if (Translator.Update("Constants", cName, constName, new Translator.Condition[] { whereCon }) > 0)
+            if (Translator.Update("Constants", cName, values, new Translator.Condition[] { whereCon }) > 0)
             {
                 success = true;
             }
