@@ -344,8 +344,8 @@ namespace ShowPreferences
         {
             bool success = false;
 
-            List<String> cName = new List<string>();
-            cName.AddRange(new string[] { (Translator.DBType == DBMS.MSSQL ? "Value" : "CValue") });
+            List<String> columns = new List<string>();
+            columns.AddRange(new string[] { (Translator.DBType == DBMS.MSSQL ? "Value" : "CValue") });
 
             List<String> values = new List<string>();
             // A list whose stored value matched no item has nothing selected: the stored value is kept.
@@ -384,7 +384,7 @@ namespace ShowPreferences
             
             // Updates only the value column of the row whose ID was stored in Tag; returns true
             // only when at least one row changed.
-            if (Translator.Update("Constants", cName, values, new Translator.Condition[] { whereCon }) > 0)
+            if (Translator.Update("Constants", columns, values, new Translator.Condition[] { whereCon }) > 0)
             {
                 success = true;
             }
