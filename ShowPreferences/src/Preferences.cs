@@ -194,23 +194,23 @@ namespace ShowPreferences
             {
                 if (c is ShowPreferences.PrefItemControl)
                 {
-                    ShowPreferences.PrefItemControl lbl = c as ShowPreferences.PrefItemControl;
+                    ShowPreferences.PrefItemControl prefItem = c as ShowPreferences.PrefItemControl;
                     size.Width = 0;
                     try
                     {
                         // Measures the current editor text with a 500 px wrap width, so no row
                         // widens the form by more than 500 px.
-                        size = g.MeasureString(lbl.prefValue.Text, lbl.prefValue.Font, 500);
+                        size = g.MeasureString(prefItem.prefValue.Text, prefItem.prefValue.Font, 500);
                     }
                     catch//не смогли измерить размер текста, возможно это дата
                     {
                         try
                         {
-                            size = g.MeasureString(((DateTimePicker)lbl.prefValue).Value.ToString("d MMMM yyyy"), lbl.prefValue.Font, 500);
+                            size = g.MeasureString(((DateTimePicker)prefItem.prefValue).Value.ToString("d MMMM yyyy"), prefItem.prefValue.Font, 500);
                         }
                         catch//не получилось замерить дату, значит это цифра
                         {
-                            size = g.MeasureString(Convert.ToString(((NumericUpDown)lbl.prefValue).Value), lbl.prefValue.Font, 500);
+                            size = g.MeasureString(Convert.ToString(((NumericUpDown)prefItem.prefValue).Value), prefItem.prefValue.Font, 500);
                         }
                     }
                     // Only the widest editor text counts; titles are not measured.
