@@ -42,7 +42,7 @@ namespace ShowPreferences
         /// The data-type string from the table picks the editor; any string not matched below keeps
         /// the text editor set as the default.
         /// </summary>
-        public PrefItemControl(string t)
+        public PrefItemControl(string dataType)
         {
             //Инициализирует компонент
             InitializeComponent();
@@ -51,30 +51,30 @@ namespace ShowPreferences
             
             // Checked before the exact matches, so any type string containing "enum" becomes the
             // window-state list whatever follows it.
-            if (t.Contains("enum"))
+            if (dataType.Contains("enum"))
             {
                 // The computed name is never used: every enum type gets the same three
                 // window-state items.
-                string enumName = t.Substring(t.IndexOf("enum_")+1);
+                string enumName = dataType.Substring(dataType.IndexOf("enum_")+1);
                 //Выбираем перечисленияв соответствии с именем
                 type = Types.Перечисления;
             }
-            else if (t == "text")
+            else if (dataType == "text")
             {
                 type = Types.Текст;
                 
             }
-            else if (t == "int")
+            else if (dataType == "int")
             {
                 type = Types.Число;
 
             }
-            else if (t == "date")
+            else if (dataType == "date")
             {
                 type = Types.Дата;
 
             }
-            else if (t == "bool") 
+            else if (dataType == "bool") 
             {
                 type = Types.Булево;
 
