@@ -106,7 +106,7 @@ namespace ShowPreferences
                     // Control_Enter ignores other control types.
                     prefTextBox.Enter+=new EventHandler(Control_Enter);
                     break;
-                case Types.Перечисления: Control enumCtrl = new ComboBox();
+                case Types.Перечисления: ComboBox enumCtrl = new ComboBox();
                     this.Controls.Add(enumCtrl);
                     enumCtrl.Name = "prefValue";
                     enumCtrl.Left = 206;
@@ -114,13 +114,13 @@ namespace ShowPreferences
                     enumCtrl.Width = this.Width - enumCtrl.Left - 5;
                     enumCtrl.TabStop = true;
                     enumCtrl.TabIndex = 1;
-                    ((ComboBox)enumCtrl).DropDownStyle = ComboBoxStyle.DropDownList;
+                    enumCtrl.DropDownStyle = ComboBoxStyle.DropDownList;
                     enumCtrl.Anchor = (AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top);                    
                     //Заполняем мутный контрол данными из Енумов
-                    FillComboBox((ComboBox)enumCtrl);
+                    FillComboBox(enumCtrl);
                     
                     break;
-                case Types.Число: Control numUpDown = new NumericUpDown();
+                case Types.Число: NumericUpDown numUpDown = new NumericUpDown();
                     this.Controls.Add(numUpDown);
 
                     numUpDown.Name = "prefValue";
@@ -129,13 +129,13 @@ namespace ShowPreferences
                     numUpDown.Width = this.Width - numUpDown.Left - 5;
                     numUpDown.TabStop = true;
                     numUpDown.TabIndex = 1;
-                    ((NumericUpDown)numUpDown).TextAlign = HorizontalAlignment.Left;
+                    numUpDown.TextAlign = HorizontalAlignment.Left;
                     numUpDown.Anchor = (AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top);
-                    ((NumericUpDown)numUpDown).Minimum = -32767;
-                    ((NumericUpDown)numUpDown).Maximum = 32767;
+                    numUpDown.Minimum = -32767;
+                    numUpDown.Maximum = 32767;
                     numUpDown.Enter+=new EventHandler(Control_Enter);
                     break;
-                case Types.Дата: Control dateTimeControl = new DateTimePicker();
+                case Types.Дата: DateTimePicker dateTimeControl = new DateTimePicker();
                     this.Controls.Add(dateTimeControl);
 
                     dateTimeControl.Name = "prefValue";
@@ -145,11 +145,11 @@ namespace ShowPreferences
                     dateTimeControl.TabStop = true;
                     dateTimeControl.TabIndex = 1;
                     dateTimeControl.Anchor = (AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top);
-                    ((DateTimePicker)dateTimeControl).MinDate = new DateTime(1961, 4, 12);
-                    ((DateTimePicker)dateTimeControl).MaxDate = new DateTime(2100, 1, 1);
+                    dateTimeControl.MinDate = new DateTime(1961, 4, 12);
+                    dateTimeControl.MaxDate = new DateTime(2100, 1, 1);
                     break;
                 case Types.Булево:
-                    Control boolCtrl = new ComboBox();                    
+                    ComboBox boolCtrl = new ComboBox();                    
                     this.Controls.Add(boolCtrl);
                     boolCtrl.Name = "prefValue";
                     boolCtrl.Left = 206;
@@ -157,9 +157,9 @@ namespace ShowPreferences
                     boolCtrl.Width = this.Width - boolCtrl.Left - 5;
                     boolCtrl.TabStop = true;
                     boolCtrl.TabIndex = 1;
-                    ((ComboBox)boolCtrl).DropDownStyle = ComboBoxStyle.DropDownList;
+                    boolCtrl.DropDownStyle = ComboBoxStyle.DropDownList;
                     boolCtrl.Anchor = (AnchorStyles.Left | AnchorStyles.Right | AnchorStyles.Top);
-                    FillBoolComboBox((ComboBox)boolCtrl);
+                    FillBoolComboBox(boolCtrl);
                                         
                                         
                     break;
