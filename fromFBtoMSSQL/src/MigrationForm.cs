@@ -143,7 +143,7 @@ namespace fromFBtoMSSQL {
 					break;
 				}
 
-				DB_table tbl = new DB_table { dbName = tableName, RowsCount = 0 };
+				DB_table tbl = new DB_table { TableName = tableName, RowsCount = 0 };
 				tables.Add( tbl );
 				object count = null;
 				int rows_c = 0;
@@ -260,7 +260,7 @@ namespace fromFBtoMSSQL {
 
 				// Every name was added to tables in the first phase, so the lookup finds an entry
 				// unless the run was cancelled before reaching it.
-				DB_table tb = tables.Find( delegate( DB_table tb1 ) { return tb1.dbName == tableName; } );
+				DB_table tb = tables.Find( delegate( DB_table tb1 ) { return tb1.TableName == tableName; } );
 				worker.ReportProgress( 1, new ProgressItem {
 					RowsCompleted = 0,
 					tableRowsCount = tb.RowsCount,
@@ -272,7 +272,7 @@ namespace fromFBtoMSSQL {
 				// выполним экспорт строк таблицы:
 				for( int j = 0; j < tb.Items.Count; j++ ) {
 					DataTableItem item = tb.Items[j];
-					string cmd_string1 = "INSERT INTO " + tb.dbName + "(";
+					string cmd_string1 = "INSERT INTO " + tb.TableName + "(";
 					string columns = "";
 					string values = "";
 
@@ -413,7 +413,7 @@ namespace fromFBtoMSSQL {
 			DataTableItem result_val;
 			result_val = tables.Find(delegate(DB_table t)
 			{
-				return t.dbName == tableName;
+				return t.TableName == tableName;
 			}).Items.Find(delegate(DataTableItem t_row)
 			{
 				// Matches on the Firebird key kept in fbID. Only the first matching row is used.
@@ -530,7 +530,7 @@ namespace fromFBtoMSSQL {
 	/// total for the table.
 	/// </summary>
 	public class DB_table {
-		public string dbName = "";
+		public string TableName = "";
 		public List<DataTableItem> Items = new List<DataTableItem>();
 		public int RowsCount = 0;
 	}
