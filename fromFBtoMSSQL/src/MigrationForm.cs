@@ -104,7 +104,7 @@ namespace fromFBtoMSSQL {
 					}
 
 					// Percentage of counted rows. For example, 150 of 600 gives "25.00".
-					totalProgressLabel.Text = "Всего выполнено: " + ( ((double)totalProgress.Value * 100 / (double)totalRowsCount).ToString("0.00") ) + " %";
+					totalProgressLabel.Text = "Всего выполнено: " + ( ((double)totalProgress.Value * 100 / totalRowsCount).ToString("0.00") ) + " %";
 				}
 			}
 		}
