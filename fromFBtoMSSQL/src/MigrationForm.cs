@@ -282,13 +282,13 @@ namespace fromFBtoMSSQL {
 					}
 
 					foreach( string col in item.data.Keys ) {
-						columns += col.ToString() + ",";
-						var val = item.data[col.ToString()];
+						columns += col + ",";
+						var val = item.data[col];
 
-						if( col.ToString().ToLower() == "provodka" ) {
+						if( col.ToLower() == "provodka" ) {
 							values += "'" + ( ( Convert.ToBoolean( val ) ) ? "1" : "0" ) + "',";
 						}
-						else if( col.ToString().ToLower() == "forkey" ) {
+						else if( col.ToLower() == "forkey" ) {
 						    switch( tableName ) {
                                 case "PasportnyeDannye":
                                 case "EzhemesyachnyeUslugi": {
@@ -305,8 +305,8 @@ namespace fromFBtoMSSQL {
                                     }
 						    }
 						}
-						else if( col.ToString().Contains( "Id" ) ) { // Ссылка:
-							switch( col.ToString() ) {
+						else if( col.Contains( "Id" ) ) { // Ссылка:
+							switch( col ) {
 								case "IdProzhivayushhego": {
 										values += "'" + GetValueForReference( "Prozhivayushhie", val ) + "',";
 										break;
