@@ -145,10 +145,9 @@ namespace fromFBtoMSSQL {
 
 				DB_table tbl = new DB_table { TableName = tableName, RowsCount = 0 };
 				tables.Add( tbl );
-				object count = null;
 				int rows_c = 0;
 
-				count = DBShell.Translator.SelectScalar( tableName, "COUNT(ID)" );
+				object count = DBShell.Translator.SelectScalar( tableName, "COUNT(ID)" );
 				if( count != null && !Convert.IsDBNull( count ) ) {
 					rows_c = Convert.ToInt32( count );
 					tbl.RowsCount = rows_c;
@@ -193,9 +192,7 @@ namespace fromFBtoMSSQL {
 										}
 										else if( col.DataType == typeof( DateTime ) ) {
 											// DateTime
-											DateTime val_dt;
-
-											val_dt = Convert.ToDateTime( row[col.ColumnName] );
+											DateTime val_dt = Convert.ToDateTime( row[col.ColumnName] );
 
 											it.data.Add( col.ColumnName, val_dt );
 										}
@@ -410,8 +407,7 @@ namespace fromFBtoMSSQL {
 		}
 
 		private string GetValueForReference(string tableName, object Value) {
-			DataTableItem result_val;
-			result_val = tables.Find(delegate(DB_table t)
+			DataTableItem result_val = tables.Find(delegate(DB_table t)
 			{
 				return t.TableName == tableName;
 			}).Items.Find(delegate(DataTableItem t_row)
