@@ -269,7 +269,7 @@ namespace fromFBtoMSSQL {
 				// выполним экспорт строк таблицы:
 				for( int j = 0; j < tb.Items.Count; j++ ) {
 					DataTableItem item = tb.Items[j];
-					string cmd_string1 = "INSERT INTO " + tb.TableName + "(";
+					string insertCommand = "INSERT INTO " + tb.TableName + "(";
 					string columns = "";
 					string values = "";
 
@@ -378,11 +378,11 @@ namespace fromFBtoMSSQL {
 					columns = columns.Trim( new char[] { ',' } );
 					values = values.Trim( new char[] { ',' } ); // отбросить последний лишний запятой.
 
-					cmd_string1 += columns + ") values (" + values + ")";
+					insertCommand += columns + ") values (" + values + ")";
 
 					// msID is only set when at least one row was inserted. Otherwise it stays 0,
 					// and references to this row resolve to an empty value.
-					if ( DBShell.Translator.ExecuteDDLCommand( cmd_string1 ) >= 1 ) {
+					if ( DBShell.Translator.ExecuteDDLCommand( insertCommand ) >= 1 ) {
 						object result = null;
 
 						// Reads the identity produced by the INSERT just run on the same
