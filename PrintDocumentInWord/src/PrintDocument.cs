@@ -421,7 +421,7 @@ namespace PrintDocumentInWord
                     // она присоеденяется по условиям и результат (если есть) добавляется в список этикеток
                     if (SqlAllTables.GetElementsByTagName("TableParts")[0] == null)
                     {
-                        XmlNodeList ConditionList = ((XmlElement)((XmlElement)SqlAllTables).GetElementsByTagName("joinconditions")[0]).GetElementsByTagName("joincondition");
+                        XmlNodeList ConditionList = ((XmlElement)SqlAllTables.GetElementsByTagName("joinconditions")[0]).GetElementsByTagName("joincondition");
                         List<Condition> Conditions = new List<Condition>();
                         List<string> Orders = new List<string>();
                         bool ReadTable = true;
@@ -635,7 +635,7 @@ namespace PrintDocumentInWord
                         {
                             if (field.ParentNode == SqlAllTables.GetElementsByTagName("fields")[0])
                             {
-                                XmlNodeList SqlList = ((XmlElement)field).GetElementsByTagName("query");
+                                XmlNodeList SqlList = field.GetElementsByTagName("query");
                                 XmlElement Sql = null;
                                 if (SqlList != null && SqlList.Count > 0)
                                 { Sql = (XmlElement)SqlList[0]; }
@@ -651,7 +651,7 @@ namespace PrintDocumentInWord
                                     string fieldName = "";
                                     string fieldTable = "";
                                     List<Condition> SqlConditions = new List<Condition>();
-                                    fieldName = ((XmlElement)Sql.GetElementsByTagName("field")[0]).InnerText;
+                                    fieldName = Sql.GetElementsByTagName("field")[0].InnerText;
                                     fieldTable = Sql.GetElementsByTagName("table")[0].InnerText;
                                     // Each %name% in the query table text is replaced by the named
                                     // column's values from all result rows, as comma-separated SQL
@@ -780,7 +780,7 @@ namespace PrintDocumentInWord
                     else
                     {
 
-                        XmlNodeList ConditionList = ((XmlElement)((XmlElement)SqlAllTables).GetElementsByTagName("joinconditions")[0]).GetElementsByTagName("joincondition");
+                        XmlNodeList ConditionList = ((XmlElement)SqlAllTables.GetElementsByTagName("joinconditions")[0]).GetElementsByTagName("joincondition");
                         List<Condition> Conditions = new List<Condition>();
                         List<string> Orders = new List<string>();
                         bool ReadTable = true;
@@ -929,7 +929,7 @@ namespace PrintDocumentInWord
                                 DBShell.Translator.OrderBy.Params(Orders.ToArray());
                                 DBShell.Translator.OrderBy.Activate();
                             }
-                            XmlElement SqlParameters = (XmlElement)((XmlElement)SqlAllTables).GetElementsByTagName("Parameters")[0];
+                            XmlElement SqlParameters = (XmlElement)SqlAllTables.GetElementsByTagName("Parameters")[0];
                             // Slot 0 holds column names, 1 the padding type, 2 the sum flag ("1"
                             // asks for a total) and 3 the format. All four lists grow together, so
                             // index j refers to the same column in each.
