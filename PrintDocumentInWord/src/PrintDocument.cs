@@ -604,7 +604,7 @@ namespace PrintDocumentInWord
                         // Запрос
                         DataTable TableResult = null;
                         // When a usage condition fails, no query runs and the table is not added
-                        // to Tables. Its fields get empty values at 682, and later joins that name
+                        // to Tables. Its fields get empty values below, and later joins that name
                         // it cannot find it.
                         if (ReadTable)
                         {
@@ -1249,7 +1249,7 @@ namespace PrintDocumentInWord
                     for (int j = 0; j < column_count; j++)
                     {
                         // parameters[3][j] holds the format for column j. This lines up with the
-                        // data column only because the select at 857 asks for the columns in
+                        // data column only because the table part's select asks for the columns in
                         // parameters[0] order.
                         if (parameters[3][j].ToString() == "Денежный")
                         {
