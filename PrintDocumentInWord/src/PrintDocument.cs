@@ -409,19 +409,19 @@ namespace PrintDocumentInWord
             // Цикл для всех остальных таблиц основной инструкции
             for (int i = 1; i < SqlTablesList.Count; i++)
             {
-                XmlElement SqlAllTables = (XmlElement)SqlTablesList[i];
+                XmlElement SqlCurTable = (XmlElement)SqlTablesList[i];
 
                 // The same descendant search returns tables nested deeper too. Only direct
                 // children of <tables> are processed here.
-                if (SqlAllTables.ParentNode == ((XmlElement)MyXml.GetElementsByTagName("algorithm")[0]).GetElementsByTagName("tables")[0])
+                if (SqlCurTable.ParentNode == ((XmlElement)MyXml.GetElementsByTagName("algorithm")[0]).GetElementsByTagName("tables")[0])
                 {
-                    string SqlAllTableName = SqlAllTables.GetElementsByTagName("TableName")[0].InnerText;
+                    string SqlCurTableName = SqlCurTable.GetElementsByTagName("TableName")[0].InnerText;
 
                     // Если <TableParts> отсутсвует значит это стандартная таблица,
                     // она присоеденяется по условиям и результат (если есть) добавляется в список этикеток
-                    if (SqlAllTables.GetElementsByTagName("TableParts")[0] == null)
+                    if (SqlCurTable.GetElementsByTagName("TableParts")[0] == null)
                     {
-                        XmlNodeList ConditionList = ((XmlElement)SqlAllTables.GetElementsByTagName("joinconditions")[0]).GetElementsByTagName("joincondition");
+                        XmlNodeList ConditionList = ((XmlElement)SqlCurTable.GetElementsByTagName("joinconditions")[0]).GetElementsByTagName("joincondition");
                         List<Condition> Conditions = new List<Condition>();
                         List<string> Orders = new List<string>();
                         bool ReadTable = true;
@@ -482,7 +482,7 @@ namespace PrintDocumentInWord
                                     // query filter comparing the field with 1 or 0. For example,
                                     // "True" gives 1. Conditions on other tables only decide
                                     // whether this table is read at all.
-                                    if (othertablename == SqlAllTableName)
+                                    if (othertablename == SqlCurTableName)
                                     {
                                         SqlCondition = new Condition(fieldname, Convert.ToInt32((Condition.GetElementsByTagName("value")[0].InnerText.ToLower() == "true")).ToString());
                                         if (Conditions.Count != 0)
@@ -617,23 +617,23 @@ namespace PrintDocumentInWord
                                 DBShell.Translator.OrderBy.Activate();
                             }
                             
-                            TableResult = DBShell.Translator.SelectTable(SqlAllTableName, new string[] { "*" }, Conditions.ToArray());
+                            TableResult = DBShell.Translator.SelectTable(SqlCurTableName, new string[] { "*" }, Conditions.ToArray());
                             // Проверка корректности инупута
                             if (TableResult == null || TableResult.Rows.Count == 0)
                             {
                                 // Unlike the first table, a missing row here tells the user which
                                 // table lacks data before failing.
-                                MessageBox.Show("В базе данных отсутсвуют данные для данного документа(в таблице " + SqlAllTableName + ")", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
+                                MessageBox.Show("В базе данных отсутсвуют данные для данного документа(в таблице " + SqlCurTableName + ")", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                                 return false;
                             }
                             // Only the first result row feeds the labels. Further rows are used
                             // only for the %field% expansion below.
-                            Table = new object[] { SqlAllTableName, TableResult.Rows[0] };
+                            Table = new object[] { SqlCurTableName, TableResult.Rows[0] };
                             Tables.Add(Table);
                         }
-                        foreach (XmlElement field in ((XmlElement)SqlAllTables.GetElementsByTagName("fields")[0]).GetElementsByTagName("field"))
+                        foreach (XmlElement field in ((XmlElement)SqlCurTable.GetElementsByTagName("fields")[0]).GetElementsByTagName("field"))
                         {
-                            if (field.ParentNode == SqlAllTables.GetElementsByTagName("fields")[0])
+                            if (field.ParentNode == SqlCurTable.GetElementsByTagName("fields")[0])
                             {
                                 XmlNodeList SqlList = field.GetElementsByTagName("query");
                                 XmlElement Sql = null;
@@ -780,7 +780,7 @@ namespace PrintDocumentInWord
                     else
                     {
 
-                        XmlNodeList ConditionList = ((XmlElement)SqlAllTables.GetElementsByTagName("joinconditions")[0]).GetElementsByTagName("joincondition");
+                        XmlNodeList ConditionList = ((XmlElement)SqlCurTable.GetElementsByTagName("joinconditions")[0]).GetElementsByTagName("joincondition");
                         List<Condition> Conditions = new List<Condition>();
                         List<string> Orders = new List<string>();
                         bool ReadTable = true;
@@ -929,7 +929,7 @@ namespace PrintDocumentInWord
                                 DBShell.Translator.OrderBy.Params(Orders.ToArray());
                                 DBShell.Translator.OrderBy.Activate();
                             }
-                            XmlElement SqlParameters = (XmlElement)SqlAllTables.GetElementsByTagName("Parameters")[0];
+                            XmlElement SqlParameters = (XmlElement)SqlCurTable.GetElementsByTagName("Parameters")[0];
                             // Slot 0 holds column names, 1 the padding type, 2 the sum flag ("1"
                             // asks for a total) and 3 the format. All four lists grow together, so
                             // index j refers to the same column in each.
@@ -950,8 +950,8 @@ namespace PrintDocumentInWord
                             
                             // Only the columns listed as parameters are selected, in their listed
                             // order. This order is what the Excel filler uses as column order.
-                            DataTable TableResult = DBShell.Translator.SelectTable(SqlAllTableName, parameters[0].ToArray(), Conditions.ToArray());
-                            int LabelNumber = Convert.ToInt32(SqlAllTables.GetElementsByTagName("labelnumber")[0].InnerText);
+                            DataTable TableResult = DBShell.Translator.SelectTable(SqlCurTableName, parameters[0].ToArray(), Conditions.ToArray());
+                            int LabelNumber = Convert.ToInt32(SqlCurTable.GetElementsByTagName("labelnumber")[0].InnerText);
                             // Clone copies only the schema, so the rows are copied over one by
                             // one.
                             DataTable SqlTablePart = TableResult.Clone();
