@@ -1232,8 +1232,8 @@ namespace PrintDocumentInWord
                             // index. For example, column 2 with j = 0 gives 65 + 2 + 0 - 1 = 66,
                             // which is 'B'. With j = 1 it gives 'C'. The formula yields one
                             // character, so each column maps to a single letter.
-                            char new_word = (char)(65 + column + j - 1);
-                            range = excelworksheet.get_Range(new_word + (row + i).ToString(), new_word + (row + i).ToString());
+                            char column_letter = (char)(65 + column + j - 1);
+                            range = excelworksheet.get_Range(column_letter + (row + i).ToString(), column_letter + (row + i).ToString());
                             // Every data cell gets a medium black continuous border and centered
                             // text, so the rows read as one bordered table.
                             range.Merge(System.Type.Missing);
@@ -1253,11 +1253,11 @@ namespace PrintDocumentInWord
                         // parameters[0] order.
                         if (parameters[3][j].ToString() == "Денежный")
                         {
-                            char new_word = (char)(65 + column + j - 1);
+                            char column_letter = (char)(65 + column + j - 1);
                             // The span runs from the first data row to row + table_row_count. That
                             // covers every data row plus the sum row under them. For example, with
                             // row 5 and 3 rows, the span is 5..8.
-                            range = excelworksheet.get_Range(new_word + row.ToString(), new_word + (row + table_row_count).ToString());
+                            range = excelworksheet.get_Range(column_letter + row.ToString(), column_letter + (row + table_row_count).ToString());
                             range.NumberFormat = "### ##0,00р";
                         }
                         if (parameters[2][j].ToString() == "1")
@@ -1269,11 +1269,11 @@ namespace PrintDocumentInWord
                                     sum += Convert.ToDouble(SqlTable.Rows[i][j]);
                             }
 
-                            char new_word = (char)(65 + column + j - 1);
+                            char column_letter = (char)(65 + column + j - 1);
                             // The sum goes in the row just below the last data row. That row is
                             // free only because exactly table_row_count - 1 rows were inserted
                             // above.
-                            range = excelworksheet.get_Range(new_word + (row + table_row_count).ToString(), new_word + (row + table_row_count).ToString());
+                            range = excelworksheet.get_Range(column_letter + (row + table_row_count).ToString(), column_letter + (row + table_row_count).ToString());
                             range.Merge(System.Type.Missing);
                             range.Borders.ColorIndex = 1;
                             range.Borders.LineStyle = Microsoft.Office.Interop.Excel.XlLineStyle.xlContinuous;
