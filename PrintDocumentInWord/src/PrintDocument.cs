@@ -1130,14 +1130,14 @@ namespace PrintDocumentInWord
                         }
                     }
 
-                    int val1 = CurPar.Range.Start;
+                    int ParStart = CurPar.Range.Start;
                     // Pos1 and Pos2 are offsets inside the paragraph text, so the paragraph start
                     // is added to get document positions. Pos1 was stepped one past the first
                     // leading underscore, so Pos1 + 1 is the first character of the span. Pos2
                     // already points one past the last one. For example, with paragraph start 100
                     // and text "ab_<5>_c", the span is 102..107 and covers "_<5>_".
-                    Object st = Pos1 + 1 + val1;
-                    Object en = Pos2 + val1;
+                    Object st = Pos1 + 1 + ParStart;
+                    Object en = Pos2 + ParStart;
 
                     wordrange = worddocument.Range(ref st, ref en);
 
