@@ -150,10 +150,10 @@ namespace PrintDocumentInWord
                 {
                     // If the template cannot be opened, the Word instance just started is closed
                     // without saving, so no hidden instance is left behind.
-                    object obj_0 = WdOriginalFormat.wdOriginalDocumentFormat;
-                    object obj_1 = WdSaveOptions.wdDoNotSaveChanges;
-                    object obj_2 = System.Type.Missing;
-                    wordapplication.Quit(ref obj_1, ref obj_0, ref obj_2);
+                    object originalFormatObj = WdOriginalFormat.wdOriginalDocumentFormat;
+                    object saveChangesObj = WdSaveOptions.wdDoNotSaveChanges;
+                    object routeDocumentObj = System.Type.Missing;
+                    wordapplication.Quit(ref saveChangesObj, ref originalFormatObj, ref routeDocumentObj);
                     wordapplication = null;
                     MessageBox.Show("Не удалось открыть файл шаблона", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                     return false;
@@ -1297,10 +1297,10 @@ namespace PrintDocumentInWord
         private static void CloseWord()
         {
             // Quitting this way lets Word ask the user about saving before it closes.
-            object obj_0 = WdSaveOptions.wdPromptToSaveChanges;
-            object obj_1 = WdOriginalFormat.wdWordDocument;
-            object obj_2 = System.Type.Missing;
-            wordapplication.Quit(ref obj_0, ref obj_1, ref obj_2);
+            object saveChangesObj = WdSaveOptions.wdPromptToSaveChanges;
+            object originalFormatObj = WdOriginalFormat.wdWordDocument;
+            object routeDocumentObj = System.Type.Missing;
+            wordapplication.Quit(ref saveChangesObj, ref originalFormatObj, ref routeDocumentObj);
             wordapplication = null;
         }
 
