@@ -1328,14 +1328,14 @@ namespace PrintDocumentInWord
                 Object embedTruetypeFontsObj = false;
                 Object saveNativePictureFormatObj = false;
                 Object saveFormsDataObj = false;
-                object obj_saveAsUTF8Obj = System.Type.Missing;
-                object obj_lineEndingObj = System.Type.Missing;
-                object obj_addBiDiMarksObj = System.Type.Missing;
-                object obj_insertLineBreaks = System.Type.Missing;
-                object obj_allowSubstitutions = System.Type.Missing;
-                object obj_lineBreak = System.Type.Missing;
+                object saveAsAOCELetterObj = System.Type.Missing;
+                object encodingObj = System.Type.Missing;
+                object insertLineBreaksObj = System.Type.Missing;
+                object allowSubstitutionsObj = System.Type.Missing;
+                object lineEndingObj = System.Type.Missing;
+                object addBiDiMarksObj = System.Type.Missing;
 
-                worddocument.SaveAs(ref FileNameObj, ref fileFormatObj, ref lockCommentsObj, ref passwordObj, ref addToRecentFilesObj, ref writePasswordObj, ref readOnlyRecommendedObj, ref embedTruetypeFontsObj, ref saveNativePictureFormatObj, ref saveFormsDataObj, ref obj_saveAsUTF8Obj, ref obj_lineEndingObj, ref obj_addBiDiMarksObj, ref obj_insertLineBreaks, ref obj_allowSubstitutions, ref obj_lineBreak);
+                worddocument.SaveAs(ref FileNameObj, ref fileFormatObj, ref lockCommentsObj, ref passwordObj, ref addToRecentFilesObj, ref writePasswordObj, ref readOnlyRecommendedObj, ref embedTruetypeFontsObj, ref saveNativePictureFormatObj, ref saveFormsDataObj, ref saveAsAOCELetterObj, ref encodingObj, ref insertLineBreaksObj, ref allowSubstitutionsObj, ref lineEndingObj, ref addBiDiMarksObj);
             }
         }
 
