@@ -535,7 +535,7 @@ namespace PrintDocument
         /// Obj stays Model[0]. Callers then fail on Substring, so every reference GUID must
         /// resolve.
         /// </summary>
-        private static string GetReferenceTableName(List<object> Model, string TableName, out object Obj)
+        private static string GetReferenceTableName(List<object> Model, string ReferenceObjectGuid, out object Obj)
         {
             string tn = string.Empty;
             Obj = Model[0];
@@ -547,7 +547,7 @@ namespace PrintDocument
                 {
                     case "Book":
                         WorkWithBD.Book book = (WorkWithBD.Book)o;
-                        if (book.ID == TableName)
+                        if (book.ID == ReferenceObjectGuid)
                         {
                             Obj = o;
                             tn = "b" + book.TableName;
@@ -555,7 +555,7 @@ namespace PrintDocument
                         break;
                     case "Document":
                         WorkWithBD.Document doc = (WorkWithBD.Document)o;
-                        if (doc.ID == TableName)
+                        if (doc.ID == ReferenceObjectGuid)
                         {
                             Obj = o;
                             tn = "d" + doc.TableName;
