@@ -578,10 +578,10 @@ namespace PrintDocument
         /// <param name="Model">Список всех объектов конфигурации</param>
         /// <param name="doc">Объект Документа</param>
         /// <param name="TABLEPART">Возвращает найденную таблица ТЧ объекта Документа</param>
-        /// <param name="DataRow">Смещения таблицы ТЧ</param>
+        /// <param name="MarkRow">Смещения таблицы ТЧ</param>
         /// <param name="PROPSCOLNUMS">Позиции столбцов табл. ТЧ</param>
         /// <returns>Список свойств табл. ТЧ</returns>
-        private static List<string> GetPropsfromMarksString(ref Microsoft.Office.Interop.Word.Table Wtable, List<object> Model, WorkWithBD.Document doc, ref WorkWithBD.TablePart TABLEPART, ref object DataRow, ref List<int> PROPSCOLNUMS)
+        private static List<string> GetPropsfromMarksString(ref Microsoft.Office.Interop.Word.Table Wtable, List<object> Model, WorkWithBD.Document doc, ref WorkWithBD.TablePart TABLEPART, ref object MarkRow, ref List<int> PROPSCOLNUMS)
         {
             string Mark = String.Empty;
             List<string> Props = new List<string>();
@@ -597,7 +597,7 @@ namespace PrintDocument
                     if (Wtable.Cell(i, j).Range.Text.Contains("<") && Wtable.Cell(i, j).Range.Text.Contains(">"))
                     {
                         Wrange = Wtable.Cell(i, j).Range;
-                        DataRow = Wtable.Rows[i];
+                        MarkRow = Wtable.Rows[i];
 
                         P1 = Wrange.Text.IndexOf("<"); //Нулевой символ, обозначающий начало тега
                         // P2 is the first "_" in the cell, so a table-part name that contains "_"
