@@ -416,29 +416,29 @@ namespace PrintDocument
                     string Alias = TableName.Substring(0, 2) + Sources.Count;
                     Sources.Add(TableName.Substring(1) + " as " + Alias);
 
-                    List<WorkWithBD.Prop> p0 = new List<WorkWithBD.Prop> { };
-                    List<string> p1 = new List<string> { };
+                    List<WorkWithBD.Prop> innerProps = new List<WorkWithBD.Prop> { };
+                    List<string> innerPropsGuids = new List<string> { };
 
                     switch (TableName[0])
                     {
                         case 'b':
                             WorkWithBD.Book book = (WorkWithBD.Book)Obj;
-                            p0 = book.Data.Props;
-                            p1 = book.ListOfFields.ListOfGuids;
+                            innerProps = book.Data.Props;
+                            innerPropsGuids = book.ListOfFields.ListOfGuids;
                             break;
                         case 'd':
                             WorkWithBD.Document doc = (WorkWithBD.Document)Obj;
-                            p0 = doc.Data.Props;
-                            p1 = doc.ListOfFields.ListOfGuids;
+                            innerProps = doc.Data.Props;
+                            innerPropsGuids = doc.ListOfFields.ListOfGuids;
                             break;
                         default:
-                            p1 = new List<string> { };
-                            p0 = new List<WorkWithBD.Prop> { };
+                            innerPropsGuids = new List<string> { };
+                            innerProps = new List<WorkWithBD.Prop> { };
                             break;
                     }
-                    foreach (string refProp in p1)
+                    foreach (string refProp in innerPropsGuids)
                     {
-                        WorkWithBD.Prop innerProp = p0.Find(pd => pd.ID == refProp);
+                        WorkWithBD.Prop innerProp = innerProps.Find(pd => pd.ID == refProp);
                         if (innerProp != null)                        
                             Props.Add(string.Format("{0}.{1} as {2}", Alias, innerProp.ColumnName, pprop.ColumnName + innerProp.ColumnName));
                     }
@@ -494,29 +494,29 @@ namespace PrintDocument
                     Sources.Add(TableName.Substring(1) + " as " + Alias);
 
 
-                    List<WorkWithBD.Prop> p0 = new List<WorkWithBD.Prop> { };
-                    List<string> p1 = new List<string> { };
+                    List<WorkWithBD.Prop> innerProps = new List<WorkWithBD.Prop> { };
+                    List<string> innerPropsGuids = new List<string> { };
 
                     switch (TableName[0])
                     {
                         case 'b':
                             WorkWithBD.Book book = (WorkWithBD.Book)Obj;
-                            p0 = book.Data.Props;
-                            p1 = book.ListOfFields.ListOfGuids;
+                            innerProps = book.Data.Props;
+                            innerPropsGuids = book.ListOfFields.ListOfGuids;
                             break;
                         case 'd':
                             WorkWithBD.Document doc = (WorkWithBD.Document)Obj;
-                            p0 = doc.Data.Props;
-                            p1 = doc.ListOfFields.ListOfGuids;
+                            innerProps = doc.Data.Props;
+                            innerPropsGuids = doc.ListOfFields.ListOfGuids;
                             break;
                         default:
-                            p1 = new List<string> { };
-                            p0 = new List<WorkWithBD.Prop> { };
+                            innerPropsGuids = new List<string> { };
+                            innerProps = new List<WorkWithBD.Prop> { };
                             break;
                     }
-                    foreach (string refProp in p1)
+                    foreach (string refProp in innerPropsGuids)
                     {
-                        WorkWithBD.Prop innerProp = p0.Find(pd => pd.ID == refProp);
+                        WorkWithBD.Prop innerProp = innerProps.Find(pd => pd.ID == refProp);
                         if (innerProp != null)
                             Props.Add(string.Format("{0}.{1} as {2}", Alias, innerProp.ColumnName, prop.ColumnName + innerProp.ColumnName));
                     }
