@@ -36,7 +36,7 @@ namespace PrintDocument
             if (DBShell.Translator.DBState == ConnectionState.Open)
             {
                 int CurrentRowPointer = 0, RowCounter = -1, CWStartPos = 0, CWEndPos = 0, FoundedColumns = -1, TableStartRow = -1;
-                bool RowEmpty = false, FrostBordersExist = false;
+                bool RowEmpty = false, RowBordersExist = false;
                 Microsoft.Office.Interop.Excel.Range DataRows  = null;
                 List<int> PropsColNums      = new List<int>();
 
@@ -196,9 +196,9 @@ namespace PrintDocument
                                                     // above. Drawing thin borders with bindingPaint then
                                                     // happens only when the marked row has no borders of
                                                     // its own.
-                                                    FrostBordersExist = isCellHasBorders(ws.Range[Cell, ws.Cells[Cell.Row, Cell.Column + (CWStartPos > 0 ? CWStartPos - 1 : 0)]]);
+                                                    RowBordersExist = isCellHasBorders(ws.Range[Cell, ws.Cells[Cell.Row, Cell.Column + (CWStartPos > 0 ? CWStartPos - 1 : 0)]]);
                                                     //Копирование форматирования ячейки заголовка табличной части
-                                                    if (FrostBordersExist)
+                                                    if (RowBordersExist)
                                                     {
                                                         CopyCellsBorders(ws.Range[Cell, ws.Cells[Cell.Row, Cell.Column + (CWStartPos > 0 ? CWStartPos - 1 : 0)]], ws.Range[ws.Cells[Cell.Row - 1, Cell.Column], ws.Cells[Cell.Row - 1, Cell.Column + (CWStartPos > 0 ? CWStartPos - 1 : 0)]]);
                                                     }
@@ -236,7 +236,7 @@ namespace PrintDocument
                                                 Cell.Value2 = PrintableValue;
 
                                                 //Раскраска таблицы в тонкую рамку.
-                                                if (!FrostBordersExist)
+                                                if (!RowBordersExist)
                                                 {
                                                     if (bindingPaint)
                                                     {
