@@ -35,7 +35,7 @@ namespace PrintDocument
         {
             if (DBShell.Translator.DBState == ConnectionState.Open)
             {
-                int CurrentRowPointer = 0, RowCounter = -1, CWStartPos = 0, CWEndPos = 0, FoundedColumns = -1, TableStartRow = -1;
+                int CurrentRowPointer = 0, RowCounter = -1, CWStartPos = 0, CWEndPos = 0, EmptyMarkColumn = -1, TableStartRow = -1;
                 bool RowEmpty = false, RowBordersExist = false;
                 Microsoft.Office.Interop.Excel.Range DataRows  = null;
                 List<int> PropsColNums      = new List<int>();
@@ -123,7 +123,7 @@ namespace PrintDocument
                         {
                             DataRows = Cell.EntireRow;
                             TableStartRow = DataRows.Row;
-                            FoundedColumns = Cell.Column;
+                            EmptyMarkColumn = Cell.Column;
 
                             foreach (string TPProp in DocProps)
                             {
@@ -162,7 +162,7 @@ namespace PrintDocument
                                         {
                                             RowEmpty = true;
                                             RowCounter = DataRows.Row;
-                                            Cell = (Microsoft.Office.Interop.Excel.Range)ws.Cells[DataRows.Row, FoundedColumns];
+                                            Cell = (Microsoft.Office.Interop.Excel.Range)ws.Cells[DataRows.Row, EmptyMarkColumn];
                                             // The last record reuses the marked row, so the EMPTY
                                             // mark is removed from the cell where it was found.
                                             Cell.Value2 = Cell.Value2.ToString().Replace("<" + TP.Name + "_EMPTY>", "");
