@@ -450,8 +450,7 @@ namespace PrintDocument
                         "AND"));
                 }
             }
-            DataTable dt = DBShell.Translator.SelectTable(Sources.ToArray(), Props.ToArray(), Conditions.ToArray());
-            return dt;            
+            return DBShell.Translator.SelectTable(Sources.ToArray(), Props.ToArray(), Conditions.ToArray());
         }
 
         /// <summary>
@@ -525,8 +524,7 @@ namespace PrintDocument
                         string.Format("{0}.{1}","tp" + TP.TableName.Substring(0, 1), prop.ColumnName)));
                 }
             }
-            DataTable dt = DBShell.Translator.SelectTable(Sources.ToArray(), Props.ToArray(), Conditions.ToArray());
-            return dt;
+            return DBShell.Translator.SelectTable(Sources.ToArray(), Props.ToArray(), Conditions.ToArray());
         }
 
         /// <summary>
@@ -882,14 +880,12 @@ namespace PrintDocument
         /// <returns>Клетка Excel</returns>
         private static Microsoft.Office.Interop.Excel.Range FindByMark(string Mark)
         {
-            Microsoft.Office.Interop.Excel.Range R = null;
             // The search starts after the last used cell and wraps around, so it effectively
             // begins at A1 and goes by rows. It matches a part of the value, ignores case, and
             // returns null when nothing is found.
-            R = ws.Cells.SpecialCells(XlCellType.xlCellTypeLastCell, Type.Missing)
+            return ws.Cells.SpecialCells(XlCellType.xlCellTypeLastCell, Type.Missing)
                 .Find(Mark, Type.Missing, Microsoft.Office.Interop.Excel.XlFindLookIn.xlValues, XlLookAt.xlPart,
                     XlSearchOrder.xlByRows, XlSearchDirection.xlNext, false, Type.Missing, Type.Missing);
-            return R;
         }
 
         private static void PaintBorders(Microsoft.Office.Interop.Excel.Range Cells)
