@@ -73,29 +73,29 @@ namespace AppEnter
         /// <summary>
         /// Конструктор формы Входа в систему.
         /// </summary>
-        public EnterForm(string IDBname, string ISname, string P, string L, object InputObj, bool _AutoLogon)
+        public EnterForm(string dbName, string serverName, string password, string login, object creationScript, bool autoLogon)
         {
             Application.DoEvents();
             InitializeComponent();
 
-            this.InputObject = InputObj;
-            this.AutoLogon = _AutoLogon;
+            this.InputObject = creationScript;
+            this.AutoLogon = autoLogon;
 
-            if (!string.IsNullOrEmpty(P) && !string.IsNullOrEmpty(L) && !string.IsNullOrEmpty(IDBname) && !string.IsNullOrEmpty(ISname))
+            if (!string.IsNullOrEmpty(password) && !string.IsNullOrEmpty(login) && !string.IsNullOrEmpty(dbName) && !string.IsNullOrEmpty(serverName))
             {
-                LOGIN_INPUT.Text = L;
-                PASS_INPUT.Text = P;
+                LOGIN_INPUT.Text = login;
+                PASS_INPUT.Text = password;
 
-                this.InputDBName = IDBname;
-                this.InputServerName = ISname;
+                this.InputDBName = dbName;
+                this.InputServerName = serverName;
 
                 this.Load += new EventHandler(EnterForm_Load);
 
             }
             else
             {
-                this.InputDBName = IDBname;
-                this.InputServerName = ISname;
+                this.InputDBName = dbName;
+                this.InputServerName = serverName;
                 
                 this.connectOnEnter1.createNewDBButton.Click += new EventHandler(createNewDBButton_Click);
                 this.connectOnEnter1.SERVER_SELECT.SelectedIndexChanged += new EventHandler(SERVER_SELECT_SelectedIndexChanged);
