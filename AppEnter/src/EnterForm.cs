@@ -48,9 +48,9 @@ namespace AppEnter
         }
 
         /// <summary>
-        /// Экземпляр создаваемой при загрузке формы структуры бд
+        /// Скрипт создания базы данных, разбитый на пакеты по строкам GO
         /// </summary>
-        private object InputObject
+        private object CreationScript
         {
             get;
             set;
@@ -78,7 +78,7 @@ namespace AppEnter
             Application.DoEvents();
             InitializeComponent();
 
-            this.InputObject = creationScript;
+            this.CreationScript = creationScript;
             this.AutoLogon = autoLogon;
 
             if (!string.IsNullOrEmpty(password) && !string.IsNullOrEmpty(login) && !string.IsNullOrEmpty(dbName) && !string.IsNullOrEmpty(serverName))
@@ -456,30 +456,30 @@ namespace AppEnter
                 "которые Вы сможете дополнить.", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
             // Скрипт обрезается и получает имя базы ниже: это делается с копией, а исходный скрипт
             // возвращается после создания, чтобы следующая база создавалась из него же.
-            object Script = InputObject;
-            InputObject = ((string[])InputObject).Clone();
+            object Script = CreationScript;
+            CreationScript = ((string[])CreationScript).Clone();
             if (SelectItemToDB != DialogResult.Yes)
             {
-                string[] t = (string[])InputObject;
+                string[] t = (string[])CreationScript;
                 Array.Resize(ref t, 159);
-                InputObject = t;
+                CreationScript = t;
             }
 
-            if (InputObject.GetType() == typeof(string[]))
+            if (CreationScript.GetType() == typeof(string[]))
             {
-                for (int i = 0; i < ((string[])InputObject).Length; i++)
+                for (int i = 0; i < ((string[])CreationScript).Length; i++)
                 {
-                    ((string[])InputObject)[i] = ((string[])InputObject)[i].Replace("MyBase", InputDBName);
+                    ((string[])CreationScript)[i] = ((string[])CreationScript)[i].Replace("MyBase", InputDBName);
                 }
 
                 bool res = Transaction.ConnectToNewBD(MyDocCatalog, InputDBName, 
-                    new string[] { connectOnEnter1.SERVER_SELECT.Text, LOGIN_INPUT.Text, PASS_INPUT.Text, Convert.ToString(false), Convert.ToString(0) }, (string[])InputObject);
+                    new string[] { connectOnEnter1.SERVER_SELECT.Text, LOGIN_INPUT.Text, PASS_INPUT.Text, Convert.ToString(false), Convert.ToString(0) }, (string[])CreationScript);
                 if (res == true)
                 {
                     MessageBox.Show("Создание базы данных прошло успешно.", Application.ProductName, MessageBoxButtons.OK);
                 }
             }
-            InputObject = Script;
+            CreationScript = Script;
         }
 
         private void EnterForm_Activated(object sender, EventArgs e)
