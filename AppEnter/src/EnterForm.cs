@@ -444,7 +444,7 @@ namespace AppEnter
             GuidToNameDictionary.GuidToName = new Dictionary<string, string>();
             GuidToNameDictionary.ListOfNames = new List<string>();         
             string MyDocCatalog = Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\") + "\\" + Application.ProductName.Replace(":", "") + "\\";
-            string InputDBName = this.connectOnEnter1.DB_SELECT.Text;
+            string newDBName = this.connectOnEnter1.DB_SELECT.Text;
             if (this.connectOnEnter1.DB_SELECT.Items.Contains(this.connectOnEnter1.DB_SELECT.Text))
             {
                 MessageBox.Show("На сервере есть База данных с таким именем.\r\nВведите имя новой базы данных отличное от имеющихся.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
@@ -469,10 +469,10 @@ namespace AppEnter
             {
                 for (int i = 0; i < ((string[])CreationScript).Length; i++)
                 {
-                    ((string[])CreationScript)[i] = ((string[])CreationScript)[i].Replace("MyBase", InputDBName);
+                    ((string[])CreationScript)[i] = ((string[])CreationScript)[i].Replace("MyBase", newDBName);
                 }
 
-                bool res = Transaction.ConnectToNewBD(MyDocCatalog, InputDBName, 
+                bool res = Transaction.ConnectToNewBD(MyDocCatalog, newDBName, 
                     new string[] { connectOnEnter1.SERVER_SELECT.Text, LOGIN_INPUT.Text, PASS_INPUT.Text, Convert.ToString(false), Convert.ToString(0) }, (string[])CreationScript);
                 if (res == true)
                 {
