@@ -443,7 +443,7 @@ namespace AppEnter
             DBShell.Translator.CloseConnection();
             GuidToNameDictionary.GuidToName = new Dictionary<string, string>();
             GuidToNameDictionary.ListOfNames = new List<string>();         
-            string MyDocCatalog = Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\") + "\\" + Application.ProductName.Replace(":", "") + "\\";
+            string programFolder = Path.GetDirectoryName(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + "\\") + "\\" + Application.ProductName.Replace(":", "") + "\\";
             string newDBName = this.connectOnEnter1.DB_SELECT.Text;
             if (this.connectOnEnter1.DB_SELECT.Items.Contains(this.connectOnEnter1.DB_SELECT.Text))
             {
@@ -472,7 +472,7 @@ namespace AppEnter
                     ((string[])CreationScript)[i] = ((string[])CreationScript)[i].Replace("MyBase", newDBName);
                 }
 
-                bool res = Transaction.ConnectToNewBD(MyDocCatalog, newDBName, 
+                bool res = Transaction.ConnectToNewBD(programFolder, newDBName, 
                     new string[] { connectOnEnter1.SERVER_SELECT.Text, LOGIN_INPUT.Text, PASS_INPUT.Text, Convert.ToString(false), Convert.ToString(0) }, (string[])CreationScript);
                 if (res == true)
                 {
