@@ -450,7 +450,7 @@ namespace AppEnter
                 MessageBox.Show("На сервере есть База данных с таким именем.\r\nВведите имя новой базы данных отличное от имеющихся.", Application.ProductName, MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
                 return;
             }
-            DialogResult SelectItemToDB = MessageBox.Show("Заполнить справочники демонстрационными данными? \r\nЕсли Вы уже ознакомились с программой и приступаете к работе по заполнению справочников, то нажмите \"Нет\", " +
+            DialogResult demoAnswer = MessageBox.Show("Заполнить справочники демонстрационными данными? \r\nЕсли Вы уже ознакомились с программой и приступаете к работе по заполнению справочников, то нажмите \"Нет\", " +
                 "и все справочники будут пустыми. \r\nЕсли Вы изучаете возможности программы, то нажмите \"Да\" - справочники будут заполнены примерными данными - это позволит Вам " +
                 "ознакомиться с тем, каким образом нужно вводить данные.\r\nНезависимо от Вашего ответа будут заполнены некоторые общие справочники, например, категорий проживающих, " +
                 "которые Вы сможете дополнить.", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
@@ -458,7 +458,7 @@ namespace AppEnter
             // возвращается после создания, чтобы следующая база создавалась из него же.
             object Script = CreationScript;
             CreationScript = ((string[])CreationScript).Clone();
-            if (SelectItemToDB != DialogResult.Yes)
+            if (demoAnswer != DialogResult.Yes)
             {
                 string[] t = (string[])CreationScript;
                 Array.Resize(ref t, 159);
