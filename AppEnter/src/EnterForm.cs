@@ -456,7 +456,7 @@ namespace AppEnter
                 "которые Вы сможете дополнить.", Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
             // Скрипт обрезается и получает имя базы ниже: это делается с копией, а исходный скрипт
             // возвращается после создания, чтобы следующая база создавалась из него же.
-            object Script = CreationScript;
+            object fullScript = CreationScript;
             CreationScript = ((string[])CreationScript).Clone();
             if (demoAnswer != DialogResult.Yes)
             {
@@ -479,7 +479,7 @@ namespace AppEnter
                     MessageBox.Show("Создание базы данных прошло успешно.", Application.ProductName, MessageBoxButtons.OK);
                 }
             }
-            CreationScript = Script;
+            CreationScript = fullScript;
         }
 
         private void EnterForm_Activated(object sender, EventArgs e)
