@@ -65,9 +65,9 @@ namespace AppEnter
             set;
         }
 
-        private delegate void ServerList_add(object text);
+        private delegate void AddServerCallback(object text);
 
-        private delegate void ClearServerList();
+        private delegate void ClearServerListCallback();
 
         int interval = 15;
         /// <summary>
@@ -269,7 +269,7 @@ namespace AppEnter
         {
             if (connectOnEnter1.SERVER_SELECT.InvokeRequired)
             {
-                ServerList_add DLE1 = new ServerList_add(ServerList_Add);
+                AddServerCallback DLE1 = new AddServerCallback(ServerList_Add);
                 this.Invoke(DLE1, new object[] { text });
             }
             else
@@ -282,7 +282,7 @@ namespace AppEnter
         {
             if (connectOnEnter1.SERVER_SELECT.InvokeRequired)
             {
-                ClearServerList DLE1 = new ClearServerList(ClearServerList1);
+                ClearServerListCallback DLE1 = new ClearServerListCallback(ClearServerList1);
                 this.Invoke(DLE1, new object[] { });
             }
             else
