@@ -278,11 +278,11 @@ namespace AppEnter
             }
         }
 
-        private void ClearServerList1()
+        private void ClearServerList()
         {
             if (connectOnEnter1.SERVER_SELECT.InvokeRequired)
             {
-                ClearServerListCallback DLE1 = new ClearServerListCallback(ClearServerList1);
+                ClearServerListCallback DLE1 = new ClearServerListCallback(ClearServerList);
                 this.Invoke(DLE1, new object[] { });
             }
             else
@@ -297,7 +297,7 @@ namespace AppEnter
         private void UpdateServers()
         {
             DataTable dataSources = DBShell.Translator.GetDataSources();
-            ClearServerList1();
+            ClearServerList();
             if (dataSources != null)
             {
                 foreach (DataRow row in dataSources.Rows)
