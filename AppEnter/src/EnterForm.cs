@@ -269,8 +269,8 @@ namespace AppEnter
         {
             if (connectOnEnter1.SERVER_SELECT.InvokeRequired)
             {
-                AddServerCallback DLE1 = new AddServerCallback(ServerList_Add);
-                this.Invoke(DLE1, new object[] { text });
+                AddServerCallback callback = new AddServerCallback(ServerList_Add);
+                this.Invoke(callback, new object[] { text });
             }
             else
             {
@@ -282,8 +282,8 @@ namespace AppEnter
         {
             if (connectOnEnter1.SERVER_SELECT.InvokeRequired)
             {
-                ClearServerListCallback DLE1 = new ClearServerListCallback(ClearServerList);
-                this.Invoke(DLE1, new object[] { });
+                ClearServerListCallback callback = new ClearServerListCallback(ClearServerList);
+                this.Invoke(callback, new object[] { });
             }
             else
             {
