@@ -170,9 +170,9 @@ namespace AppEnter
                 DBShell.Translator.OpenConnection();
                 if (DBShell.Translator.DBState == ConnectionState.Open)
                 {
-                    RegistryKey ServerKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(string.Format("Software\\{0}\\", Application.ProductName), true);
-                    ServerKey.SetValue("DBName", connectOnEnter1.DB_SELECT.Text);
-                    ServerKey.Close();
+                    RegistryKey productKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(string.Format("Software\\{0}\\", Application.ProductName), true);
+                    productKey.SetValue("DBName", connectOnEnter1.DB_SELECT.Text);
+                    productKey.Close();
                     this.UpdateLogins();
                 }
                 else
@@ -200,9 +200,9 @@ namespace AppEnter
                     DBShell.Translator.OpenConnection();
                     if (DBShell.Translator.DBState == ConnectionState.Open)
                     {
-                        RegistryKey ServerKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(string.Format("Software\\{0}\\", Application.ProductName), true);
-                        ServerKey.SetValue("ServerName", connectOnEnter1.SERVER_SELECT.Text);
-                        ServerKey.Close();
+                        RegistryKey productKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(string.Format("Software\\{0}\\", Application.ProductName), true);
+                        productKey.SetValue("ServerName", connectOnEnter1.SERVER_SELECT.Text);
+                        productKey.Close();
 
                         DataTable data;
 
