@@ -388,12 +388,12 @@ namespace AppEnter
             }
 
             ExportImport.Registry.WriteRegistryValue("UserName", this.LOGIN_INPUT.Text == "Администратор" ? "sa" : this.LOGIN_INPUT.Text, (int)RegistryValueKind.String);
-            string Code = null;
+            string protectedPassword = null;
             List<byte> bytes = new List<byte>();
             bytes.AddRange(Encoding.UTF8.GetBytes(this.PASS_INPUT.Text));
             // Пароль хранится зашифрованным ключом текущего пользователя (ProtectedData).
-            Code = Convert.ToBase64String(ProtectedData.Protect(bytes.ToArray(), null, DataProtectionScope.CurrentUser));
-            ExportImport.Registry.WriteRegistryValue("Password", Code, (int)RegistryValueKind.String);
+            protectedPassword = Convert.ToBase64String(ProtectedData.Protect(bytes.ToArray(), null, DataProtectionScope.CurrentUser));
+            ExportImport.Registry.WriteRegistryValue("Password", protectedPassword, (int)RegistryValueKind.String);
             bytes.Clear();
 
             ExportImport.Registry.WriteRegistryValue("DBName", this.InputDBName, (int)RegistryValueKind.String);
