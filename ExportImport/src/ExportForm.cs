@@ -423,7 +423,7 @@ namespace ExportImport
         public string GetSubColumnValue(string ReferencedTableGuid, string IDValue)
         {
             object Available = null;
-            foreach (object o in (List<object>)HelpClass.allMetaObjects)
+            foreach (object o in HelpClass.allMetaObjects)
             {
                 if (o.GetType().GetProperty("ID").GetValue(o, null).ToString() == ReferencedTableGuid)
                 {

@@ -113,7 +113,7 @@ namespace ExportImport
                             // Items can have fewer subitems than the list has columns, and missing
                             // cells are written as empty strings.
                             if (i < listView1.Items[j].SubItems.Count)
-                            {   SheetRange.Value2 = listView1.Items[j].SubItems[i].Text.ToString();
+                            {   SheetRange.Value2 = listView1.Items[j].SubItems[i].Text;
                             } 
                             else 
                             {   SheetRange.Value2 = "";   
