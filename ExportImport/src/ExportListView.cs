@@ -99,7 +99,7 @@ namespace ExportImport
 
                 // List column i is written to Excel column i + 1 - first.
                 int i = first;
-                for (i=i; i < listView1.Columns.Count; i++)
+                for (; i < listView1.Columns.Count; i++)
                     if (!string.IsNullOrEmpty(listView1.Columns[i].Text))
                     {
                         // Headers go in row 2, and data starts in row 3.
