@@ -198,7 +198,7 @@ namespace ExportImport
             // The chosen folder is remembered in the registry for the next import unless the
             // product name contains "Framefork".
             if (!Productname.Contains("Framefork"))
-                Registry.WriteRegistryValue("ImportDirectoryPath", DirectoryPath, 1);
+                Registry.WriteRegistryValue("ImportDirectoryPath", DirectoryPath, (int)Microsoft.Win32.RegistryValueKind.String);
         }
 
         private void OpenDocument()
