@@ -144,9 +144,9 @@ namespace ExportImport
             }
             if (Path.GetExtension(opf.FileName).Equals(".xls", StringComparison.CurrentCultureIgnoreCase))
             {
-                OpenDocument();
+                OpenExcel();
                 ExcelDataRead();
-                CloseDoc();
+                CloseExcel();
             }
             else if (Path.GetExtension(opf.FileName).Equals(".doc", StringComparison.CurrentCultureIgnoreCase))
             {
@@ -165,7 +165,7 @@ namespace ExportImport
                 Visible = false;
                 System.Windows.Forms.Application.DoEvents();
 
-                CloseDoc();
+                CloseExcel();
 
                 System.Windows.Forms.Application.DoEvents();
 
@@ -201,7 +201,7 @@ namespace ExportImport
                 Registry.WriteRegistryValue("ImportDirectoryPath", DirectoryPath, (int)Microsoft.Win32.RegistryValueKind.String);
         }
 
-        private void OpenDocument()
+        private void OpenExcel()
         {
             try
             {
@@ -287,7 +287,7 @@ namespace ExportImport
             }
         }
 
-        private void CloseDoc()
+        private void CloseExcel()
         {
             try
             {
