@@ -304,12 +304,11 @@ namespace ExportImport
             {
                 return;
             }
-            // Quit takes the save option first; the local names here do not match the arguments
-            // they are passed as.
-            object orgOrFmt = WORD.WdSaveOptions.wdPromptToSaveChanges;
+            // Quit takes the save option first.
+            object saveChanges = WORD.WdSaveOptions.wdPromptToSaveChanges;
             object format = WORD.WdOriginalFormat.wdWordDocument;
             object missing = Type.Missing;
-            Wapp.Quit(ref orgOrFmt, ref format, ref missing);
+            Wapp.Quit(ref saveChanges, ref format, ref missing);
             Wapp = null;
         }
         #endregion
