@@ -223,7 +223,7 @@ namespace ExportImport
 
         private void okButton_Click(object sender, EventArgs e)
         {
-            bool FromStartWork = true;
+            bool WholeCatalogue = true;
 
             bool NoCheckBoxesChecked = true;
 
@@ -245,11 +245,11 @@ namespace ExportImport
             if (MessageBox.Show("Печатать весь справочник или только выбранные строки?\n(Да - печатать весь справочник;\nНет - печатать выделенные строки.)",
                     System.Windows.Forms.Application.ProductName, MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                 {
-                FromStartWork = true;
+                WholeCatalogue = true;
                 }
             else
                 {
-                FromStartWork = false;
+                WholeCatalogue = false;
                 }
 
             //
@@ -331,7 +331,7 @@ namespace ExportImport
             string SelectTableName = thisBook.TableName;
             List<Condition> wher = new List<Condition>();
             int cnt = 0;
-            if (FromStartWork)
+            if (WholeCatalogue)
             {
                 foreach(ListViewItem LV in listView1.Items)
                 {
