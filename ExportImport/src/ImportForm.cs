@@ -837,7 +837,7 @@ namespace ExportImport
         {
             #region VARIABLES
 
-            int UID = 0;
+            int imported = 0;
             bool PropIsMustBeFilled = false;
             bool someErr = false;
             List<string> colNames = new List<string>();
@@ -903,16 +903,16 @@ namespace ExportImport
                 {
                     try
                     {
-                        if (PropIsMustBeFilled && UID == 0)
+                        if (PropIsMustBeFilled && imported == 0)
                         {
                             MessageBox.Show(String.Format("В справочнике есть реквизиты не допускающие пустых значений. При импорте данные таких реквизитов не обнаружены.\r\nДанные будут заполнены значениями по умолчанию."),
                                 Productname, MessageBoxButtons.OK, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
                         }
                         if (Translator.InsertInto(thisBook.TableName, colNames, colValues) > 0)
                         {
-                            // UID counts successful inserts and is also used to show the
+                            // imported counts successful inserts and is also used to show the
                             // required-field warning only before the first insert succeeds.
-                            UID++;
+                            imported++;
                         }
                     }
                     catch (Exception ex)
@@ -928,8 +928,8 @@ namespace ExportImport
                 }
 
             }
-            StatusText = String.Format("Импортировано строк: {0}.", UID);
-            MessageBox.Show(String.Format("Импортировано строк: {0}.", UID), 
+            StatusText = String.Format("Импортировано строк: {0}.", imported);
+            MessageBox.Show(String.Format("Импортировано строк: {0}.", imported), 
                 Productname, MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1);
         }
         #endregion
