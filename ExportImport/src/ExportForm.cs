@@ -437,7 +437,7 @@ namespace ExportImport
             Data _Data = (Data)(Available.GetType().GetProperty("Data").GetValue(Available, null));
             string tableName = (string)(Available.GetType().GetProperty("TableName").GetValue(Available, null));
             string catName = (string)(Available.GetType().GetProperty("Name").GetValue(Available, null));
-            string vvv = "";
+            string displayText = "";
             foreach (Prop prop in _Data.Props)
             {
                 if (COF.ListOfGuids.Contains(prop.ID))
@@ -447,11 +447,11 @@ namespace ExportImport
                     object Result = Translator.SelectScalar(tableName, prop.ColumnName, new Condition("ID", IDValue));
                     if (prop._IsForeingKey && Result != null)
                     {
-                        vvv += GetSubColumnValue(prop.ReferenceObjectGuid, Result.ToString()) + @" ";
+                        displayText += GetSubColumnValue(prop.ReferenceObjectGuid, Result.ToString()) + @" ";
                     }
                     else if (Result != null && !prop.Name.Contains("Номер"))
                     {
-                        vvv += Result.ToString() + @" ";
+                        displayText += Result.ToString() + @" ";
                     }
                     else if (Result != null && prop.Name.Contains("Номер"))
                     {
@@ -459,11 +459,11 @@ namespace ExportImport
                         // with leading zeros to the property's Length. For example, Length 5 gives
                         // format "00000", so 42 becomes "00042". No separator space is appended
                         // after such a field. A value that is not an integer throws here.
-                        vvv += int.Parse(Result.ToString()).ToString(GetStringByPropName(Available.GetType().Name, catName, prop.ColumnName, "0"));
+                        displayText += int.Parse(Result.ToString()).ToString(GetStringByPropName(Available.GetType().Name, catName, prop.ColumnName, "0"));
                     }
                 }
             }
-            return vvv;
+            return displayText;
         }
 
         /// <summary>
