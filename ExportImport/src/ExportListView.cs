@@ -133,11 +133,11 @@ namespace ExportImport
                 SheetRange.Borders.LineStyle = Microsoft.Office.Interop.Excel.XlLineStyle.xlContinuous;
                 SheetRange.Borders.Weight = Microsoft.Office.Interop.Excel.XlBorderWeight.xlThin;    
 
-                Microsoft.Office.Interop.Excel.Range LastExcelColumn = null;
+                Microsoft.Office.Interop.Excel.Range ExcelColumn = null;
                 for (i = 0; i < listView1.Columns.Count; i++)
                 {
-                    LastExcelColumn = Worksheet.Columns[i + 1, Type.Missing] as Microsoft.Office.Interop.Excel.Range;
-                    LastExcelColumn.AutoFit();
+                    ExcelColumn = Worksheet.Columns[i + 1, Type.Missing] as Microsoft.Office.Interop.Excel.Range;
+                    ExcelColumn.AutoFit();
                 }
 
                 NewExcelBook = Excel.Workbooks[1];
@@ -299,9 +299,9 @@ namespace ExportImport
                 // AutoFit covers the numbering column as well when it is shown.
                 for (int i = 0; i < columnsToPrint.Count + (showNumbersColumn ? 1 : 0); i++)
                 {
-                    Microsoft.Office.Interop.Excel.Range LastExcelColumn = null;
-                    LastExcelColumn = Worksheet.Columns[i + 1, Type.Missing] as Microsoft.Office.Interop.Excel.Range;
-                    LastExcelColumn.AutoFit();
+                    Microsoft.Office.Interop.Excel.Range ExcelColumn = null;
+                    ExcelColumn = Worksheet.Columns[i + 1, Type.Missing] as Microsoft.Office.Interop.Excel.Range;
+                    ExcelColumn.AutoFit();
                 }
 
                 NewExcelBook = Excel.Workbooks[1];
