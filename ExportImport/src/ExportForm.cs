@@ -422,21 +422,21 @@ namespace ExportImport
         /// </summary>
         public string GetSubColumnValue(string ReferencedTableGuid, string IDValue)
         {
-            object Available = null;
+            object Referenced = null;
             foreach (object o in HelpClass.allMetaObjects)
             {
                 if (o.GetType().GetProperty("ID").GetValue(o, null).ToString() == ReferencedTableGuid)
                 {
-                    Available = o;
+                    Referenced = o;
                 }
             }
 
-            // Available stays null when no meta-object matches the GUID, and the reflection calls
+            // Referenced stays null when no meta-object matches the GUID, and the reflection calls
             // from here on need it to be set.
-            CatalogOfFields COF = (CatalogOfFields)(Available.GetType().GetProperty("ListOfFields").GetValue(Available, null));
-            Data _Data = (Data)(Available.GetType().GetProperty("Data").GetValue(Available, null));
-            string tableName = (string)(Available.GetType().GetProperty("TableName").GetValue(Available, null));
-            string catName = (string)(Available.GetType().GetProperty("Name").GetValue(Available, null));
+            CatalogOfFields COF = (CatalogOfFields)(Referenced.GetType().GetProperty("ListOfFields").GetValue(Referenced, null));
+            Data _Data = (Data)(Referenced.GetType().GetProperty("Data").GetValue(Referenced, null));
+            string tableName = (string)(Referenced.GetType().GetProperty("TableName").GetValue(Referenced, null));
+            string catName = (string)(Referenced.GetType().GetProperty("Name").GetValue(Referenced, null));
             string displayText = "";
             foreach (Prop prop in _Data.Props)
             {
@@ -459,7 +459,7 @@ namespace ExportImport
                         // with leading zeros to the property's Length. For example, Length 5 gives
                         // format "00000", so 42 becomes "00042". No separator space is appended
                         // after such a field. A value that is not an integer throws here.
-                        displayText += int.Parse(Result.ToString()).ToString(GetStringByPropName(Available.GetType().Name, catName, prop.ColumnName, "0"));
+                        displayText += int.Parse(Result.ToString()).ToString(GetStringByPropName(Referenced.GetType().Name, catName, prop.ColumnName, "0"));
                     }
                 }
             }
