@@ -60,7 +60,7 @@ namespace ExportImport
 
         #region WORKOVER
 
-        public Form F { get; set; }
+        public Form CallingForm { get; set; }
         private int ColNum = -1;
         private int RowNum = -1;
 
@@ -74,7 +74,7 @@ namespace ExportImport
         {
             thisBook = tB;
             Model = M;
-            F = f;
+            CallingForm = f;
 
             Registry.GetProductName(ref Productname);
 
@@ -653,7 +653,7 @@ namespace ExportImport
             // OK always runs the check first if it has not been done, so duplicates and unresolved
             // references are removed before inserting.
             AddData2DB();
-            F.Select();
+            CallingForm.Select();
         }
 
         #region DATA
