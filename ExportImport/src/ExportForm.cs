@@ -329,7 +329,7 @@ namespace ExportImport
             }
 
             string SelectTableName = thisBook.TableName;
-            List<Condition> wher = new List<Condition>();
+            List<Condition> conditions = new List<Condition>();
             int cnt = 0;
             if (WholeCatalogue)
             {
@@ -338,7 +338,7 @@ namespace ExportImport
                     // The conditions are joined as ID = x OR ID = y ... One condition is added per
                     // list item. An empty selection falls back to the query without conditions,
                     // which returns the whole table.
-                    wher.Add(new Condition("ID", LV.Tag.ToString(), cnt > 0 ? "OR" : ""));
+                    conditions.Add(new Condition("ID", LV.Tag.ToString(), cnt > 0 ? "OR" : ""));
                     cnt++;
                 }
             }
@@ -346,14 +346,14 @@ namespace ExportImport
             {
                 foreach (ListViewItem LV in listView1.SelectedItems)
                 {
-                    wher.Add(new Condition("ID", LV.Tag.ToString(), cnt > 0 ? "OR" : ""));
+                    conditions.Add(new Condition("ID", LV.Tag.ToString(), cnt > 0 ? "OR" : ""));
                     cnt++;
                 }
             }
             DataTable dt = null;
-            if (wher.Count > 0)
+            if (conditions.Count > 0)
             {
-                dt = Translator.SelectTable(SelectTableName, ColumnNames.ToArray(), wher.ToArray());
+                dt = Translator.SelectTable(SelectTableName, ColumnNames.ToArray(), conditions.ToArray());
             }
             else
             {
