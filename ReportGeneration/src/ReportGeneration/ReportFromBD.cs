@@ -316,12 +316,12 @@ namespace ReportGeneration
                     }
                 }
 
-                foreach (Prop ищщин in данные.Props)                                                            // здесь находятся Ссылки
+                foreach (Prop prop in данные.Props)                                                            // здесь находятся Ссылки
                 {
-                    if (ищщин.DataType == "Ссылка")
+                    if (prop.DataType == "Ссылка")
                     {
                         string сст = "";
-                        WorkWithBD.GuidToNameDictionary.GuidToName.TryGetValue(ищщин.ReferenceObjectGuid, out сст);
+                        WorkWithBD.GuidToNameDictionary.GuidToName.TryGetValue(prop.ReferenceObjectGuid, out сст);
                         string ПолучFTableName = "";
                         for (int j = 0; j < count; j++)
                         {
@@ -340,7 +340,7 @@ namespace ReportGeneration
                                 if (MainTable[0] != ПолучFTableName)
                                 {
                                     Condition Condition1 = new Condition("", "", ExpressionRelation.Равно);
-                                    Condition1.Left = TableName + "." + ищщин.ColumnName;
+                                    Condition1.Left = TableName + "." + prop.ColumnName;
                                     Condition1.relation = ExpressionRelation.Равно;
                                     Condition1.Right = ПолучFTableName + ".ID";
                                     if (!JoinTable.Contains(TableName) && MainTable[0] != TableName)
@@ -369,7 +369,7 @@ namespace ReportGeneration
                                     Condition Condition1 = new Condition("", "", ExpressionRelation.Равно);
                                     Condition1.Left = ПолучFTableName + ".ID";
                                     Condition1.relation = ExpressionRelation.Равно;
-                                    Condition1.Right = TableName + "." + ищщин.ColumnName;
+                                    Condition1.Right = TableName + "." + prop.ColumnName;
                                     JoinCond.Add(Condition1);
                                 }
                                 break;
@@ -380,12 +380,12 @@ namespace ReportGeneration
                 foreach (TablePart tp in данные.TableParts)
                 {
                     TableName = tp.TableName;
-                    foreach (Prop ищщин in tp.Props)
+                    foreach (Prop prop in tp.Props)
                     {
-                        if (ищщин.DataType == "Ссылка")
+                        if (prop.DataType == "Ссылка")
                         {
                             string сст = "";
-                            WorkWithBD.GuidToNameDictionary.GuidToName.TryGetValue(ищщин.ReferenceObjectGuid, out сст);
+                            WorkWithBD.GuidToNameDictionary.GuidToName.TryGetValue(prop.ReferenceObjectGuid, out сст);
                             string ПолучFTableName = "";
                             for (int j = 0; j < count; j++)
                             {
@@ -404,7 +404,7 @@ namespace ReportGeneration
                                     if (MainTable[0] != ПолучFTableName)
                                     {
                                         Condition Condition1 = new Condition("", "", ExpressionRelation.Равно);
-                                        Condition1.Left = TableName + "." + ищщин.ColumnName;
+                                        Condition1.Left = TableName + "." + prop.ColumnName;
                                         Condition1.relation = ExpressionRelation.Равно;
                                         Condition1.Right = ПолучFTableName + ".ID";
                                         if (!JoinTable.Contains(TableName) && MainTable[0] != TableName)
@@ -433,7 +433,7 @@ namespace ReportGeneration
                                         Condition Condition1 = new Condition("", "", ExpressionRelation.Равно);
                                         Condition1.Left = ПолучFTableName + ".ID";
                                         Condition1.relation = ExpressionRelation.Равно;
-                                        Condition1.Right = TableName + "." + ищщин.ColumnName;
+                                        Condition1.Right = TableName + "." + prop.ColumnName;
                                         JoinCond.Add(Condition1);
                                     }
                                     break;
