@@ -320,8 +320,8 @@ namespace ReportGeneration
                 {
                     if (prop.DataType == "Ссылка")
                     {
-                        string сст = "";
-                        WorkWithBD.GuidToNameDictionary.GuidToName.TryGetValue(prop.ReferenceObjectGuid, out сст);
+                        string referenceTableName = "";
+                        WorkWithBD.GuidToNameDictionary.GuidToName.TryGetValue(prop.ReferenceObjectGuid, out referenceTableName);
                         string ПолучFTableName = "";
                         for (int j = 0; j < count; j++)
                         {
@@ -335,7 +335,7 @@ namespace ReportGeneration
                             {
                                 ПолучFTableName = "";
                             }
-                            if (ПолучFTableName == сст)
+                            if (ПолучFTableName == referenceTableName)
                             {
                                 if (MainTable[0] != ПолучFTableName)
                                 {
@@ -384,8 +384,8 @@ namespace ReportGeneration
                     {
                         if (prop.DataType == "Ссылка")
                         {
-                            string сст = "";
-                            WorkWithBD.GuidToNameDictionary.GuidToName.TryGetValue(prop.ReferenceObjectGuid, out сст);
+                            string referenceTableName = "";
+                            WorkWithBD.GuidToNameDictionary.GuidToName.TryGetValue(prop.ReferenceObjectGuid, out referenceTableName);
                             string ПолучFTableName = "";
                             for (int j = 0; j < count; j++)
                             {
@@ -399,7 +399,7 @@ namespace ReportGeneration
                                 {
                                     ПолучFTableName = "";
                                 }
-                                if (ПолучFTableName == сст)
+                                if (ПолучFTableName == referenceTableName)
                                 {
                                     if (MainTable[0] != ПолучFTableName)
                                     {
