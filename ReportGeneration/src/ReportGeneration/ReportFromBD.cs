@@ -322,32 +322,32 @@ namespace ReportGeneration
                     {
                         string referenceTableName = "";
                         WorkWithBD.GuidToNameDictionary.GuidToName.TryGetValue(prop.ReferenceObjectGuid, out referenceTableName);
-                        string ПолучFTableName = "";
+                        string objectTableName = "";
                         for (int j = 0; j < count; j++)
                         {
                             MO = object_array[j, 0];
                             pi = MO.GetType().GetProperty("TableName");
                             if (pi != null)
                             {
-                                ПолучFTableName = pi.GetValue(object_array[j, 0], null).ToString();
+                                objectTableName = pi.GetValue(object_array[j, 0], null).ToString();
                             }
                             else
                             {
-                                ПолучFTableName = "";
+                                objectTableName = "";
                             }
-                            if (ПолучFTableName == referenceTableName)
+                            if (objectTableName == referenceTableName)
                             {
-                                if (MainTable[0] != ПолучFTableName)
+                                if (MainTable[0] != objectTableName)
                                 {
                                     Condition Condition1 = new Condition("", "", ExpressionRelation.Равно);
                                     Condition1.Left = TableName + "." + prop.ColumnName;
                                     Condition1.relation = ExpressionRelation.Равно;
-                                    Condition1.Right = ПолучFTableName + ".ID";
+                                    Condition1.Right = objectTableName + ".ID";
                                     if (!JoinTable.Contains(TableName) && MainTable[0] != TableName)
                                     {
-                                        if (!JoinTable.Contains(ПолучFTableName))
+                                        if (!JoinTable.Contains(objectTableName))
                                         {
-                                            JoinTable3.Add(ПолучFTableName);
+                                            JoinTable3.Add(objectTableName);
                                             JoinCond2.Add(Condition1);
                                             JoinTable4.Add(TableName);
                                         }
@@ -359,7 +359,7 @@ namespace ReportGeneration
                                     }
                                     else
                                     {
-                                        JoinTable.Add(ПолучFTableName);
+                                        JoinTable.Add(objectTableName);
                                         JoinCond.Add(Condition1);
                                     }
                                 }
@@ -367,7 +367,7 @@ namespace ReportGeneration
                                 {
                                     JoinTable.Add(TableName);
                                     Condition Condition1 = new Condition("", "", ExpressionRelation.Равно);
-                                    Condition1.Left = ПолучFTableName + ".ID";
+                                    Condition1.Left = objectTableName + ".ID";
                                     Condition1.relation = ExpressionRelation.Равно;
                                     Condition1.Right = TableName + "." + prop.ColumnName;
                                     JoinCond.Add(Condition1);
@@ -386,32 +386,32 @@ namespace ReportGeneration
                         {
                             string referenceTableName = "";
                             WorkWithBD.GuidToNameDictionary.GuidToName.TryGetValue(prop.ReferenceObjectGuid, out referenceTableName);
-                            string ПолучFTableName = "";
+                            string objectTableName = "";
                             for (int j = 0; j < count; j++)
                             {
                                 MO = object_array[j, 0];
                                 pi = MO.GetType().GetProperty("TableName");
                                 if (pi != null)
                                 {
-                                    ПолучFTableName = pi.GetValue(object_array[j, 0], null).ToString();
+                                    objectTableName = pi.GetValue(object_array[j, 0], null).ToString();
                                 }
                                 else
                                 {
-                                    ПолучFTableName = "";
+                                    objectTableName = "";
                                 }
-                                if (ПолучFTableName == referenceTableName)
+                                if (objectTableName == referenceTableName)
                                 {
-                                    if (MainTable[0] != ПолучFTableName)
+                                    if (MainTable[0] != objectTableName)
                                     {
                                         Condition Condition1 = new Condition("", "", ExpressionRelation.Равно);
                                         Condition1.Left = TableName + "." + prop.ColumnName;
                                         Condition1.relation = ExpressionRelation.Равно;
-                                        Condition1.Right = ПолучFTableName + ".ID";
+                                        Condition1.Right = objectTableName + ".ID";
                                         if (!JoinTable.Contains(TableName) && MainTable[0] != TableName)
                                         {
-                                            if (!JoinTable.Contains(ПолучFTableName))
+                                            if (!JoinTable.Contains(objectTableName))
                                             {
-                                                JoinTable3.Add(ПолучFTableName);
+                                                JoinTable3.Add(objectTableName);
                                                 JoinCond2.Add(Condition1);
                                                 JoinTable4.Add(TableName);
                                             }
@@ -423,7 +423,7 @@ namespace ReportGeneration
                                         }
                                         else
                                         {
-                                            JoinTable.Add(ПолучFTableName);
+                                            JoinTable.Add(objectTableName);
                                             JoinCond.Add(Condition1);
                                         }
                                     }
@@ -431,7 +431,7 @@ namespace ReportGeneration
                                     {
                                         JoinTable.Add(TableName);
                                         Condition Condition1 = new Condition("", "", ExpressionRelation.Равно);
-                                        Condition1.Left = ПолучFTableName + ".ID";
+                                        Condition1.Left = objectTableName + ".ID";
                                         Condition1.relation = ExpressionRelation.Равно;
                                         Condition1.Right = TableName + "." + prop.ColumnName;
                                         JoinCond.Add(Condition1);
