@@ -141,28 +141,28 @@ namespace ReportGeneration
                 {
                     for (int i = 0; i < Report.Query_Data.JoinTable.Count; i++)
                     {
-                        string j_condition = Report.Query_Data.JoinTable[i];//название таблицы соединения
+                        string join_table = Report.Query_Data.JoinTable[i];//название таблицы соединения
                         // JoinCondition is read by the same index as JoinTable, so it needs at
                         // least as many entries. The joins are written straight into the text of
                         // MainTable[0], which must exist.
-                        Report.Query_Data.MainTable[0] += " LEFT JOIN " + j_condition + " ON " + Report.Query_Data.JoinCondition[i].ToString();
+                        Report.Query_Data.MainTable[0] += " LEFT JOIN " + join_table + " ON " + Report.Query_Data.JoinCondition[i].ToString();
                     }
                 }
                 else
                 {
                     for (int j = 0; j < Report.Query_Data.JoinTable.Count; j++)
                     {
-                        string j_condition = Report.Query_Data.JoinTable[j];//название таблицы соединения
-                        //если j_condition не содержится в TableName, то считаем, что все, что не содержится в TableName грузим 
+                        string join_table = Report.Query_Data.JoinTable[j];//название таблицы соединения
+                        //если join_table не содержится в TableName, то считаем, что все, что не содержится в TableName грузим 
                         //путем правого соединения. все что имеется - левым соединением
-                        if (!TableName.Contains(j_condition))//название таблицы которая не была включена в TableName - значит это таблица
+                        if (!TableName.Contains(join_table))//название таблицы которая не была включена в TableName - значит это таблица
                         //доп. соединений. все, что содержится в TableName - следует грузить
                         {
-                            Report.Query_Data.MainTable[0] += " RIGHT JOIN " + j_condition + " ON " + Report.Query_Data.JoinCondition[j].ToString();
+                            Report.Query_Data.MainTable[0] += " RIGHT JOIN " + join_table + " ON " + Report.Query_Data.JoinCondition[j].ToString();
                         }
                         else//все что имеется в TableName - грузим при помощи обычного соединения
                         {
-                            Report.Query_Data.MainTable[0] += " LEFT JOIN " + j_condition + " ON " + Report.Query_Data.JoinCondition[j].ToString();
+                            Report.Query_Data.MainTable[0] += " LEFT JOIN " + join_table + " ON " + Report.Query_Data.JoinCondition[j].ToString();
                         }
                     }
                 }
