@@ -122,7 +122,7 @@ namespace ReportGeneration
             List<string> JoinTable4 = new List<string>();
             List<string> MainTable = new List<string>();            // основной объект метаданных для запроса
             List<Condition> WhereCond = new List<Condition>();      // параметры уловия запроса
-            List<string> ParamsForOrder = new List<string>();
+            List<string> ParamsForSelect = new List<string>();
             List<string> ParamsForOrder2 = new List<string>();
             List<string> ParamsForGroup = new List<string>();
             List<string> list = new List<string>();
@@ -163,7 +163,7 @@ namespace ReportGeneration
                             {
                                 if (row_collection[j].Cells[4].Value.ToString() == "Нет")
                                 {
-                                    ParamsForOrder.Add(TableName + "." + FieldsName + " as fields" + j.ToString());
+                                    ParamsForSelect.Add(TableName + "." + FieldsName + " as fields" + j.ToString());
                                     if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                     {
                                         ParamsForOrder2.Add(TableName + "." + FieldsName);
@@ -172,7 +172,7 @@ namespace ReportGeneration
                                 else if (row_collection[j].Cells[4].Value.ToString() == "Есть")
                                 {
                                     ParamsForGroup.Add(TableName + "." + FieldsName);
-                                    ParamsForOrder.Add(TableName + "." + FieldsName + " as fields" + j.ToString());
+                                    ParamsForSelect.Add(TableName + "." + FieldsName + " as fields" + j.ToString());
                                     if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                     {
                                         ParamsForOrder2.Add(TableName + "." + FieldsName);
@@ -180,7 +180,7 @@ namespace ReportGeneration
                                 }
                                 else
                                 {
-                                    ParamsForOrder.Add(row_collection[j].Cells[4].Value.ToString() + "(" + TableName + "." + FieldsName + ") as fields" + j.ToString());
+                                    ParamsForSelect.Add(row_collection[j].Cells[4].Value.ToString() + "(" + TableName + "." + FieldsName + ") as fields" + j.ToString());
                                     if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                     {
                                         ParamsForOrder2.Add(row_collection[j].Cells[4].Value.ToString() + "(" + TableName + "." + FieldsName + ")");
@@ -204,12 +204,12 @@ namespace ReportGeneration
                                 }
                                 if (row_collection[j].Cells[5].Value.ToString() != "В центре")
                                 {
-                                    ParamsForOrder.Add(TableName + "." + FieldsName + " as fields" + j.ToString());
+                                    ParamsForSelect.Add(TableName + "." + FieldsName + " as fields" + j.ToString());
                                     ParamsForGroup.Add(TableName + "." + FieldsName);
                                 }
                                 else
                                 { 
-                                    ParamsForOrder.Add(row_collection[j].Cells[6].Value.ToString() + "(" + TableName + "." + FieldsName + ") as fields" + j.ToString());
+                                    ParamsForSelect.Add(row_collection[j].Cells[6].Value.ToString() + "(" + TableName + "." + FieldsName + ") as fields" + j.ToString());
                                 }
                                 if (row_collection[j].Cells[4].Value != null && row_collection[j].Cells[4].Value.ToString() != "")
                                 {
@@ -231,7 +231,7 @@ namespace ReportGeneration
                             {
                                 if (row_collection[j].Cells[4].Value.ToString() == "Нет")
                                 {
-                                    ParamsForOrder.Add(TableName1 + "." + FieldsName1 + " as fields" + j.ToString());
+                                    ParamsForSelect.Add(TableName1 + "." + FieldsName1 + " as fields" + j.ToString());
                                     if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                     {
                                         ParamsForOrder2.Add(TableName1 + "." + FieldsName1);
@@ -240,7 +240,7 @@ namespace ReportGeneration
                                 else if (row_collection[j].Cells[4].Value.ToString() == "Есть")
                                 {
                                     ParamsForGroup.Add(TableName1 + "." + FieldsName1);
-                                    ParamsForOrder.Add(TableName1 + "." + FieldsName1 + " as fields" + j.ToString());
+                                    ParamsForSelect.Add(TableName1 + "." + FieldsName1 + " as fields" + j.ToString());
                                     if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                     {
                                         ParamsForOrder2.Add(TableName1 + "." + FieldsName1);
@@ -248,7 +248,7 @@ namespace ReportGeneration
                                 }
                                 else
                                 {
-                                    ParamsForOrder.Add(row_collection[j].Cells[4].Value.ToString() + "(" + TableName1 + "." + FieldsName1 + ") as fields" + j.ToString());
+                                    ParamsForSelect.Add(row_collection[j].Cells[4].Value.ToString() + "(" + TableName1 + "." + FieldsName1 + ") as fields" + j.ToString());
                                     if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                     {
                                         ParamsForOrder2.Add(row_collection[j].Cells[4].Value.ToString() + "(" + TableName1 + "." + FieldsName1 + ")");
@@ -272,12 +272,12 @@ namespace ReportGeneration
                                 }
                                 if (row_collection[j].Cells[5].Value.ToString() != "В центре")
                                 {
-                                    ParamsForOrder.Add(TableName1 + "." + FieldsName1 + " as fields" + j.ToString());
+                                    ParamsForSelect.Add(TableName1 + "." + FieldsName1 + " as fields" + j.ToString());
                                     ParamsForGroup.Add(TableName1 + "." + FieldsName1);
                                 }
                                 else
                                 {
-                                    ParamsForOrder.Add(row_collection[j].Cells[6].Value.ToString() + "(" + TableName1 + "." + FieldsName1 + ") as fields" + j.ToString());
+                                    ParamsForSelect.Add(row_collection[j].Cells[6].Value.ToString() + "(" + TableName1 + "." + FieldsName1 + ") as fields" + j.ToString());
                                 }
                                 if (row_collection[j].Cells[4].Value != null && row_collection[j].Cells[4].Value.ToString() != "")
                                 {
@@ -554,11 +554,11 @@ namespace ReportGeneration
                         list[posit_calcul - 1] = formula;
                         if (row_collection[j].Cells[4].Value.ToString() == "Нет")
                         {
-                            ParamsForOrder.Add(formula + " as calculated" + posit_calcul.ToString());
+                            ParamsForSelect.Add(formula + " as calculated" + posit_calcul.ToString());
                         }
                         else
                         {
-                            ParamsForOrder.Add(row_collection[j].Cells[4].Value.ToString() + "(" + formula + ") as calculated" + posit_calcul.ToString());
+                            ParamsForSelect.Add(row_collection[j].Cells[4].Value.ToString() + "(" + formula + ") as calculated" + posit_calcul.ToString());
                         }
                         if (row_collection[j].Cells[5].Value != null && row_collection[j].Cells[5].Value.ToString() != "")
                         {
@@ -596,14 +596,14 @@ namespace ReportGeneration
                     Translator.GroupBy.Activate();
                 //----------------/
 
-                FillReportXml(reportXml, MainTable, ParamsForOrder, JoinTable, JoinCond, WhereCond, ParamsForOrder2, ParamsForGroup);
+                FillReportXml(reportXml, MainTable, ParamsForSelect, JoinTable, JoinCond, WhereCond, ParamsForOrder2, ParamsForGroup);
                 if (JoinCond.Count == 0)
                 {
-                    Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForOrder.ToArray(), WhereCond.ToArray());
+                    Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForSelect.ToArray(), WhereCond.ToArray());
                 }
                 else
                 {
-                    Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForOrder.ToArray(), JoinTable, JoinCond, WhereCond.ToArray());
+                    Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForSelect.ToArray(), JoinTable, JoinCond, WhereCond.ToArray());
                 }
 
                 if (Data_table == null)
@@ -623,14 +623,14 @@ namespace ReportGeneration
                     Translator.GroupBy.Activate();
                 //----------------/
 
-                FillReportXml(reportXml, MainTable, ParamsForOrder, JoinTable, JoinCond, WhereCond, ParamsForOrder2, ParamsForGroup);
+                FillReportXml(reportXml, MainTable, ParamsForSelect, JoinTable, JoinCond, WhereCond, ParamsForOrder2, ParamsForGroup);
                 if (JoinCond.Count == 0)
                 {
-                    Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForOrder.ToArray(), WhereCond.ToArray());
+                    Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForSelect.ToArray(), WhereCond.ToArray());
                 }
                 else
                 {
-                    Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForOrder.ToArray(), JoinTable, JoinCond, WhereCond.ToArray());
+                    Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForSelect.ToArray(), JoinTable, JoinCond, WhereCond.ToArray());
                 }
 
                 if (Data_table == null)
@@ -645,11 +645,11 @@ namespace ReportGeneration
                 // организация запроса с параметрами
                 if (JoinCond.Count == 0)
                 {
-                    Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForOrder.ToArray(), WhereCond.ToArray());
+                    Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForSelect.ToArray(), WhereCond.ToArray());
                 }
                 else
                 {
-                    Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForOrder.ToArray(), JoinTable, JoinCond, WhereCond.ToArray());
+                    Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForSelect.ToArray(), JoinTable, JoinCond, WhereCond.ToArray());
                 }
                 if (Data_table == null)
                 {
