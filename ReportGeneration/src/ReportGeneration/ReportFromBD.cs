@@ -123,7 +123,7 @@ namespace ReportGeneration
             List<string> MainTable = new List<string>();            // основной объект метаданных для запроса
             List<Condition> WhereCond = new List<Condition>();      // параметры уловия запроса
             List<string> ParamsForSelect = new List<string>();
-            List<string> ParamsForOrder2 = new List<string>();
+            List<string> ParamsForOrder = new List<string>();
             List<string> ParamsForGroup = new List<string>();
             List<string> list = new List<string>();
             ParamsForGroup.Clear();
@@ -166,7 +166,7 @@ namespace ReportGeneration
                                     ParamsForSelect.Add(TableName + "." + FieldsName + " as fields" + j.ToString());
                                     if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                     {
-                                        ParamsForOrder2.Add(TableName + "." + FieldsName);
+                                        ParamsForOrder.Add(TableName + "." + FieldsName);
                                     }
                                 }
                                 else if (row_collection[j].Cells[4].Value.ToString() == "Есть")
@@ -175,7 +175,7 @@ namespace ReportGeneration
                                     ParamsForSelect.Add(TableName + "." + FieldsName + " as fields" + j.ToString());
                                     if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                     {
-                                        ParamsForOrder2.Add(TableName + "." + FieldsName);
+                                        ParamsForOrder.Add(TableName + "." + FieldsName);
                                     }
                                 }
                                 else
@@ -183,7 +183,7 @@ namespace ReportGeneration
                                     ParamsForSelect.Add(row_collection[j].Cells[4].Value.ToString() + "(" + TableName + "." + FieldsName + ") as fields" + j.ToString());
                                     if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                     {
-                                        ParamsForOrder2.Add(row_collection[j].Cells[4].Value.ToString() + "(" + TableName + "." + FieldsName + ")");
+                                        ParamsForOrder.Add(row_collection[j].Cells[4].Value.ToString() + "(" + TableName + "." + FieldsName + ")");
                                     }
                                 }
                                 if (row_collection[j].Cells[5].Value != null && row_collection[j].Cells[5].Value.ToString() != "")
@@ -200,7 +200,7 @@ namespace ReportGeneration
                             {
                                 if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                 {
-                                    ParamsForOrder2.Add(TableName + "." + FieldsName);
+                                    ParamsForOrder.Add(TableName + "." + FieldsName);
                                 }
                                 if (row_collection[j].Cells[5].Value.ToString() != "В центре")
                                 {
@@ -234,7 +234,7 @@ namespace ReportGeneration
                                     ParamsForSelect.Add(TableName1 + "." + FieldsName1 + " as fields" + j.ToString());
                                     if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                     {
-                                        ParamsForOrder2.Add(TableName1 + "." + FieldsName1);
+                                        ParamsForOrder.Add(TableName1 + "." + FieldsName1);
                                     }
                                 }
                                 else if (row_collection[j].Cells[4].Value.ToString() == "Есть")
@@ -243,7 +243,7 @@ namespace ReportGeneration
                                     ParamsForSelect.Add(TableName1 + "." + FieldsName1 + " as fields" + j.ToString());
                                     if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                     {
-                                        ParamsForOrder2.Add(TableName1 + "." + FieldsName1);
+                                        ParamsForOrder.Add(TableName1 + "." + FieldsName1);
                                     }
                                 }
                                 else
@@ -251,7 +251,7 @@ namespace ReportGeneration
                                     ParamsForSelect.Add(row_collection[j].Cells[4].Value.ToString() + "(" + TableName1 + "." + FieldsName1 + ") as fields" + j.ToString());
                                     if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                     {
-                                        ParamsForOrder2.Add(row_collection[j].Cells[4].Value.ToString() + "(" + TableName1 + "." + FieldsName1 + ")");
+                                        ParamsForOrder.Add(row_collection[j].Cells[4].Value.ToString() + "(" + TableName1 + "." + FieldsName1 + ")");
                                     }
                                 }
                                 if (row_collection[j].Cells[5].Value != null && row_collection[j].Cells[5].Value.ToString() != "")
@@ -268,7 +268,7 @@ namespace ReportGeneration
                             {
                                 if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                                 {
-                                    ParamsForOrder2.Add(TableName1 + "." + FieldsName1);
+                                    ParamsForOrder.Add(TableName1 + "." + FieldsName1);
                                 }
                                 if (row_collection[j].Cells[5].Value.ToString() != "В центре")
                                 {
@@ -543,7 +543,7 @@ namespace ReportGeneration
                         }
                         if (row_collection[j].Cells[3].Value.ToString() != "Не учитывать")
                         {
-                            ParamsForOrder2.Add("calculated" + posit_calcul.ToString());
+                            ParamsForOrder.Add("calculated" + posit_calcul.ToString());
                         }
                         formula += ")";
                         // list[n - 1] holds the formula of calculated field n.
@@ -590,13 +590,13 @@ namespace ReportGeneration
                 }
                 //----------------/
                 // организация запроса с параметрами: группировка, сортировка
-                    Translator.OrderBy.Params(ParamsForOrder2.ToArray());                                  // поля из таблиц, которые указал пользователь
+                    Translator.OrderBy.Params(ParamsForOrder.ToArray());                                  // поля из таблиц, которые указал пользователь
                     Translator.OrderBy.Activate();
                     Translator.GroupBy.Params(ParamsForGroup.ToArray());
                     Translator.GroupBy.Activate();
                 //----------------/
 
-                FillReportXml(reportXml, MainTable, ParamsForSelect, JoinTable, JoinCond, WhereCond, ParamsForOrder2, ParamsForGroup);
+                FillReportXml(reportXml, MainTable, ParamsForSelect, JoinTable, JoinCond, WhereCond, ParamsForOrder, ParamsForGroup);
                 if (JoinCond.Count == 0)
                 {
                     Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForSelect.ToArray(), WhereCond.ToArray());
@@ -617,13 +617,13 @@ namespace ReportGeneration
             {
                 //----------------/
                 // организация запроса с параметрами: группировка, сортировка
-                    Translator.OrderBy.Params(ParamsForOrder2.ToArray());                                  // поля из таблиц, которые указал пользователь
+                    Translator.OrderBy.Params(ParamsForOrder.ToArray());                                  // поля из таблиц, которые указал пользователь
                     Translator.OrderBy.Activate();
                     Translator.GroupBy.Params(ParamsForGroup.ToArray());
                     Translator.GroupBy.Activate();
                 //----------------/
 
-                FillReportXml(reportXml, MainTable, ParamsForSelect, JoinTable, JoinCond, WhereCond, ParamsForOrder2, ParamsForGroup);
+                FillReportXml(reportXml, MainTable, ParamsForSelect, JoinTable, JoinCond, WhereCond, ParamsForOrder, ParamsForGroup);
                 if (JoinCond.Count == 0)
                 {
                     Data_table = Translator.SelectTable(MainTable.ToArray(), ParamsForSelect.ToArray(), WhereCond.ToArray());
