@@ -125,7 +125,7 @@ namespace ReportGeneration
             List<string> ParamsForSelect = new List<string>();
             List<string> ParamsForOrder = new List<string>();
             List<string> ParamsForGroup = new List<string>();
-            List<string> list = new List<string>();
+            List<string> formulas = new List<string>();
             ParamsForGroup.Clear();
             for (int i = 0; i < count; i++)
             {
@@ -546,12 +546,12 @@ namespace ReportGeneration
                             ParamsForOrder.Add("calculated" + posit_calcul.ToString());
                         }
                         formula += ")";
-                        // list[n - 1] holds the formula of calculated field n.
-                        while (list.Count < posit_calcul)
+                        // formulas[n - 1] holds the formula of calculated field n.
+                        while (formulas.Count < posit_calcul)
                         {
-                            list.Add(null);
+                            formulas.Add(null);
                         }
-                        list[posit_calcul - 1] = formula;
+                        formulas[posit_calcul - 1] = formula;
                         if (row_collection[j].Cells[4].Value.ToString() == "Нет")
                         {
                             ParamsForSelect.Add(formula + " as calculated" + posit_calcul.ToString());
@@ -578,11 +578,11 @@ namespace ReportGeneration
                     {
                         string STR = Cond.ToString();
                         // From the last number down, so that calculated1 is not found inside calculated10.
-                        for (int k = list.Count - 1; k >= 0; k--)
+                        for (int k = formulas.Count - 1; k >= 0; k--)
                         {
-                            if (list[k] != null && STR.Contains("calculated" + (k + 1).ToString()))
+                            if (formulas[k] != null && STR.Contains("calculated" + (k + 1).ToString()))
                             {
-                                STR = STR.Replace("calculated" + (k + 1).ToString(), list[k]);
+                                STR = STR.Replace("calculated" + (k + 1).ToString(), formulas[k]);
                             }
                         }
                         WhereCond[j] = new Condition(STR);
