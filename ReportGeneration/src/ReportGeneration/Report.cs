@@ -145,7 +145,7 @@ namespace ReportGeneration
                         // JoinCondition is read by the same index as JoinTable, so it needs at
                         // least as many entries. The joins are written straight into the text of
                         // MainTable[0], which must exist.
-                        Report.Query_Data.MainTable[0] += " LEFT JOIN " + join_table + " ON " + Report.Query_Data.JoinCondition[i].ToString();
+                        Report.Query_Data.MainTable[0] += " LEFT JOIN " + join_table + " ON " + Report.Query_Data.JoinCondition[i];
                     }
                 }
                 else
@@ -158,11 +158,11 @@ namespace ReportGeneration
                         if (!TableName.Contains(join_table))//название таблицы которая не была включена в TableName - значит это таблица
                         //доп. соединений. все, что содержится в TableName - следует грузить
                         {
-                            Report.Query_Data.MainTable[0] += " RIGHT JOIN " + join_table + " ON " + Report.Query_Data.JoinCondition[j].ToString();
+                            Report.Query_Data.MainTable[0] += " RIGHT JOIN " + join_table + " ON " + Report.Query_Data.JoinCondition[j];
                         }
                         else//все что имеется в TableName - грузим при помощи обычного соединения
                         {
-                            Report.Query_Data.MainTable[0] += " LEFT JOIN " + join_table + " ON " + Report.Query_Data.JoinCondition[j].ToString();
+                            Report.Query_Data.MainTable[0] += " LEFT JOIN " + join_table + " ON " + Report.Query_Data.JoinCondition[j];
                         }
                     }
                 }

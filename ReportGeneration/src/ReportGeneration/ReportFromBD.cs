@@ -73,7 +73,7 @@ namespace ReportGeneration
                 }
                 if (elem_mo != null)
                 {
-                    string tablename = ((xmlRead.DocumentElement as XmlElement).GetElementsByTagName("TableName"))[0].InnerText;
+                    string tablename = xmlRead.DocumentElement.GetElementsByTagName("TableName")[0].InnerText;
                     WorkWithBD.GuidToNameDictionary.GuidToName.Add(guidRead.ToString(), tablename);
                 }
             }
@@ -1093,7 +1093,7 @@ namespace ReportGeneration
                             }
                             if (count > 0)
                             {
-                                dataRow[Name_of_the_column] = System.Convert.ToDecimal(arithmetic_average / (double)count);
+                                dataRow[Name_of_the_column] = System.Convert.ToDecimal(arithmetic_average / count);
                             }
                         }
                         if (reportXml.CalculatedFields[j].Function[i] == "SUM")
