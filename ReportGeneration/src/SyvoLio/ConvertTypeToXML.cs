@@ -34,7 +34,7 @@ namespace SyvoLio
         {
             XmlDocument xmlDoc;
             Type TypeOfMyObject = Myobject.GetType();
-            string ClassName = TypeOfMyObject.Name.ToString();
+            string ClassName = TypeOfMyObject.Name;
             xmlDoc = CreateXmlDoc(ClassName);
             // The root is found again by tag name and the first match is used.
             Reflection_Class(Myobject, xmlDoc, xmlDoc.GetElementsByTagName(ClassName)[0] as XmlElement);
@@ -53,10 +53,10 @@ namespace SyvoLio
                 // skipped.
                 if (info.PropertyType.Namespace == "System" && !info.PropertyType.ToString().Contains("List"))//тип параметра System - т.е. это простейший тип -стринг или инт и т.д.,
                 {
-                    childElement = doc.CreateElement(info.Name.ToString());//в этой ветви на последний уровень попадают все простейшие свойства объекта, которые необходимо заполнить
+                    childElement = doc.CreateElement(info.Name);//в этой ветви на последний уровень попадают все простейшие свойства объекта, которые необходимо заполнить
                     XmlAttribute Attribute1;
                     Attribute1 = doc.CreateAttribute("Type");
-                    Attribute1.Value = info.PropertyType.Name.ToString();
+                    Attribute1.Value = info.PropertyType.Name;
                     childElement.SetAttributeNode(Attribute1);
                     childElement.InnerText = Convert.ToString(info.GetValue(Myobject, null));
                     Element.AppendChild(childElement);
@@ -65,12 +65,12 @@ namespace SyvoLio
                 #region подход для нестандартного типа
                 // Any type outside System is written as a nested element, and its value, unless null,
                 // is walked recursively.
-                if (!info.PropertyType.Namespace.ToString().Contains("System") && !info.PropertyType.ToString().Contains("List"))
+                if (!info.PropertyType.Namespace.Contains("System") && !info.PropertyType.ToString().Contains("List"))
                 {
-                    childElement = doc.CreateElement(info.Name.ToString());//здесь попадают объекты классов методов, объектов, 
+                    childElement = doc.CreateElement(info.Name);//здесь попадают объекты классов методов, объектов, 
                     XmlAttribute Attribute2;
                     Attribute2 = doc.CreateAttribute("Type");
-                    Attribute2.Value = info.PropertyType.Name.ToString();
+                    Attribute2.Value = info.PropertyType.Name;
                     childElement.SetAttributeNode(Attribute2);
                     Element.AppendChild(childElement);
                     if (info.GetValue(Myobject, null) != null) Reflection_Class(info.GetValue(Myobject, null), doc, childElement);//особый рекурсивный подход - попадаем кудато глубже
@@ -78,9 +78,9 @@ namespace SyvoLio
                 #endregion
                 #region список
                 //если класс - список - то заполняем его содержимое рекурсивно
-                if (info.PropertyType.Namespace.ToString().Contains("System") && info.PropertyType.ToString().Contains("List"))
+                if (info.PropertyType.Namespace.Contains("System") && info.PropertyType.ToString().Contains("List"))
                 {
-                    childElement = doc.CreateElement(info.Name.ToString());//здесь попадают объекты классов методов, объектов, 
+                    childElement = doc.CreateElement(info.Name);//здесь попадают объекты классов методов, объектов, 
                     XmlAttribute Attribute3;
                     Attribute3 = doc.CreateAttribute("Type");
                     Attribute3.Value = "List";
@@ -110,7 +110,7 @@ namespace SyvoLio
                                 XmlElement element_list = doc.CreateElement("index" + i.ToString());
                                 XmlAttribute node_list_Attribute;
                                 node_list_Attribute = doc.CreateAttribute("Type");
-                                node_list_Attribute.Value = KList.GetType().Name.ToString();
+                                node_list_Attribute.Value = KList.GetType().Name;
                                 element_list.SetAttributeNode(node_list_Attribute);
                                 childElement.AppendChild(element_list);
                                 if (KList.GetType().Namespace == "System" && !KList.GetType().ToString().Contains("List"))
@@ -152,7 +152,7 @@ namespace SyvoLio
         public static void XMLToAnyType(object Myobject, XmlDocument loadXmlDocument)
         {
             Type TypeOfMyObject = Myobject.GetType();
-            string ClassName = TypeOfMyObject.Name.ToString();
+            string ClassName = TypeOfMyObject.Name;
             XmlNodeList list1 = loadXmlDocument.GetElementsByTagName(ClassName);
             if (list1.Count == 0)
             {
@@ -173,7 +173,7 @@ namespace SyvoLio
                 if (info.PropertyType.Namespace == "System" && !info.PropertyType.ToString().Contains("List"))
                 {
                     // Only the direct children of Element are searched, not those of nested objects.
-                    XmlNodeList node_e1 = Element.SelectNodes(info.Name.ToString());
+                    XmlNodeList node_e1 = Element.SelectNodes(info.Name);
                     XmlElement element = (node_e1.Count > 0) ? node_e1[0] as XmlElement : null;
                     Type TypeElem = info.PropertyType;
                     object ElementValue = new object();
@@ -187,9 +187,9 @@ namespace SyvoLio
                 }
                 #endregion
                 #region подход для нестандартного типа
-                if (!info.PropertyType.Namespace.ToString().Contains("System") && !info.PropertyType.ToString().Contains("List"))
+                if (!info.PropertyType.Namespace.Contains("System") && !info.PropertyType.ToString().Contains("List"))
                 {
-                    XmlNodeList node_e2 = Element.SelectNodes(info.Name.ToString());
+                    XmlNodeList node_e2 = Element.SelectNodes(info.Name);
                     XmlElement element = (node_e2.Count > 0) ? node_e2[0] as XmlElement : null;
                     Object k = info.GetValue(Myobject, null);
                     if (k == null)
@@ -224,9 +224,9 @@ namespace SyvoLio
                 #endregion
                 #region список
                 //если класс - список - то заполняем его содержимое рекурсивно
-                if (info.PropertyType.Namespace.ToString().Contains("System") && info.PropertyType.ToString().Contains("List"))
+                if (info.PropertyType.Namespace.Contains("System") && info.PropertyType.ToString().Contains("List"))
                 {
-                    XmlNodeList node_list = Element.SelectNodes(info.Name.ToString());
+                    XmlNodeList node_list = Element.SelectNodes(info.Name);
                     XmlElement element = (node_list.Count > 0) ? node_list[0] as XmlElement : null;
                     Object k = info.GetValue(Myobject, null);
                     // Items are added to the list that already exists, so anything already in it
