@@ -44,8 +44,8 @@ namespace SyvoLio
         public static void Reflection_Class(Object Myobject, XmlDocument doc, XmlElement Element)
         {
             XmlElement childElement;
-            PropertyInfo[] Mas = Myobject.GetType().GetProperties();
-            foreach (PropertyInfo info in Mas)
+            PropertyInfo[] properties = Myobject.GetType().GetProperties();
+            foreach (PropertyInfo info in properties)
             {
                 #region подход для простого примитивного типа
                 // Types in exactly the "System" namespace are written as text. Types in a deeper
@@ -166,8 +166,8 @@ namespace SyvoLio
         //рекурсивный метод заполнения класса
         public static void Reflection_Class_XML(ref Object Myobject, XmlElement Element)
         {
-            PropertyInfo[] Mas = Myobject.GetType().GetProperties();
-            foreach (PropertyInfo info in Mas)
+            PropertyInfo[] properties = Myobject.GetType().GetProperties();
+            foreach (PropertyInfo info in properties)
             {
                 #region подход для простого примитивного типа
                 if (info.PropertyType.Namespace == "System" && !info.PropertyType.ToString().Contains("List"))
