@@ -678,8 +678,7 @@ namespace ReportGeneration
             reportXml.Query_Data.JoinTable = JoinTableName;
             foreach (Condition item in JoinCondition)
             {
-                string str = item.ToString();
-                reportXml.Query_Data.JoinCondition.Add(str);
+                reportXml.Query_Data.JoinCondition.Add(item.ToString());
             }
             foreach (Condition item in WhereCondition)
             {
@@ -692,7 +691,6 @@ namespace ReportGeneration
         public bool GetReportXML(ReportXML reportXml)
         {
             List<Condition> JoinCond = new List<Condition>();
-            Condition cnd;
             List<Condition> WhereCond = new List<Condition>();
             if (reportXml.ReportType == "Таблица" ||  reportXml.ReportType == "Сводная_таблица" || reportXml.ReportType == "Диаграмма_Ганта")
             {
@@ -708,8 +706,7 @@ namespace ReportGeneration
                 }
                 foreach (string str in reportXml.Query_Data.JoinCondition)
                 {
-                    cnd = new Condition(str);
-                    JoinCond.Add(cnd);
+                    JoinCond.Add(new Condition(str));
                 }
 
                 if (reportXml.Query_Data.JoinCondition.Count == 0)
