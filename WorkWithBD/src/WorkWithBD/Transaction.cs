@@ -450,15 +450,15 @@ namespace WorkWithBD
             // With no rows, the list stays empty and false is returned.
             if (Table5 != null && Table5.Rows.Count > 0)
             {
-                int count_table5_columns = 0;
+                int row_index = 0;
                 do
                 {
                     // Column index 4 of MetaObjects is read as the object's ID. This relies on the
                     // column order of that table.
-                    ObjectID.Add(Table5.Rows[count_table5_columns][4].ToString());
-                    count_table5_columns++;
+                    ObjectID.Add(Table5.Rows[row_index][4].ToString());
+                    row_index++;
                 }
-                while (count_table5_columns < Table5.Rows.Count);
+                while (row_index < Table5.Rows.Count);
                 return true;
             }
 
@@ -821,19 +821,19 @@ namespace WorkWithBD
                 result = false;
                 return false;
             }
-            int count_table5_columns = 0;
+            int row_index = 0;
             do
             {
                 // The first column of sys.tables is the table name. The comparison is exact and
                 // case-sensitive.
-                if (Table5.Rows[count_table5_columns][0].ToString() == TableName)
+                if (Table5.Rows[row_index][0].ToString() == TableName)
                 {
                     result = true;
                     return true;
                 }
-                count_table5_columns++;
+                row_index++;
             }
-            while (count_table5_columns < Table5.Rows.Count);
+            while (row_index < Table5.Rows.Count);
             result = false;
             return true;
         }
