@@ -445,20 +445,20 @@ namespace WorkWithBD
         {
             ObjectID.Clear();
             string tablename = "MetaObjects";
-            DataTable Table5 = Translator.SelectTable(tablename, new string[] { "*" });
+            DataTable table = Translator.SelectTable(tablename, new string[] { "*" });
             // The guard on Rows.Count keeps the do-while from reading row 0 of an empty table.
             // With no rows, the list stays empty and false is returned.
-            if (Table5 != null && Table5.Rows.Count > 0)
+            if (table != null && table.Rows.Count > 0)
             {
                 int row_index = 0;
                 do
                 {
                     // Column index 4 of MetaObjects is read as the object's ID. This relies on the
                     // column order of that table.
-                    ObjectID.Add(Table5.Rows[row_index][4].ToString());
+                    ObjectID.Add(table.Rows[row_index][4].ToString());
                     row_index++;
                 }
-                while (row_index < Table5.Rows.Count);
+                while (row_index < table.Rows.Count);
                 return true;
             }
 
@@ -812,10 +812,10 @@ namespace WorkWithBD
         {
             List<string> command_for_find = new List<string>();
             string tableSoures = "sys.tables";
-            DataTable Table5 = Translator.SelectTable(tableSoures, new string[] { "*" });
+            DataTable table = Translator.SelectTable(tableSoures, new string[] { "*" });
             // An empty or failed sys.tables read is reported as an error. The guard also keeps the
             // do-while below from indexing row 0 of an empty table.
-            if (Table5 == null || Table5.Rows.Count == 0)
+            if (table == null || table.Rows.Count == 0)
             {
                 MessageBox.Show("Ошибка выполнения транзакции с результатом", "Ошибка", MessageBoxButtons.OK);
                 result = false;
@@ -826,14 +826,14 @@ namespace WorkWithBD
             {
                 // The first column of sys.tables is the table name. The comparison is exact and
                 // case-sensitive.
-                if (Table5.Rows[row_index][0].ToString() == TableName)
+                if (table.Rows[row_index][0].ToString() == TableName)
                 {
                     result = true;
                     return true;
                 }
                 row_index++;
             }
-            while (row_index < Table5.Rows.Count);
+            while (row_index < table.Rows.Count);
             result = false;
             return true;
         }
