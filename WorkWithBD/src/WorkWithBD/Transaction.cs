@@ -284,40 +284,40 @@ namespace WorkWithBD
             foreach (XmlElement item in metaobjectsgroup)
             {
                 string ObjectCategoryName = (item.GetAttributeNode("objectName") as XmlAttribute).InnerText;
-                foreach (XmlElement item7 in item.GetElementsByTagName("MetaObject"))
+                foreach (XmlElement metaobjectNode in item.GetElementsByTagName("MetaObject"))
                 {
-                    Guid id = new Guid((item7.GetAttributeNode("ID") as XmlAttribute).InnerText);
-                    string file7 = (item7.GetElementsByTagName("File")[0] as XmlElement).InnerText;
-                    XmlDocument xmlDocument7 = new XmlDocument();
-                    xmlDocument7.Load(PathConfiguration + "\\" + file7);
+                    Guid id = new Guid((metaobjectNode.GetAttributeNode("ID") as XmlAttribute).InnerText);
+                    string file = (metaobjectNode.GetElementsByTagName("File")[0] as XmlElement).InnerText;
+                    XmlDocument xmlDocument = new XmlDocument();
+                    xmlDocument.Load(PathConfiguration + "\\" + file);
                     //Record Document
-                    string item7_name = (xmlDocument7.GetElementsByTagName(ObjectCategoryName)[0] as XmlElement).GetElementsByTagName("TableName")[0].InnerText;
+                    string object_table_name = (xmlDocument.GetElementsByTagName(ObjectCategoryName)[0] as XmlElement).GetElementsByTagName("TableName")[0].InnerText;
                     // Dictionary.Add throws on a duplicate key, so every MetaObject ID must be
                     // unique across all categories. GuidToName is emptied above, so it holds this
                     // configuration's objects alone.
-                    GuidToNameDictionary.GuidToName.Add(id.ToString(), item7_name);
+                    GuidToNameDictionary.GuidToName.Add(id.ToString(), object_table_name);
                 }
             }
             //Получение объектов из файла конфигурации
             foreach (XmlElement MetaobjectGroup in metaobjectsgroup)
             {
                 string ObjectCategoryDefalultName = (MetaobjectGroup.GetAttributeNode("defaultName") as XmlAttribute).InnerText;
-                foreach (XmlElement item7 in MetaobjectGroup.GetElementsByTagName("MetaObject"))
+                foreach (XmlElement metaobjectNode in MetaobjectGroup.GetElementsByTagName("MetaObject"))
                 {
-                    string file7 = (item7.GetElementsByTagName("File")[0] as XmlElement).InnerText;
-                    XmlDocument xmlDocument7 = new XmlDocument();
-                    xmlDocument7.Load(PathConfiguration + "\\" + file7);
+                    string file = (metaobjectNode.GetElementsByTagName("File")[0] as XmlElement).InnerText;
+                    XmlDocument xmlDocument = new XmlDocument();
+                    xmlDocument.Load(PathConfiguration + "\\" + file);
                     //Record Document
-                    Type type7 = Type.GetType("WorkWithBD." + (MetaobjectGroup.GetAttributeNode("objectName") as XmlAttribute).InnerText);
-                    ConstructorInfo c7 = type7.GetConstructor(new Type[] { typeof(string) });
-                    object Document7 = c7.Invoke(new object[] { (item7.GetElementsByTagName("Name")[0] as XmlElement).InnerText });
-                    SyvoLio.ConvertTypeToXML.XMLToAnyType(Document7, xmlDocument7);
-                    Guid id = new Guid((item7.GetAttributeNode("ID") as XmlAttribute).InnerText);
-                    p = Document7.GetType().GetProperty("ID");
+                    Type objectType = Type.GetType("WorkWithBD." + (MetaobjectGroup.GetAttributeNode("objectName") as XmlAttribute).InnerText);
+                    ConstructorInfo constructor = objectType.GetConstructor(new Type[] { typeof(string) });
+                    object metaobject = constructor.Invoke(new object[] { (metaobjectNode.GetElementsByTagName("Name")[0] as XmlElement).InnerText });
+                    SyvoLio.ConvertTypeToXML.XMLToAnyType(metaobject, xmlDocument);
+                    Guid id = new Guid((metaobjectNode.GetAttributeNode("ID") as XmlAttribute).InnerText);
+                    p = metaobject.GetType().GetProperty("ID");
                     //Уникальный идентификатор объекта  
-                    if (p != null) p.SetValue(Document7, id.ToString(), null);
+                    if (p != null) p.SetValue(metaobject, id.ToString(), null);
 
-                    ObjectList.Add(Document7);
+                    ObjectList.Add(metaobject);
                 }
             }
             foreach (object Myobject in ObjectList)
