@@ -392,7 +392,7 @@ namespace SyvoLio
                 ItemXML = (nameNodeList.Count > 0) ? ((nameNodeList[0]) as XmlElement) : null;
                 TempCondition.Union = ItemXML.InnerText;
                 // Replaces the object seen by the caller through the ref parameter.
-                Myobject = (Condition)TempCondition;
+                Myobject = TempCondition;
             }
         }
     }

@@ -283,10 +283,10 @@ namespace WorkWithBD
             //Получение объектов из конфигурации
             foreach (XmlElement item in metaobjectsgroup)
             {
-                string ObjectCategoryName = (item.GetAttributeNode("objectName") as XmlAttribute).InnerText;
+                string ObjectCategoryName = item.GetAttributeNode("objectName").InnerText;
                 foreach (XmlElement metaobjectNode in item.GetElementsByTagName("MetaObject"))
                 {
-                    Guid id = new Guid((metaobjectNode.GetAttributeNode("ID") as XmlAttribute).InnerText);
+                    Guid id = new Guid(metaobjectNode.GetAttributeNode("ID").InnerText);
                     string file = (metaobjectNode.GetElementsByTagName("File")[0] as XmlElement).InnerText;
                     XmlDocument xmlDocument = new XmlDocument();
                     xmlDocument.Load(PathConfiguration + "\\" + file);
@@ -301,18 +301,18 @@ namespace WorkWithBD
             //Получение объектов из файла конфигурации
             foreach (XmlElement MetaobjectGroup in metaobjectsgroup)
             {
-                string ObjectCategoryDefalultName = (MetaobjectGroup.GetAttributeNode("defaultName") as XmlAttribute).InnerText;
+                string ObjectCategoryDefalultName = MetaobjectGroup.GetAttributeNode("defaultName").InnerText;
                 foreach (XmlElement metaobjectNode in MetaobjectGroup.GetElementsByTagName("MetaObject"))
                 {
                     string file = (metaobjectNode.GetElementsByTagName("File")[0] as XmlElement).InnerText;
                     XmlDocument xmlDocument = new XmlDocument();
                     xmlDocument.Load(PathConfiguration + "\\" + file);
                     //Record Document
-                    Type objectType = Type.GetType("WorkWithBD." + (MetaobjectGroup.GetAttributeNode("objectName") as XmlAttribute).InnerText);
+                    Type objectType = Type.GetType("WorkWithBD." + MetaobjectGroup.GetAttributeNode("objectName").InnerText);
                     ConstructorInfo constructor = objectType.GetConstructor(new Type[] { typeof(string) });
                     object metaobject = constructor.Invoke(new object[] { (metaobjectNode.GetElementsByTagName("Name")[0] as XmlElement).InnerText });
                     SyvoLio.ConvertTypeToXML.XMLToAnyType(metaobject, xmlDocument);
-                    Guid id = new Guid((metaobjectNode.GetAttributeNode("ID") as XmlAttribute).InnerText);
+                    Guid id = new Guid(metaobjectNode.GetAttributeNode("ID").InnerText);
                     p = metaobject.GetType().GetProperty("ID");
                     //Уникальный идентификатор объекта  
                     if (p != null) p.SetValue(metaobject, id.ToString(), null);
