@@ -1487,20 +1487,20 @@ namespace WorkWithBD
                 // before entries 2 and 4. The i += 4 plus the loop step then continues at index 6.
                 for (int i = 0; i < 13; i++)
                 {
-                    string psrm = command[i].Replace("MyBase", ProjectName);
+                    string query = command[i].Replace("MyBase", ProjectName);
                     if (i == 1)
                     {
-                        psrm += Path + command[i + 1].Replace("MyBase", ProjectName);
-                        psrm += command[i + 2].Replace("MyBase", ProjectName) + Path + command[i + 3].Replace("MyBase", ProjectName);
+                        query += Path + command[i + 1].Replace("MyBase", ProjectName);
+                        query += command[i + 2].Replace("MyBase", ProjectName) + Path + command[i + 3].Replace("MyBase", ProjectName);
                         i += 4;
                     }
-                    command_for_transaction.Add(psrm);
+                    command_for_transaction.Add(query);
                 }
                 // Queries from index 13 on are sent unchanged.
                 for (int i = 13; i < command.Length; i++)
                 {
-                    string psrm = command[i];
-                    command_for_transaction.Add(psrm);
+                    string query = command[i];
+                    command_for_transaction.Add(query);
                 }
                 try
                 {
