@@ -280,8 +280,8 @@ namespace SyvoLio
                     MethodInfo addMethod = ObjectType.GetMethod("Add");
                     PropertyInfo PropertyItem = null;
                     Type ParamItemType = null;
-                    ConstructorInfo MaxConstructorItem = null;
-                    int NumberMaxConstructorParam = 0;
+                    ConstructorInfo ConstructorItem = null;
+                    int NumberConstructorParam = 0;
 
 
                     // Если объект имеет свойство индексации   
@@ -321,29 +321,29 @@ namespace SyvoLio
                                 }
                                 if (NumberOfPer != 0 && item.IsPublic)
                                 {
-                                    MaxConstructorItem = item;
-                                    NumberMaxConstructorParam = NumberOfPer;
+                                    ConstructorItem = item;
+                                    NumberConstructorParam = NumberOfPer;
                                     break;
                                 }
                                 if (NumberOfPer == 0 && item.IsPublic)
                                 {
-                                    MaxConstructorItem = item;
-                                    NumberMaxConstructorParam = 0;
+                                    ConstructorItem = item;
+                                    NumberConstructorParam = 0;
                                     break;
                                 }
                             }
-                            if (MaxConstructorItem != null)
+                            if (ConstructorItem != null)
                             {
                                 foreach (XmlElement item in ListElement.ChildNodes)
                                 {
                                     object ObjectItemList;
-                                    if (NumberMaxConstructorParam == 0)
+                                    if (NumberConstructorParam == 0)
                                     {
-                                        ObjectItemList = MaxConstructorItem.Invoke(null);
+                                        ObjectItemList = ConstructorItem.Invoke(null);
                                     }
                                     else
                                     {
-                                        ObjectItemList = MaxConstructorItem.Invoke(new object[NumberMaxConstructorParam]);
+                                        ObjectItemList = ConstructorItem.Invoke(new object[NumberConstructorParam]);
                                     }
                                     // By ref so that a Condition item replaced inside the call is
                                     // the one added to the list.
