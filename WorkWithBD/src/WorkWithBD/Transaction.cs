@@ -1527,20 +1527,20 @@ namespace WorkWithBD
         /// <param name="TableName"></param>
         public static void CreateGeneratorTrigger(string TableName)
         {
-            string t1 = TableName.Replace("_", "");
+            string nameWithoutUnderscores = TableName.Replace("_", "");
             string nameTname;
-            if (t1.Length > 5)
+            if (nameWithoutUnderscores.Length > 5)
             {
                 // Long names are cut to their first five and last six characters after the
                 // underscores are removed. For example, "Customer_Orders" becomes "CustomerOrders"
                 // (14 characters), which gives "Custo" + "Orders" = "CustoOrders", so the names
                 // are "genCustoOrders" and "trigCustoOrders". Two tables whose names share the
                 // same start and end get the same generator name.
-                nameTname = t1.Substring(0, 5) + t1.Substring(t1.Length - 6, 6);
+                nameTname = nameWithoutUnderscores.Substring(0, 5) + nameWithoutUnderscores.Substring(nameWithoutUnderscores.Length - 6, 6);
             }
             else
             {
-                nameTname = t1;
+                nameTname = nameWithoutUnderscores;
             }
             string nameGen = "gen" + nameTname;
             string nameTrig = "trig" + nameTname;
