@@ -31,12 +31,12 @@ namespace WorkWithBD
         /// that letter. "OrderDate" gives "Order date", "userID" gives "user iD", and "SQL" stays
         /// as it is.
         /// </summary>
-        public static string SplitOnTheUppers(string stringToStplit)
+        public static string SplitOnTheUppers(string stringToSplit)
         {
             System.Text.StringBuilder newString = new System.Text.StringBuilder();
             char previousChar = char.MinValue;
             char newChar;
-            foreach (var currentChar in stringToStplit)
+            foreach (var currentChar in stringToSplit)
             {
                 newChar = currentChar;
                 if (char.IsLower(previousChar) && char.IsUpper(currentChar))
