@@ -134,12 +134,12 @@ namespace SyvoLio
                             for (int i = 0; i < CountOfElem; i++)
                             {
                                 // полученный элемент списка
-                                object ElemFormList = PropertyItem.GetValue(ListObject, new object[] { i });
+                                object ElemFromList = PropertyItem.GetValue(ListObject, new object[] { i });
                                 // Создаем xml - печатаем тип каждого элемента
                                 XmlElement IndexElem = doc.CreateElement("index" + i.ToString());
                                 // сохраняем тип элемента до преобразования его в строчный элемент
                                 XmlAttribute attribute2 = doc.CreateAttribute("Type");
-                                attribute2.Value = ElemFormList.GetType().Name.ToString();
+                                attribute2.Value = ElemFromList.GetType().Name.ToString();
                                 IndexElem.SetAttributeNode(attribute2);
                                 // \конец cохраняем тип элемента до преобразования его в строчный элемент
 
@@ -147,15 +147,15 @@ namespace SyvoLio
                                 xmlElem.AppendChild(IndexElem);
                                 // если элемент класса является любым из допустимых типов и это список
 
-                                if ((ElemFormList.GetType().Namespace == "System") & (!ElemFormList.GetType().ToString().Contains("List")))
+                                if ((ElemFromList.GetType().Namespace == "System") & (!ElemFromList.GetType().ToString().Contains("List")))
                                 {
                                     // преобразовываем любой элемент в строчный элемент
-                                    IndexElem.InnerText = ElemFormList.ToString();
+                                    IndexElem.InnerText = ElemFromList.ToString();
                                 }
                                 else
                                 {
                                     // если нет, то переобразовываем его в XML
-                                    Reflection_Class(ElemFormList, doc, IndexElem);
+                                    Reflection_Class(ElemFromList, doc, IndexElem);
                                 }
                             }
                         }
